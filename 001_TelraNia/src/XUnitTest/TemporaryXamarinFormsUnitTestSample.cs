@@ -1,0 +1,6 @@
+namespace TelraNia.XUnitTest
+{
+    public static partial class TemporaryXamarinFormsUnitTestSample
+    {
+    }
+}
