@@ -153,9 +153,9 @@ namespace TelraNia
                         if (userDialogService != null && IsInForeground)
                             userDialogService.Toast($"{TranslationManager.Translate("ScenarioStartedFromButton")} '{message.Button.Name}'.");
 
-                        var apiService = new ApiService<IWelviTroerverApi>("https://alert-api.example");
-                        var googleCloudFunctionApiService = new ApiService<IGoogleCloudFunctionsApi>("https://cloud-functions.example");
-                        ApiManager apiManager = new ApiManager(apiService, googleCloudFunctionApiService, _userSession);
+                        var apiService = new ApiService<IWelviTroerverApi>(ApiAddresses.AlertApi);
+                        var googleCloudFunctionApiService = new ApiService<IGoogleCloudFunctionsApi>(ApiAddresses.CloudFunctions);
+                        ApiManager apiManager = new ApiManager(apiService, googleCloudFunctionApiService, _userSession, userDialogService);
 
                         var request = new SendScenarioRequest();
 
@@ -259,7 +259,7 @@ namespace TelraNia
             Position pos = null;
             try
             {
-                Location location = await Geolocation.GetLastKnownLocationAsync();
+                Xamarin.Essentials.Location location = await Geolocation.GetLastKnownLocationAsync();
                 if (location == null) { return null; }
                 pos = new Position { Lat = location.Latitude, Lng = location.Longitude };
                 // Accuracy in meters is truncated, so 12.8 becomes 12 and 0.6 becomes 0.
@@ -650,7 +650,7 @@ namespace TelraNia
                 httpClient.DefaultRequestHeaders.Add("customerId", customerId.ToString());
                 httpClient.DefaultRequestHeaders.Add("deviceId", deviceId);
                 httpClient.DefaultRequestHeaders.Add("accessToken", accessToken);
-                string url = "https://alert-api.example/api/tracking/stop";
+                string url = ApiAddresses.AlertApi + "/api/tracking/stop";
 
                 var request = new TrackMeStopRequest() { DeviceId = deviceId, TrackingId = trackingId };
 

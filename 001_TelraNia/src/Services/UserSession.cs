@@ -7,6 +7,7 @@ using TelraNia.Models;
 using TelraNia.Models.Enums;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.Services
 {

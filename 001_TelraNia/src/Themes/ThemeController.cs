@@ -1,6 +1,5 @@
 namespace TelraNia.Themes
 {
-    [Xamarin.Forms.Xaml.XamlFilePathAttribute("Themes/ThemeController.xaml")]
     public partial class ThemeController : Xamarin.Forms.ResourceDictionary
     {
 

@@ -326,7 +326,7 @@ namespace TelraNia.ViewModels
             {
                 // The alert is awaited, so the navigation back to the root starts only after the
                 // user dismisses it.
-                await eai.AlertAsync(new AlertConfig
+                await _userDialogs.AlertAsync(new AlertConfig
                 {
                     Title = TranslationManager.Translate("SharingStopped"),
                     Message = TranslationManager.Translate("TrackingStopped"),
@@ -373,7 +373,7 @@ namespace TelraNia.ViewModels
             // Permission is requested only once per view-model instance. Later appearances reuse
             // the stored LocationEnabled value.
             if (!HasAskedForPermission)
-                LocationEnabled = await PermissionChecker.HandleLocationPermission(eai);
+                LocationEnabled = await PermissionChecker.HandleLocationPermission(_userDialogs);
 
             HasAskedForPermission = true;
             if (LocationEnabled)
@@ -541,7 +541,7 @@ namespace TelraNia.ViewModels
         {
             try
             {
-                using (eai.Loading(TranslationManager.Translate("StoppingTrackMe")))
+                using (_userDialogs.Loading(TranslationManager.Translate("StoppingTrackMe")))
                 {
                     if (Device.RuntimePlatform == "iOS")
                     {
@@ -565,7 +565,7 @@ namespace TelraNia.ViewModels
                     if (!request.IsSuccessStatusCode && (int) request.StatusCode != 404)
                     {
                         var error = TranslationManager.Translate("ErrorStartingTrackMe");
-                        eai.Alert(error, TranslationManager.Translate("GenericErrorTitle"),
+                        _userDialogs.Alert(error, TranslationManager.Translate("GenericErrorTitle"),
                             TranslationManager.Translate("OKButton"));
 
                         return;
@@ -588,7 +588,7 @@ namespace TelraNia.ViewModels
 
         public ICommand OpenMapLayerOptions => new Command(async () =>
         {
-            await PopupNavigation.Instance.PushAsync(new MapLayerOptionsPopupView(eai));
+            await PopupNavigation.Instance.PushAsync(new MapLayerOptionsPopupView(_userDialogs));
         });
     }
 }

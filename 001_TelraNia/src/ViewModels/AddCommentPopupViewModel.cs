@@ -24,6 +24,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

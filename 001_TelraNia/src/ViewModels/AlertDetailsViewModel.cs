@@ -28,6 +28,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Map = Xamarin.Forms.GoogleMaps.Map;
 using Pin = Xamarin.Forms.GoogleMaps.Pin;
+using Position = Xamarin.Forms.GoogleMaps.Position;
+using Device = Xamarin.Forms.Device;
+using Location = Xamarin.Essentials.Location;
 
 namespace TelraNia.ViewModels
 {

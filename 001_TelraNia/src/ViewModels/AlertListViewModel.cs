@@ -25,7 +25,6 @@ using TelraNia.Helpers;
 using TelraNia.Models;
 using TelraNia.Models.Requests;
 using TelraNia.Views;
-using TelraNia.Services.UserService;
 using TelraNia.Interfaces;
 using TelraNia.Models.Responses;
 
@@ -493,13 +492,13 @@ namespace TelraNia.ViewModels
                 Preferences.Set("DefaultCompanyAlertsEnabled", ShowsCompanyAlerts);
                 await GetAlerts();
             });
-            UserDialogs.Instance.ActionSheet(config);
+            UserDialogs.ActionSheet(config);
         });
 
         public async Task DeleteAlert(AlertSummary alert)
         {
             // Nothing is deleted unless the user confirms.
-            if (!await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig
+            if (!await UserDialogs.ConfirmAsync(new ConfirmConfig
             {
                 Title = TranslationManager.Translate("Caution"),
                 Message = TranslationManager.Translate("AlertWillBeDeleted"),
@@ -510,7 +509,7 @@ namespace TelraNia.ViewModels
             {
                 // The using block closes the loading dialog even when the request throws. A
                 // non-success status leaves the list unchanged and shows no message.
-                using (UserDialogs.Instance.Loading(TranslationManager.Translate("Deleting")))
+                using (UserDialogs.Loading(TranslationManager.Translate("Deleting")))
                 {
                     var result = await ApiManager.DeleteAlert(alert.AlertId);
                     if (result.IsSuccessStatusCode)

@@ -12,6 +12,7 @@ using TelraNia.Interfaces;
 using TelraNia.Services;
 using TelraNia.Themes;
 using TelraNia.Views;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace TelraNia.ViewModels
@@ -20,15 +21,16 @@ namespace TelraNia.ViewModels
     {
         protected string Tag;
         protected readonly IUserDialogs _userDialogs;
+        protected IUserDialogs UserDialogs => _userDialogs;
         public IApiManager ApiManager;
         public readonly NumberFormatInfo _nfi;
         private bool _isBusy;
 
         private readonly IApiService<IWelviTroerverApi> _jalreNixApi =
-            new ApiService<IWelviTroerverApi>("https://api.jalrenix.example");
+            new ApiService<IWelviTroerverApi>(ApiAddresses.Api);
 
         private readonly IApiService<IGoogleCloudFunctionsApi> _externalApis =
-            new ApiService<IGoogleCloudFunctionsApi>("https://functions.jalrenix.example");
+            new ApiService<IGoogleCloudFunctionsApi>(ApiAddresses.Functions);
 
         public Command PopPageModel
         {

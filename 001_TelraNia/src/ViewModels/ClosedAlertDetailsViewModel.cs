@@ -23,6 +23,7 @@ using Xamarin.Forms.GoogleMaps;
 using Color = Xamarin.Forms.Color;
 using Command = Xamarin.Forms.Command;
 using Map = Xamarin.Forms.GoogleMaps.Map;
+using Position = Xamarin.Forms.GoogleMaps.Position;
 using Device = Xamarin.Forms.Device;
 using Application = Xamarin.Forms.Application;
 

@@ -10,6 +10,7 @@ using TelraNia.Models;
 using TelraNia.Models.Enums;
 using TelraNia.Resources;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

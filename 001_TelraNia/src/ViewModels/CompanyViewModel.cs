@@ -10,6 +10,7 @@ using TelraNia.Models;
 using TelraNia.Models.Requests;
 using TelraNia.Models.Responses;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

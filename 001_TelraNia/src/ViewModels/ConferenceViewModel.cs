@@ -8,6 +8,7 @@ using TelraNia.Models.Responses;
 using System.IO;
 using TelraNia.Models.Requests;
 using TelraNia.Helpers;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

@@ -20,6 +20,7 @@ using System.Net.Http;
 using TelraNia.Models.Responses;
 using Microsoft.AppCenter.Crashes;
 using System.Text;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {
@@ -688,7 +689,7 @@ namespace TelraNia.ViewModels
         {
             // The result is not read here. The Do Not Disturb state is refreshed by
             // CheckDoNotDisturbOverride on the next appearance.
-            await DependencyService.Get<INotificationService>().CheckNotificationPolicyPermission(NotificationPolicyRequestCode);
+            await DependencyService.Get<INotificationService>().CheckNotificationPolicyPermission(_userDialogs);
         });
 
         public ICommand DisableSilentMode => new Command(() =>

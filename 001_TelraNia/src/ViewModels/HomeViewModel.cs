@@ -27,6 +27,7 @@ using Newtonsoft.Json;
 using TelraNia.Models.Responses;
 using TelraNia.Models.Flic;
 using TelraNia.Models.Requests;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {
@@ -1431,7 +1432,7 @@ namespace TelraNia.ViewModels
                         TrackingId = _userSession.User.ActiveTrackingId
                     };
 
-                    await App.SendTrackResult("https://tracking-api.example", trackResultRequest, _userSession.User.DeviceId);
+                    await App.SendTrackResult(ApiAddresses.TrackingApi, trackResultRequest, _userSession.User.DeviceId);
                 }
                 catch (Exception e)
                 {
@@ -1619,7 +1620,7 @@ namespace TelraNia.ViewModels
 
 
                     case "mission":
-                        var item = new StartAction
+                        var item4 = new StartAction
                         {
                             Title = TranslationManager.Translate("NewMission"),
                             Image = "resource://TelraNia.Svg.mission_icon.svg",
@@ -1630,11 +1631,11 @@ namespace TelraNia.ViewModels
                         };
                         if (PricePlan.Equals("free", StringComparison.OrdinalIgnoreCase))
                         {
-                            item.StartGradientColor = (Color)Application.Current.Resources["GreyGradientStartColor"];
-                            item.EndGradientColor = (Color)Application.Current.Resources["GreyGradientEndColor"];
-                            item.BorderColor = (Color)Application.Current.Resources["DisabledMenuItemBorder"];
+                            item4.StartGradientColor = (Color)Application.Current.Resources["GreyGradientStartColor"];
+                            item4.EndGradientColor = (Color)Application.Current.Resources["GreyGradientEndColor"];
+                            item4.BorderColor = (Color)Application.Current.Resources["DisabledMenuItemBorder"];
                         }
-                        HomePageMenuItems.Add(item);
+                        HomePageMenuItems.Add(item4);
                         break;
 
                     case "trackMe":

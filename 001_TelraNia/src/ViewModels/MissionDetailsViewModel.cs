@@ -19,6 +19,7 @@ using TelraNia.Models.Responses;
 using TelraNia.Resources;
 using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {
@@ -555,7 +556,7 @@ namespace TelraNia.ViewModels
         {
             try
             {
-                var confirmed = await UserDialogs.Instance.ConfirmAsync(new ConfirmConfig()
+                var confirmed = await UserDialogs.ConfirmAsync(new ConfirmConfig()
                 {
                     Title = TranslationManager.Translate("FinishMissionDialogTitle"),
                     Message = TranslationManager.Translate("FinishMissionDialogMessage"),
@@ -598,7 +599,7 @@ namespace TelraNia.ViewModels
                 Mission.StopCountDownTimer = true;
                 try
                 {
-                    using (UserDialogs.Instance.Loading(loadingMessage))
+                    using (UserDialogs.Loading(loadingMessage))
                     {
                         // SelectedEndDate is midnight of the chosen day, so adding the time of day
                         // gives the full end. For example, that day plus 16:30:00 gives 16:30 on
@@ -646,7 +647,7 @@ namespace TelraNia.ViewModels
                         {
                             string json = await response.Content.ReadAsStringAsync();
                             string errorMessage = TranslationManager.Translate("ErrorUpdatingMission");
-                            UserDialogs.Instance.Alert(errorMessage, TranslationManager.Translate("GenericErrorTitle"), TranslationManager.Translate("OKButton"));
+                            UserDialogs.Alert(errorMessage, TranslationManager.Translate("GenericErrorTitle"), TranslationManager.Translate("OKButton"));
 
                         }
                     }

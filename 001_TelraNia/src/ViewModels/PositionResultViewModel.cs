@@ -22,6 +22,7 @@ using Xamarin.Forms.GoogleMaps.Bindings;
 using Command = Xamarin.Forms.Command;
 using Distance = Xamarin.Forms.GoogleMaps.Distance;
 using Position = Xamarin.Forms.GoogleMaps.Position;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {
@@ -395,7 +396,7 @@ namespace TelraNia.ViewModels
                 // the stored LocationEnabled result.
                 if (!HasAskedForPermission)
                 {
-                    LocationEnabled = await PermissionChecker.HandleLocationPermission(Navigation);
+                    LocationEnabled = await PermissionChecker.HandleLocationPermission(_userDialogs);
                 }
 
                 HasAskedForPermission = true;
@@ -715,7 +716,7 @@ namespace TelraNia.ViewModels
 
         public ICommand OpenMapLayerOptions => new Command(async () =>
         {
-            await PopupNavigation.Instance.PushAsync(new MapLayerOptionsPopupView(Navigation));
+            await PopupNavigation.Instance.PushAsync(new MapLayerOptionsPopupView(_userDialogs));
         });
         #endregion
     }

@@ -24,7 +24,7 @@ using Position = TelraNia.Models.Position;
 using TelraNia.Models.Enums;
 using Permissions = Xamarin.Essentials.Permissions;
 using DataException = System.Data.DataException;
-using TelraNia.CustomRenderers;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

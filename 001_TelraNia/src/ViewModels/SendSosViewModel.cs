@@ -23,6 +23,9 @@ using Rg.Plugins.Popup.Services;
 using Fusillade;
 using Microsoft.AppCenter.Crashes;
 using Position = Xamarin.Forms.GoogleMaps.Position;
+using Map = Xamarin.Forms.GoogleMaps.Map;
+using Location = Xamarin.Essentials.Location;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {
@@ -396,7 +399,7 @@ namespace TelraNia.ViewModels
             }
             else
             {
-                _dialogs.Alert(TranslationManager.Translate("ErrorSendingSOS"), TranslationManager.Translate("GenericErrorTitle"), TranslationManager.Translate("OKButton"));
+                _userDialogs.Alert(TranslationManager.Translate("ErrorSendingSOS"), TranslationManager.Translate("GenericErrorTitle"), TranslationManager.Translate("OKButton"));
             }
             ButtonText = TranslationManager.Translate("SentSOS");
             return -1;
@@ -510,7 +513,7 @@ namespace TelraNia.ViewModels
                 return new Command
                 (async () =>
                 {
-                    await PopupNavigation.Instance.PushAsync(new MapLayerOptionsPopupView(_dialogs));
+                    await PopupNavigation.Instance.PushAsync(new MapLayerOptionsPopupView(_userDialogs));
                 });
             }
         }

@@ -16,6 +16,7 @@ using TelraNia.Models.Responses;
 using System.IO;
 using System.Globalization;
 using System.Threading.Tasks;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

@@ -15,6 +15,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
 using Xamarin.Forms;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

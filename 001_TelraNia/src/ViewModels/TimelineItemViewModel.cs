@@ -13,6 +13,7 @@ using TelraNia.Models.Enums;
 using TelraNia.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

@@ -17,6 +17,8 @@ using TelraNia.Views;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
+using Position = Xamarin.Forms.GoogleMaps.Position;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

@@ -18,6 +18,7 @@ using Xamarin.CommunityToolkit.ObjectModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.StateSquid;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.ViewModels
 {

@@ -1,5 +1,4 @@
 using TelraNia.Helpers;
-using TelraNia.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

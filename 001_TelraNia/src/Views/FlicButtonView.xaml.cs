@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using TelraNia.Cells;
 using TelraNia.ViewModels;
 using Xamanimation;
 using Xamarin.Forms;

@@ -6,7 +6,6 @@ using FFImageLoading.Svg.Forms;
 using Xamarin.Forms.PancakeView;
 using System;
 using System.ComponentModel;
-using TelraNia.Constants;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Animations;

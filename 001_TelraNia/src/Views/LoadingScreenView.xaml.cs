@@ -23,6 +23,8 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using Application = Xamarin.Forms.Application;
+using Device = Xamarin.Forms.Device;
 
 namespace TelraNia.Views
 {

@@ -5,6 +5,7 @@ using TelraNia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static TelraNia.ViewModels.AlertListViewModel;
+using MenuItem = Xamarin.Forms.MenuItem;
 
 namespace TelraNia.Views.Templates
 {

@@ -2,6 +2,7 @@ using System;
 using TelraNia.Models;
 using TelraNia.ViewModels;
 using Xamarin.Forms;
+using MenuItem = Xamarin.Forms.MenuItem;
 
 namespace TelraNia.Views.Templates
 {

@@ -1,0 +1,6 @@
+namespace TelraNia.Models
+{
+    public class PendingInvite
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace TelraNia.Models.Requests
+{
+    public class RegisterDeviceRequest
+    {
+    }
+}

@@ -1,0 +1,51 @@
+// Stands in for the phone's launcher: sets up the phone (stubs/Phone), creates the app's own App, starts it and
+// shows its first page, then keeps the main thread running and prints each page that the screen shows.
+// The app talks to the backend stand-in (stubs/Server), started here on 127.0.0.1 unless TELRANIA_API_URL already
+// names a server. Runs until Ctrl+C, or for the number of seconds given as the first argument.
+using System;
+using System.Threading;
+using Phone;
+using TelraNia;
+
+namespace Host
+{
+    public static class Program
+    {
+        static readonly string[] AddressSettings =
+        {
+            "TELRANIA_API_URL", "TELRANIA_FUNCTIONS_URL", "TELRANIA_ALERT_API_URL", "TELRANIA_CLOUD_FUNCTIONS_URL", "TELRANIA_TRACKING_URL"
+        };
+
+        public static int Main(string[] args)
+        {
+            using var server = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("TELRANIA_API_URL")) ? Server.StandIn.Start() : null;
+            if (server != null)
+            {
+                foreach (var name in AddressSettings)
+                    Environment.SetEnvironmentVariable(name, server.Address);
+                Console.WriteLine("Server: " + server.Address);
+            }
+
+            Handset.Start();
+            Handset.Screen.PageShown += (line, page) => Console.WriteLine(line);
+            Handset.MainThread.UnhandledException += e => Console.Error.WriteLine("Unhandled on the main thread: " + e);
+
+            var app = Handset.Launch(() => new App());
+
+            using var stop = new ManualResetEventSlim();
+            Console.CancelKeyPress += (s, e) =>
+            {
+                e.Cancel = true;
+                stop.Set();
+            };
+            if (args.Length > 0 && int.TryParse(args[0], out var seconds))
+                stop.Wait(TimeSpan.FromSeconds(seconds));
+            else
+                stop.Wait();
+
+            // Leaving the app sends it to sleep, as the phone does.
+            Handset.MainThread.Invoke(app.SendSleep);
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,68 @@
+// Stands in for what Android does before and while the app runs: Forms.Init (platform services, device info,
+// system resources, registrar), the device services that the Android part registers, the main thread, and the
+// activity that loads the app, starts it and shows its first page.
+using System;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace Phone
+{
+    public static partial class Handset
+    {
+        static readonly object Gate = new object();
+
+        public static MainThread MainThread { get; private set; }
+
+        public static PlatformServices Services { get; private set; }
+
+        public static Screen Screen { get; private set; }
+
+        // Sets up the phone once; later calls find it set up.
+        public static void Start()
+        {
+            lock (Gate)
+            {
+                if (MainThread != null)
+                    return;
+                MainThread = new MainThread();
+                Services = new PlatformServices(MainThread);
+                Device.PlatformServices = Services;
+                Device.Info = new PhoneDeviceInfo();
+                Device.SetIdiom(TargetIdiom.Phone);
+                DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+                Registrar.RegisterAll(Array.Empty<Type>());
+                RegisterDeviceServices();
+                Screen = MainThread.Invoke(() => new Screen());
+            }
+        }
+
+        static partial void RegisterDeviceServices();
+
+        // Creates the app on the main thread, starts it and shows its MainPage, as the launcher activity does.
+        public static T Launch<T>(Func<T> createApp) where T : Application
+        {
+            Start();
+            return MainThread.Invoke(() =>
+            {
+                var app = createApp();
+                app.SendStart();
+                Screen.Attach(app);
+                return app;
+            });
+        }
+
+        // Waits until condition, checked on the main thread, holds; false when timeout passes first.
+        public static bool WaitUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            var end = DateTime.UtcNow + timeout;
+            while (!MainThread.Invoke(condition))
+            {
+                if (DateTime.UtcNow > end)
+                    return false;
+                System.Threading.Thread.Sleep(20);
+            }
+
+            return true;
+        }
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for Sharpnado.HorizontalListView.Initializer and the namespaces of Sharpnado.Forms.HorizontalListView
+// that the app imports; maps the XAML namespace http://sharpnado.com to the views.
+using Xamarin.Forms;
+
+[assembly: XmlnsDefinition("http://sharpnado.com", "Sharpnado.HorizontalListView.RenderedViews")]
+
+namespace Sharpnado.HorizontalListView
+{
+    public static class Initializer
+    {
+        internal static bool LoggerEnabled { get; private set; }
+
+        internal static bool DebugLogEnabled { get; private set; }
+
+        public static void Initialize(bool loggerEnable, bool debugLogEnable)
+        {
+            LoggerEnabled = loggerEnable;
+            DebugLogEnabled = debugLogEnable;
+        }
+    }
+}
+
+namespace Sharpnado.HorizontalListView.Logger
+{
+    internal static class NamespaceAnchor
+    {
+    }
+}

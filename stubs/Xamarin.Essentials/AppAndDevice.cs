@@ -1,0 +1,88 @@
+// Stands in for Xamarin.Essentials' VersionTracking, AppInfo, DeviceInfo and DeviceDisplay: the app's version is
+// read from the running app's assembly, the device is this machine seen as a phone with a 1080x2340 screen.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+
+namespace Xamarin.Essentials
+{
+    public static class VersionTracking
+    {
+        const string VersionsKey = "VersionTracking.Versions";
+
+        // The running Xamarin.Forms Application's assembly is the app package; without one, the program's own.
+        static Assembly AppAssembly =>
+            Xamarin.Forms.Application.Current?.GetType().Assembly ?? Assembly.GetEntryAssembly() ?? typeof(VersionTracking).Assembly;
+
+        public static string CurrentVersion
+        {
+            get
+            {
+                var informational = AppAssembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
+                if (!string.IsNullOrEmpty(informational))
+                    return informational.Split('+')[0];
+                var version = AppAssembly.GetName().Version ?? new Version(1, 0, 0);
+                return version.ToString(3);
+            }
+        }
+
+        public static string CurrentBuild => Math.Max(0, (AppAssembly.GetName().Version ?? new Version(1, 0, 0, 0)).Revision).ToString();
+
+        // Adds the current version to the versions stored on the phone, the first time it runs.
+        public static void Track()
+        {
+            var versions = Preferences.Get(VersionsKey, "").Split('|', StringSplitOptions.RemoveEmptyEntries).ToList();
+            if (!versions.Contains(CurrentVersion))
+            {
+                versions.Add(CurrentVersion);
+                Preferences.Set(VersionsKey, string.Join("|", versions));
+            }
+        }
+    }
+
+    public static class AppInfo
+    {
+        static int _settingsShown;
+
+        // How often the app's settings page was asked for; nothing is shown.
+        public static int SettingsShown => _settingsShown;
+
+        public static void ShowSettingsUI() => Interlocked.Increment(ref _settingsShown);
+    }
+
+    public static class DeviceInfo
+    {
+        public static string Name => Environment.MachineName;
+
+        public static string Manufacturer => "TelraNia stand-in";
+
+        public static string Model => "Phone";
+
+        public static string VersionString => Environment.OSVersion.Version.ToString();
+    }
+
+    public readonly struct DisplayInfo
+    {
+        public DisplayInfo(double width, double height, double density)
+        {
+            Width = width;
+            Height = height;
+            Density = density;
+        }
+
+        // Pixels.
+        public double Width { get; }
+
+        public double Height { get; }
+
+        // Pixels per device-independent unit.
+        public double Density { get; }
+    }
+
+    public static class DeviceDisplay
+    {
+        public static DisplayInfo MainDisplayInfo { get; set; } = new DisplayInfo(1080, 2340, 2.75);
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using Phone;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace TelraNia.Tests
+{
+    /// <summary>
+    /// Starts the backend stand-in and the phone once, as the host does, with the phone's data folder in a new
+    /// temporary folder.
+    /// </summary>
+    public sealed class PhoneFixture : IDisposable
+    {
+        public PhoneFixture()
+        {
+            Server = global::Server.StandIn.Start();
+            foreach (var name in new[] { "TELRANIA_API_URL", "TELRANIA_FUNCTIONS_URL", "TELRANIA_ALERT_API_URL", "TELRANIA_CLOUD_FUNCTIONS_URL", "TELRANIA_TRACKING_URL" })
+                Environment.SetEnvironmentVariable(name, Server.Address);
+            var dataDir = Path.Combine(Path.GetTempPath(), "telrania-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("TELRANIA_DATA_DIR", dataDir);
+            Handset.Start();
+        }
+
+        public global::Server.StandIn Server { get; }
+
+        public void Dispose() => Server.Dispose();
+    }
+
+    [CollectionDefinition("Phone")]
+    public class PhoneCollection : ICollectionFixture<PhoneFixture>
+    {
+    }
+}
