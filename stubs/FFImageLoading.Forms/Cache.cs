@@ -15,9 +15,9 @@ namespace FFImageLoading.Cache
     }
 }
 
-namespace FFImageLoading.Forms
+namespace FFImageLoading.Forms.Converters
 {
-    internal class CacheTypeConverter : TypeConverter
+    public class CacheTypeConverter : TypeConverter
     {
         public override object ConvertFromInvariantString(string value)
         {
@@ -27,7 +27,7 @@ namespace FFImageLoading.Forms
         }
     }
 
-    internal class CacheDurationConverter : TypeConverter
+    public class CacheDurationConverter : TypeConverter
     {
         public override object ConvertFromInvariantString(string value)
         {

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using FFImageLoading.Cache;
+using FFImageLoading.Forms.Converters;
 using FFImageLoading.Work;
 using Xamarin.Forms;
 

@@ -45,20 +45,4 @@ namespace TelraNia.Converter
             throw new NotSupportedException();
         }
     }
-
-    /// <summary>
-    /// Text ↔ long, for entries that edit a number.
-    /// </summary>
-    public class LongConverter : IValueConverter
-    {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return value?.ToString();
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            return long.TryParse(value as string, out var result) ? result : 0L;
-        }
-    }
 }

@@ -1,3 +1,4 @@
+using Flex.Controls;
 using TelraNia.Controls;
 using TelraNia.Models;
 using TelraNia.ViewModels;
@@ -23,18 +24,15 @@ namespace TelraNia.Views
             // inheriting the page's BindingContext.
             var viewModel = BindingContext as SendAlertViewModel;
 
-            MessageToggle.SetBinding(Button.CommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
-            // Each toggle passes itself as the command parameter, so the single SetWizardStep
-            // command can tell which step was tapped.
-            MessageToggle.SetBinding(Button.CommandParameterProperty, new Binding(".", source: MessageToggle));
+            // Each toggle's step number (its ClickedCommandParameter in the XAML) tells the single
+            // SetWizardStep command which step was tapped.
+            MessageToggle.SetBinding(FlexButton.ClickedCommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
             MessageComposer.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(viewModel.ShowsMessageComposer), source: viewModel));
 
-            RecipientsToggle.SetBinding(Button.CommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
-            RecipientsToggle.SetBinding(Button.CommandParameterProperty, new Binding(".", source: RecipientsToggle));
+            RecipientsToggle.SetBinding(FlexButton.ClickedCommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
             RecipientsSelector.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(viewModel.ShowsRecipientsSelector), source: viewModel));
 
-            AlertTypeToggle.SetBinding(Button.CommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
-            AlertTypeToggle.SetBinding(Button.CommandParameterProperty, new Binding(".", source: AlertTypeToggle));
+            AlertTypeToggle.SetBinding(FlexButton.ClickedCommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
             AlertTypeSelection.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(viewModel.ShowsAlertTypeSelector), source: viewModel));
 
             AlertSummary.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(viewModel.ShowsSummary), source: viewModel));
@@ -48,15 +46,13 @@ namespace TelraNia.Views
 
             message.SetBinding(ExtendedEditorControl.TextProperty, new Binding(nameof(viewModel.NewMessage), source: viewModel, mode: BindingMode.TwoWay));
 
-            RecipientsToggle.SetBinding(Button.CommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
-            RecipientsToggle.SetBinding(Button.CommandParameterProperty, new Binding(".", source: RecipientsToggle));
+            RecipientsToggle.SetBinding(FlexButton.ClickedCommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
             RecipientsSelector.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(viewModel.ShowsRecipientsSelector), source: viewModel));
 
             TeamsSearchBar.SetBinding(SearchBar.IsEnabledProperty, new Binding(nameof(viewModel.AllTeams) + "." + nameof(viewModel.AllTeams.Count), source: viewModel));
             TeamsSearchBar.SetBinding(SearchBar.SearchCommandProperty, new Binding(nameof(viewModel.SearchTeams), source: viewModel));
 
-            AlertTypeToggle.SetBinding(Button.CommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
-            AlertTypeToggle.SetBinding(Button.CommandParameterProperty, new Binding(".", source: AlertTypeToggle));
+            AlertTypeToggle.SetBinding(FlexButton.ClickedCommandProperty, new Binding(nameof(viewModel.SetWizardStep), source: viewModel));
             AlertTypeSelection.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(viewModel.ShowsAlertTypeSelector), source: viewModel));
 
             // This panel and AlarmTypePanel use the same converter with its two colours swapped,
