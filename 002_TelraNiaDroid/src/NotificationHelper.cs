@@ -265,7 +265,7 @@ namespace TelraNia.Droid
                         // GetIdentifier returns 0 when no raw resource has that name.
                         // OpenRawResource then throws, and the remaining sounds are not copied.
                         var resIdMp3 = context.Resources.GetIdentifier(sound, "raw", context.PackageName);
-                        Stream s = context.Resources.OpenRawResource(resIdMp3);
+                        System.IO.Stream s = context.Resources.OpenRawResource(resIdMp3);
                         using (BinaryReader r = new BinaryReader(s))
                         using (BinaryWriter w = new BinaryWriter(new FileStream(destFilePath, FileMode.Create)))
                         {

@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+[assembly: global::Android.Runtime.ResourceDesignerAttribute("TelraNia.Droid.Resource", IsApplication=true)]
+
 namespace TelraNia.Droid {
 	
 	
@@ -12,6 +14,153 @@ namespace TelraNia.Droid {
 	public partial class Resource {
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+		
+		public partial class Color
+		{
+			
+			// aapt resource value: 0x7f050000
+			public const int alertColor = 2131034112;
+			
+			// aapt resource value: 0x7f050001
+			public const int colorPrimary = 2131034113;
+			
+			// aapt resource value: 0x7f050002
+			public const int ic_logo_background = 2131034114;
+			
+			static Color()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Color()
+			{
+			}
+		}
+		
+		public partial class Drawable
+		{
+			
+			// aapt resource value: 0x7f080000
+			public const int dispatch = 2131230720;
+			
+			// aapt resource value: 0x7f080001
+			public const int ic_notification_alert = 2131230721;
+			
+			// aapt resource value: 0x7f080002
+			public const int ic_notification_logo = 2131230722;
+			
+			// aapt resource value: 0x7f080003
+			public const int icon = 2131230723;
+			
+			// aapt resource value: 0x7f080004
+			public const int scrubber_control_selector_inbound = 2131230724;
+			
+			// aapt resource value: 0x7f080005
+			public const int scrubber_control_selector_outbound = 2131230725;
+			
+			// aapt resource value: 0x7f080006
+			public const int sos = 2131230726;
+			
+			static Drawable()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable()
+			{
+			}
+		}
+		
+		public partial class Id
+		{
+			
+			// aapt resource value: 0x7f0b0000
+			public const int alert_icon = 2131427328;
+			
+			// aapt resource value: 0x7f0b0001
+			public const int alert_message = 2131427329;
+			
+			// aapt resource value: 0x7f0b0002
+			public const int alert_title = 2131427330;
+			
+			// aapt resource value: 0x7f0b0003
+			public const int fullscreen_background = 2131427331;
+			
+			// aapt resource value: 0x7f0b0004
+			public const int slider = 2131427332;
+			
+			static Id()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Id()
+			{
+			}
+		}
+		
+		public partial class Layout
+		{
+			
+			// aapt resource value: 0x7f0e0000
+			public const int fullscreen_alarm = 2131623936;
+			
+			static Layout()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout()
+			{
+			}
+		}
+		
+		public partial class Raw
+		{
+			
+			// aapt resource value: 0x7f110000
+			public const int bell = 2131820544;
+			
+			// aapt resource value: 0x7f110001
+			public const int droplet = 2131820545;
+			
+			// aapt resource value: 0x7f110002
+			public const int gong = 2131820546;
+			
+			// aapt resource value: 0x7f110003
+			public const int silence = 2131820547;
+			
+			// aapt resource value: 0x7f110004
+			public const int sinus = 2131820548;
+			
+			// aapt resource value: 0x7f110005
+			public const int sonar = 2131820549;
+			
+			static Raw()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Raw()
+			{
+			}
+		}
+		
+		public partial class String
+		{
+			
+			// aapt resource value: 0x7f130000
+			public const int app_name = 2131951616;
+			
+			static String()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private String()
+			{
+			}
 		}
 	}
 }

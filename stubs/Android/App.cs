@@ -214,8 +214,6 @@ namespace Android.App
                 NotificationManager.Remove(null, ForegroundId);
             ForegroundNotification = null;
         }
-
-        public void StopSelf() => AndroidSystem.StopService(new Intent(this, GetType()));
     }
 
     public enum NotificationImportance
@@ -317,16 +315,6 @@ namespace Android.App
         public void SetBypassDnd(bool bypassDnd) => CanBypassDnd = bypassDnd;
     }
 
-    /// <summary>One notification as it was posted: its tag, id, content and channel (null when the channel did not
-    /// exist, and Android then showed nothing).</summary>
-    public sealed class PostedNotification
-    {
-        public string Tag { get; internal set; }
-        public int Id { get; internal set; }
-        public Notification Notification { get; internal set; }
-        public NotificationChannel Channel { get; internal set; }
-        public DateTime PostedAt { get; internal set; }
-    }
 
     /// <summary>The phone's notifications: the channels, the notifications shown (Active) and every one posted (Posted),
     /// and the do-not-disturb state, kept for the whole phone.</summary>
@@ -338,7 +326,7 @@ namespace Android.App
         static readonly List<PostedNotification> ActiveList = new List<PostedNotification>();
 
         /// <summary>Whether the app has been given notification policy (do-not-disturb) access.</summary>
-        public static bool PolicyAccessGranted { get; set; } = true;
+        public static bool PolicyAccessGranted { get; set; }
 
         public static InterruptionFilter Filter { get; set; } = InterruptionFilter.All;
 
@@ -448,11 +436,11 @@ namespace Android.App
         Immutable = 0x4000000
     }
 
-    /// <summary>A token for an intent that the system sends later. Like Android, one token stands for each request code
-    /// and intent (extras aside): asking again gives the same token, and UpdateCurrent replaces its extras.</summary>
+    /// <summary>A token for an intent that the system sends later. Like Android, one token stands for each request code,
+    /// intent (extras aside) and flags: asking again gives the same token, and UpdateCurrent replaces its extras.</summary>
     public sealed class PendingIntent : Java.Lang.Object
     {
-        enum Kind { Activity, Broadcast, Service }
+        enum Kind { Activity, Broadcast }
 
         static readonly List<PendingIntent> Tokens = new List<PendingIntent>();
 
@@ -479,13 +467,13 @@ namespace Android.App
 
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(Kind.Broadcast, requestCode, intent, flags);
 
-        public static PendingIntent GetService(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => Get(Kind.Service, requestCode, intent, flags);
-
         static PendingIntent Get(Kind kind, int requestCode, Intent intent, PendingIntentFlags flags)
         {
             lock (Tokens)
             {
-                var existing = Tokens.FirstOrDefault(t => t._kind == kind && t._requestCode == requestCode && t.Intent.FilterEquals(intent));
+                const PendingIntentFlags creationFlags = PendingIntentFlags.NoCreate | PendingIntentFlags.CancelCurrent | PendingIntentFlags.UpdateCurrent;
+                var existing = Tokens.FirstOrDefault(t => t._kind == kind && t._requestCode == requestCode && t.Intent.FilterEquals(intent) &&
+                                                          (t.Flags & ~creationFlags) == (flags & ~creationFlags));
                 if (existing != null && (flags & PendingIntentFlags.CancelCurrent) != 0)
                 {
                     Tokens.Remove(existing);
@@ -513,7 +501,7 @@ namespace Android.App
                 Tokens.Remove(this);
         }
 
-        /// <summary>Starts the intent as the system does: the activity, the broadcast or the service.</summary>
+        /// <summary>Starts the intent as the system does: the activity or the broadcast.</summary>
         public void Send()
         {
             lock (Tokens)
@@ -526,18 +514,10 @@ namespace Android.App
             }
 
             var intent = new Intent(Intent);
-            switch (_kind)
-            {
-                case Kind.Activity:
-                    AndroidSystem.StartActivity(intent);
-                    break;
-                case Kind.Broadcast:
-                    AndroidSystem.SendBroadcast(intent);
-                    break;
-                default:
-                    AndroidSystem.StartService(intent, false);
-                    break;
-            }
+            if (_kind == Kind.Activity)
+                AndroidSystem.StartActivity(intent);
+            else
+                AndroidSystem.SendBroadcast(intent);
         }
 
         public sealed class CanceledException : Exception
@@ -553,14 +533,6 @@ namespace Android.App
         ElapsedRealtime = 3
     }
 
-    /// <summary>An alarm that is set: when (Unix ms, wall clock) and what it sends.</summary>
-    public sealed class Alarm
-    {
-        internal Timer Timer;
-        public AlarmType Type { get; internal set; }
-        public long TriggerAtMillis { get; internal set; }
-        public PendingIntent Operation { get; internal set; }
-    }
 
     /// <summary>The phone's alarms: each fires its pending intent at its time (a test can fire one at once).</summary>
     public class AlarmManager : Java.Lang.Object
@@ -571,9 +543,7 @@ namespace Android.App
 
         public void SetExactAndAllowWhileIdle(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(type, triggerAtMillis, operation);
 
-        public void SetExact(AlarmType type, long triggerAtMillis, PendingIntent operation) => Set(type, triggerAtMillis, operation);
-
-        public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
+        void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
         {
             Cancel(operation);
             var alarm = new Alarm { Type = type, TriggerAtMillis = triggerAtMillis, Operation = operation };
@@ -751,5 +721,30 @@ namespace Android.App
                 return this;
             }
         }
+    }
+}
+
+namespace Android.StandIn
+{
+    using Android.App;
+
+    /// <summary>One notification as it was posted: its tag, id, content and channel (null when the channel did not
+    /// exist, and Android then showed nothing).</summary>
+    public sealed class PostedNotification
+    {
+        public string Tag { get; internal set; }
+        public int Id { get; internal set; }
+        public Notification Notification { get; internal set; }
+        public NotificationChannel Channel { get; internal set; }
+        public DateTime PostedAt { get; internal set; }
+    }
+
+    /// <summary>An alarm that is set: when (Unix ms, wall clock) and what it sends.</summary>
+    public sealed class Alarm
+    {
+        internal Timer Timer;
+        public AlarmType Type { get; internal set; }
+        public long TriggerAtMillis { get; internal set; }
+        public PendingIntent Operation { get; internal set; }
     }
 }

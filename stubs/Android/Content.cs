@@ -166,8 +166,6 @@ namespace Android.Content
                 _extras[pair.Key] = pair.Value;
         }
 
-        public bool HasExtra(string name) => _extras.ContainsKey(name);
-
         public string GetStringExtra(string name) => _extras.TryGetValue(name, out var v) ? v as string : null;
 
         public bool GetBooleanExtra(string name, bool defaultValue) => _extras.TryGetValue(name, out var v) && v is bool b ? b : defaultValue;

@@ -31,8 +31,11 @@ namespace Android.StandIn
         /// <summary>The app's package name (its applicationId).</summary>
         public static string PackageName { get; set; } = "no.belrolor.jalrenix";
 
-        /// <summary>The phone's storage: the app's data and the shared storage live below this folder.</summary>
-        public static string StorageRoot { get; set; } = Path.Combine(Path.GetTempPath(), "android-standin", Environment.ProcessId.ToString());
+        /// <summary>The phone's storage: the app's data and the shared storage live below this folder (the phone's data
+        /// folder, TELRANIA_DATA_DIR, when one is set).</summary>
+        public static string StorageRoot { get; set; } = Environment.GetEnvironmentVariable("TELRANIA_DATA_DIR") is string dir && dir.Length > 0
+            ? Path.Combine(dir, "android")
+            : Path.Combine(Path.GetTempPath(), "android-standin", Environment.ProcessId.ToString());
 
         /// <summary>The main thread, where lifecycle methods run; taken from the thread that launches the first
         /// activity, or set by the host. Without one, they run on the calling thread.</summary>

@@ -5,6 +5,7 @@
 // the data to the page model that pushed (ReverseInit).
 using System;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -38,15 +39,30 @@ namespace FreshMvvm
         // Application.Current.MainPage.Navigation.ModalStack.
         INavigation ModalNavigation => Application.Current?.MainPage?.Navigation ?? _page.Navigation;
 
+        static readonly ConditionalWeakTable<Page, object> ModalContainers = new ConditionalWeakTable<Page, object>();
+
+        // A page model shown modally pushes onto its own container while that is open; once the modal
+        // is closed, onto the navigation of the page model that opened it (the page underneath). A page
+        // already popped pushes onto the selected tab's navigation, as the tabbed navigation service does.
+        INavigation PushNavigation =>
+            _page.Parent is Page container && ModalContainers.TryGetValue(container, out _) && !ModalNavigation.ModalStack.Contains(container)
+                && _pageModel.PreviousPageModel?.CurrentPage != null
+                ? _pageModel.PreviousPageModel.CurrentPage.Navigation
+                : _page.Parent == null && FindTabbedContainer()?.CurrentPage is Page tab ? tab.Navigation : _page.Navigation;
+
         public async Task PushPageModel<T>(object data, bool modal = false, bool animate = true) where T : FreshBasePageModel
         {
             var pageModel = FreshPageModelResolver.ResolvePageModelOnly<T>();
             pageModel.PreviousPageModel = _pageModel;
             var page = FreshPageModelResolver.ResolvePageModel(data, pageModel);
             if (modal)
-                await ModalNavigation.PushModalAsync(new FreshNavigationContainer(page, Guid.NewGuid().ToString()), animate);
+            {
+                var container = new FreshNavigationContainer(page, Guid.NewGuid().ToString());
+                ModalContainers.Add(container, null);
+                await ModalNavigation.PushModalAsync(container, animate);
+            }
             else
-                await _page.Navigation.PushAsync(page, animate);
+                await PushNavigation.PushAsync(page, animate);
         }
 
         public Task PushPageModel<T>(bool animate = true) where T : FreshBasePageModel

@@ -1,6 +1,8 @@
 // Stand-in for Plugin.Fingerprint's CrossFingerprint.Current. The phone has no biometric sensor
 // and no device lock set up: authentication is not available, and an authentication asked for
-// anyway is not granted.
+// anyway is not granted, unless a test or the host sets a sensor up (SensorAvailable); then each
+// authentication takes the next finger from Fingers (true = recognised; none given = not granted).
+using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
 using Plugin.Fingerprint.Abstractions;
@@ -11,12 +13,16 @@ namespace Plugin.Fingerprint
     {
         public static IFingerprint Current { get; } = new NoSensor();
 
+        public static bool SensorAvailable { get; set; }
+
+        public static ConcurrentQueue<bool> Fingers { get; } = new ConcurrentQueue<bool>();
+
         sealed class NoSensor : IFingerprint
         {
-            public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(false);
+            public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(SensorAvailable);
 
             public Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default)
-                => Task.FromResult(new FingerprintAuthenticationResult(false));
+                => Task.FromResult(new FingerprintAuthenticationResult(SensorAvailable && Fingers.TryDequeue(out var finger) && finger));
         }
     }
 }

@@ -30,9 +30,25 @@ namespace Xamarin.Essentials
 
         public static string CurrentBuild => Math.Max(0, (AppAssembly.GetName().Version ?? new Version(1, 0, 0, 0)).Revision).ToString();
 
+        const string BuildsKey = "VersionTracking.Builds";
+        static bool _tracked;
+
+        // True when this version and build had not run on the phone before (set by the first Track of the process).
+        public static bool IsFirstLaunchForCurrentBuild { get; private set; }
+
         // Adds the current version to the versions stored on the phone, the first time it runs.
         public static void Track()
         {
+            if (!_tracked)
+            {
+                _tracked = true;
+                var build = CurrentVersion + "." + CurrentBuild;
+                var builds = Preferences.Get(BuildsKey, "").Split('|', StringSplitOptions.RemoveEmptyEntries).ToList();
+                IsFirstLaunchForCurrentBuild = !builds.Contains(build);
+                if (IsFirstLaunchForCurrentBuild)
+                    Preferences.Set(BuildsKey, string.Join("|", builds.Append(build)));
+            }
+
             var versions = Preferences.Get(VersionsKey, "").Split('|', StringSplitOptions.RemoveEmptyEntries).ToList();
             if (!versions.Contains(CurrentVersion))
             {

@@ -12,6 +12,7 @@ namespace TelraNia.Tests
         [Fact]
         public void StartWithoutStoredTokenShowsBoardingNavigation()
         {
+            Session.Reset();
             var app = Handset.Launch(() => new App());
 
             Assert.True(Handset.WaitUntil(() => app.MainPage is FreshNavigationContainer, TimeSpan.FromSeconds(30)));

@@ -69,7 +69,7 @@ namespace TelraNia.Droid.DependencyServices
 
                 if (flicButton.LastKnownBatteryLevel != null)
                 {
-                    taFlicButton.LastKnownBatteryLevel = new BatteryLevel
+                    taFlicButton.LastKnownBatteryLevel = new Models.Flic.BatteryLevel
                     {
                         EstimatedPercentage = flicButton.LastKnownBatteryLevel.EstimatedPercentage,
                         Voltage = (double)flicButton.LastKnownBatteryLevel.Voltage,
@@ -121,7 +121,7 @@ namespace TelraNia.Droid.DependencyServices
 
                 if (button.LastKnownBatteryLevel != null)
                 {
-                    taFlicButton.LastKnownBatteryLevel = new BatteryLevel
+                    taFlicButton.LastKnownBatteryLevel = new Models.Flic.BatteryLevel
                     {
                         EstimatedPercentage = button.LastKnownBatteryLevel.EstimatedPercentage,
                         Voltage = (double)button.LastKnownBatteryLevel.Voltage,
@@ -156,7 +156,7 @@ namespace TelraNia.Droid.DependencyServices
 
                 if (button.LastKnownBatteryLevel != null)
                 {
-                    taFlicButton.LastKnownBatteryLevel = new BatteryLevel
+                    taFlicButton.LastKnownBatteryLevel = new Models.Flic.BatteryLevel
                     {
                         EstimatedPercentage = button.LastKnownBatteryLevel.EstimatedPercentage,
                         Voltage = (double)button.LastKnownBatteryLevel.Voltage,

@@ -113,7 +113,7 @@ namespace TelraNia.Droid.DependencyServices
                 intent.PutExtra("AlertType", "info");
                 intent.PutExtra("Title", title);
                 intent.PutExtra("Message", message);
-                PendingIntent activity = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.OneShot);
+                PendingIntent activity = PendingIntent.GetActivity(context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot);
 
                 using (var builder = new NotificationCompat.Builder(context, _notificationHelper.GetVersionedChannelId("update")))
                 {
@@ -197,7 +197,7 @@ namespace TelraNia.Droid.DependencyServices
                 intent.PutExtra("Title", title);
                 intent.PutExtra("Message", message);
                 intent.PutExtra("ButtonAddress", buttonAddress);
-                PendingIntent activity = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.OneShot);
+                PendingIntent activity = PendingIntent.GetActivity(context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot);
 
                 using (var builder = new NotificationCompat.Builder(context, _notificationHelper.GetVersionedChannelId("update")))
                 {
@@ -344,7 +344,7 @@ namespace TelraNia.Droid.DependencyServices
                 intent.PutExtra("CustomerId", alert.CustomerId);
                 intent.PutExtra("EventType", alert.EventType);
 
-                PendingIntent pendingIntent = PendingIntent.GetActivity(_context, 0, intent, PendingIntentFlags.OneShot);
+                PendingIntent pendingIntent = PendingIntent.GetActivity(_context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot);
 
                 using (var builder = new NotificationCompat.Builder(_context, GetChannelId(alert, playSound)))
                 {
@@ -687,7 +687,7 @@ namespace TelraNia.Droid.DependencyServices
             intent.PutExtra("MissionId", reminderIntent.GetLongExtra("MissionId", 0));
             intent.PutExtra("CustomerId", reminderIntent.GetLongExtra("CustomerId", 0));
             intent.PutExtra("IsMissionReminder", true);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, intent, PendingIntentFlags.OneShot);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot);
 
             var builder = new NotificationCompat.Builder(context, _notificationHelper.GetVersionedChannelId("missionReminder"))
             .SetSmallIcon(Resource.Drawable.ic_notification_logo)

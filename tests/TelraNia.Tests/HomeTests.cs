@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Com.OneSignal;
+using Phone;
+using Rg.Plugins.Popup.Services;
+using Server;
+using TelraNia.Helpers;
+using TelraNia.Interfaces;
+using TelraNia.Models;
+using TelraNia.Themes;
+using TelraNia.ViewModels;
+using TelraNia.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using UserDialogs = Acr.UserDialogs.UserDialogs;
+
+namespace TelraNia.Tests
+{
+    [Collection("Phone")]
+    public class HomeTests
+    {
+        readonly PhoneFixture _fixture;
+
+        public HomeTests(PhoneFixture fixture) => _fixture = fixture;
+
+        Store Store => _fixture.Server.Store;
+
+        static bool Wait(Func<bool> condition) => Handset.WaitUntil(condition, Session.Wait);
+
+        static HomeView HomePage(LoggedIn s) => Handset.MainThread.Invoke(() => (HomeView)((NavigationPage)s.Tabs.Children[0]).RootPage);
+
+        // Taps a view as the user does: its first tap recognizer fires with its bound command.
+        static void Tap(View view) => Handset.MainThread.Invoke(() => ((TapGestureRecognizer)view.GestureRecognizers[0]).SendTapped(view));
+
+        static View StatusCard(LoggedIn s, int index) =>
+            Handset.MainThread.Invoke(() => ((StackLayout)HomePage(s).FindByName<ContentView>("StatusPanelHost").Content).Children[index]);
+
+        static object ModalVm(LoggedIn s) => Handset.MainThread.Invoke(() =>
+            s.App.MainPage.Navigation.ModalStack.LastOrDefault() is NavigationPage nav ? nav.CurrentPage.BindingContext : null);
+
+        // An active alert from Kari (3) to Jane (1) in customer 1.
+        AlertRecord SeedAlert()
+        {
+            lock (Store.Gate)
+                return Store.AddAlert(new AlertRecord { AlertType = "alert", CustomerId = 1, UserId = 3, Title = "H" + Guid.NewGuid().ToString("N").Substring(0, 6), Message = "Body", Target = new TargetData { Users = { 1 } } },
+                    new List<UserData> { Store.User(1) }, _fixture.Server.Address);
+        }
+
+        [Theory]
+        [InlineData("+4790000001", "Jane Moss", "BelroLor", false)]
+        [InlineData("+4790000004", "Per Berg", "Nordby Sport", true)]
+        public void HomeShowsProfileAndTilesGreyOnFreePlan(string phone, string name, string company, bool free)
+        {
+            List<Feature> menu;
+            lock (Store.Gate)
+            {
+                menu = Store.Customer(2).AppMenu;
+                Store.Customer(2).AppMenu = Store.Customer(1).AppMenu;
+            }
+            try
+            {
+                var s = Session.LogIn(_fixture, phone);
+                Assert.True(Wait(() => s.Home.HomePageMenuItems.Count == 6));
+                Handset.MainThread.Invoke(() =>
+                {
+                    Assert.Equal(name, s.Home.Profile.Name);
+                    Assert.Equal(company, s.Home.CompanyName);
+                    Assert.EndsWith(", " + name.Split(' ')[0], s.Home.Greeting);
+                    var grey = (Color)Application.Current.Resources["GreyGradientStartColor"];
+                    var tiles = s.Home.HomePageMenuItems;
+                    Assert.Equal(new[] { "SendSOS", "SendAlert", "Conference", "NewMission", "TrackMe", "Scenario" }.Select(TranslationManager.Translate), tiles.Select(t => t.Title));
+                    Assert.Equal(new[] { false, false, free, free, free, free }, tiles.Select(t => t.StartGradientColor == grey));
+                    Assert.Equal(6, HomePage(s).FindByName<FlexLayout>("MenuLayout").Children.Count);
+                    tiles[2].Action.Execute(null);
+                });
+                if (free)
+                    Assert.Contains(UserDialogs.Shown, d => d.Title == "Locked feature");
+                else
+                    Assert.True(Wait(() => Session.Top(s.App).BindingContext is ConferenceViewModel));
+            }
+            finally
+            {
+                lock (Store.Gate)
+                    Store.Customer(2).AppMenu = menu;
+            }
+        }
+
+        [Fact]
+        public void ThemeSheetSwitchesToDarkThroughThemeHelper()
+        {
+            var s = Session.LogIn(_fixture);
+            try
+            {
+                UserDialogs.Answers.Enqueue(Handset.MainThread.Invoke(() => TranslationManager.Translate("DarkTheme")));
+                Session.Run(s.Home, nameof(HomeViewModel.ChooseTheme));
+                var dark = Color.FromHex("#6F8F8E");
+                Assert.True(Wait(() => ThemeHelper.CurrentTheme == "Dark" && s.Home.HomePageMenuItems[0].StartGradientColor == dark));
+                Assert.Equal("Dark", Preferences.Get("Theme", ""));
+                Assert.Equal("dark", ((PhoneEnvironment)DependencyService.Get<IEnvironment>()).StatusBarTheme);
+            }
+            finally
+            {
+                Handset.MainThread.Invoke(() => ThemeHelper.ChangeTheme("Auto"));
+                Assert.True(Wait(() => ThemeHelper.CurrentTheme == "Light"));
+            }
+        }
+
+        [Fact]
+        public void LatestAlertCardOpensDetailsAndFollowsPush()
+        {
+            var first = SeedAlert();
+            var s = Session.LogIn(_fixture);
+            var ok0 = Wait(() => s.Home.HasActiveAlert && s.Home.LatestActiveAlert?.AlertId == first.AlertId);
+            Handset.MainThread.Invoke(() => Console.WriteLine($"DBG0 {first.AlertId} {s.Home.HasActiveAlert} {s.Home.LatestActiveAlert?.AlertId} {s.Home.LatestActiveAlert?.SentTs:o} {first.SentTs:o}"));
+            Assert.True(ok0);
+
+            var second = SeedAlert();
+            PushData push;
+            lock (Store.Gate)
+                push = Store.Pushes.Single(p => p.AlertId == second.AlertId && p.DeviceId == s.User.DeviceId);
+            Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp",
+                new AlertDto { AlertId = push.AlertId, AlertType = push.AlertType, EventType = push.EventType, Title = push.Title, Message = push.Message, CustomerId = push.CustomerId }));
+            Assert.True(Wait(() => s.Home.LatestActiveAlert?.AlertId == second.AlertId && s.Home.LatestActiveAlert.Title == second.Title));
+
+            Tap(StatusCard(s, 1));
+            var ok = Wait(() => Session.Top(s.App).BindingContext is AlertDetailsViewModel vm && vm.AlertInfo?.AlertId == second.AlertId);
+            Handset.MainThread.Invoke(() => Console.WriteLine("DBG top=" + Session.Top(s.App) + " " + (Session.Top(s.App).BindingContext as AlertDetailsViewModel)?.AlertInfo?.AlertId + " " + string.Join("|", Handset.Screen.Shown) + " unh=" + string.Join("|", Handset.MainThread.Unhandled)));
+            Assert.True(ok);
+        }
+
+        // One mission / subscription opens its details, several open the list.
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void MissionAndTrackingBannersOpenDetailsOrList(int count)
+        {
+            var missions = new List<MissionData>();
+            var trackings = new List<TrackingData>();
+            lock (Store.Gate)
+                for (var i = 0; i < count; i++)
+                {
+                    missions.Add(new MissionData { Id = Store.NextId(), UserId = 1, CustomerId = 1, Title = "Patrol " + i, Start = DateTimeOffset.Now, End = DateTimeOffset.Now.AddHours(2), Remind = DateTimeOffset.Now.AddHours(1), Created = DateTime.UtcNow, StartedBy = 1 });
+                    trackings.Add(new TrackingData { TrackingId = Store.NextId(), UserId = 3 - i, CustomerId = 1, SubscriberIds = { 1 }, Created = DateTime.UtcNow, DeviceId = i == 0 ? "dev-kari" : "dev-ola" });
+                    Store.Missions.Add(missions[i]);
+                    Store.Trackings.Add(trackings[i]);
+                }
+            try
+            {
+                var s = Session.LogIn(_fixture);
+                var home = s.Home;
+                Assert.True(Wait(() => home.ShowActiveMissions && home.ActiveMissions.Count == count && home.TrackingSubscriptions.Count == count));
+                Handset.MainThread.Invoke(() =>
+                {
+                    Assert.Equal(count == 1 ? "Patrol 0" : "2 " + TranslationManager.Translate("activeMissions"), home.ActiveMissionText);
+                    Assert.Equal(count == 1 ? "Kari Hansen" : "", home.TrackingSubscriberName);
+                });
+
+                Tap(StatusCard(s, 4));
+                if (count == 1)
+                    Assert.True(Wait(() => Session.Top(s.App).BindingContext is MissionDetailsViewModel vm && vm.Mission?.Id == missions[0].Id));
+                else
+                    Assert.True(Wait(() => Session.Top(s.App).BindingContext is MissionListViewModel vm && vm.Missions.Count == 2));
+                Handset.MainThread.Invoke(() => s.Tabs.CurrentPage.Navigation.PopToRootAsync(false));
+                Session.WaitTop<HomeView>(s.App);
+
+                Assert.True(Wait(() => home.TrackingSubscriptions.Count == count));
+                Tap(StatusCard(s, count == 1 ? 2 : 3));
+                if (count == 1)
+                    Assert.True(Wait(() => Session.Top(s.App).BindingContext is TrackDetailsViewModel vm && vm.TrackingSubscription?.Id == trackings[0].TrackingId));
+                else
+                    Assert.True(Wait(() => Session.Top(s.App).BindingContext is TrackingSubscriptionsListViewModel vm && vm.TrackingSubscriptions.Count == 2));
+            }
+            finally
+            {
+                lock (Store.Gate)
+                {
+                    missions.ForEach(m => m.Status = "finished");
+                    trackings.ForEach(t => t.Active = false);
+                }
+            }
+        }
+
+        [Fact]
+        public void FavouriteScenarioTapOpensSendPopup()
+        {
+            var s = Session.LogIn(_fixture);
+            Assert.True(Wait(() => s.Home.Scenarios?.Count == 3));
+            Assert.Equal(new[] { "Fire drill", "Intruder", "Need first aid" }, Handset.MainThread.Invoke(() => s.Home.Scenarios.Select(x => x.Name).ToArray()));
+            Handset.MainThread.Invoke(() =>
+            {
+                foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse())
+                    PopupNavigation.Instance.RemovePageAsync(popup, false);
+            });
+            var item = Handset.MainThread.Invoke(() => HomePage(s).FindByName<StackLayout>("ScenariosLayout").Children[1]);
+            Tap(item);
+            Assert.True(Wait(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is SendScenarioPopupView));
+        }
+
+        [Fact]
+        public void PushTokenIsRegisteredAtStartAndOnRefresh()
+        {
+            App.PushToken = "tok-" + Guid.NewGuid().ToString("N");
+            try
+            {
+                var s = Session.LogIn(_fixture);
+                var deviceId = s.User.DeviceId;
+                string Stored()
+                {
+                    lock (Store.Gate)
+                        return Store.User(1).Devices.Single(d => d.Id == deviceId).PushToken;
+                }
+                Assert.True(Wait(() => Stored() == App.PushToken));
+                Assert.Equal(deviceId, OneSignal.ExternalUserId);
+                lock (Store.Gate)
+                    Assert.Equal(App.ConvertAppVersionToDouble(), Store.User(1).Devices.Single(d => d.Id == deviceId).AppVersion);
+
+                Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushTokenRefresh", "tok-refreshed"));
+                Assert.True(Wait(() => Stored() == "tok-refreshed" && s.User.PushToken == "tok-refreshed"));
+            }
+            finally
+            {
+                App.PushToken = null;
+            }
+        }
+
+        [Fact]
+        public void PushPrimerShowsWhenNotificationsOffAndAcceptRegisters()
+        {
+            Handset.Notifications.NotificationsAllowed = false;
+            try
+            {
+                var s = Session.LogIn(_fixture);
+                Assert.True(Wait(() => ModalVm(s) is PushPrimerViewModel));
+                Assert.Equal(Xamarin.Forms.StateSquid.State.Error, s.Home.PushEnabledState);
+                var primer = (PushPrimerViewModel)ModalVm(s);
+                Handset.Notifications.NotificationsAllowed = true;
+                Session.Run(primer, nameof(PushPrimerViewModel.AcceptPushClick));
+                Assert.True(Wait(() => s.App.MainPage.Navigation.ModalStack.Count == 0 && s.Home.PushEnabledState == Xamarin.Forms.StateSquid.State.Success));
+            }
+            finally
+            {
+                Handset.Notifications.NotificationsAllowed = true;
+            }
+        }
+
+        [Theory]
+        [InlineData(PermissionStatus.Denied)]
+        [InlineData(PermissionStatus.Granted)]
+        public void LocationPrimerShowsUnlessAlwaysGranted(PermissionStatus status)
+        {
+            Permissions.SetStatus<Permissions.LocationAlways>(status);
+            try
+            {
+                var s = Session.LogIn(_fixture);
+                Assert.True(Wait(() => s.Home.Scenarios != null));
+                var popup = Handset.MainThread.Invoke(() => PopupNavigation.Instance.PopupStack.OfType<LocationPrimerPopupView>().SingleOrDefault());
+                Assert.Equal(status != PermissionStatus.Granted, popup != null);
+                if (popup == null)
+                    return;
+                Session.Run(popup.BindingContext, nameof(LocationPrimerPopupViewModel.Close));
+                Assert.True(Wait(() => PopupNavigation.Instance.PopupStack.Count == 0));
+            }
+            finally
+            {
+                Permissions.SetStatus<Permissions.LocationAlways>(PermissionStatus.Denied);
+            }
+        }
+    }
+}

@@ -1,0 +1,148 @@
+// Usage:
+//   Session.Reset();                                   // a freshly installed phone: no token, no cached user, no popups
+//   var s = Session.LogIn(fixture);                   // admin "+4790000001" logs in through Boarding > Start > Login > PIN
+//   var s = Session.LogIn(fixture, "+4790000002");    // another seed user
+//   s.App, s.Tabs (the four tabs), s.Home (HomeViewModel, profile loaded), s.User (the cached user); Session.Top(s.App) = page on top
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.IO;
+using System.Threading;
+using System.Windows.Input;
+using Acr.UserDialogs;
+using FreshMvvm;
+using Phone;
+using Rg.Plugins.Popup.Services;
+using TelraNia.Interfaces;
+using TelraNia.Models;
+using TelraNia.ViewModels;
+using TelraNia.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.StateSquid;
+using Xunit;
+
+namespace TelraNia.Tests
+{
+    public sealed class LoggedIn
+    {
+        public App App { get; init; }
+        public FreshTabbedNavigationContainer Tabs { get; init; }
+        public HomeViewModel Home { get; init; }
+        public User User => Handset.MainThread.Invoke(() => FreshIOC.Container.Resolve<IUserSession>().User);
+    }
+
+    public static class Session
+    {
+        public const string Admin = "+4790000001";
+        public static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
+
+        static CultureInfo _phoneCulture;
+        static int _requests;
+
+        // Counts the app's HTTP requests in flight, so a reset can wait for the last app's calls to end.
+        static readonly ActivityListener Http = new ActivityListener
+        {
+            ShouldListenTo = source => source.Name == "System.Net.Http",
+            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
+            ActivityStarted = _ => Interlocked.Increment(ref _requests),
+            ActivityStopped = _ => Interlocked.Decrement(ref _requests),
+        };
+
+        static Session() => ActivitySource.AddActivityListener(Http);
+
+        // Waits until the last app has made no request for half a second (its calls would otherwise answer 440 once
+        // the token is gone, and send the next app to boarding).
+        static void WaitForQuiet()
+        {
+            var end = DateTime.UtcNow + Wait;
+            var quietSince = DateTime.UtcNow;
+            while (DateTime.UtcNow - quietSince < TimeSpan.FromMilliseconds(500) && DateTime.UtcNow < end)
+            {
+                Handset.MainThread.Invoke(() => { });
+                if (Volatile.Read(ref _requests) > 0)
+                    quietSince = DateTime.UtcNow;
+                Thread.Sleep(20);
+            }
+        }
+
+        // The phone as newly installed: its Preferences and SecureStorage files go, popups close, queued answers go,
+        // the phone's own language is back and the network is up.
+        public static void Reset()
+        {
+            Handset.Start();
+            WaitForQuiet();
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
+            Handset.MainThread.Invoke(() =>
+            {
+                _phoneCulture ??= CultureInfo.CurrentUICulture;
+                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = _phoneCulture;
+                foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse())
+                    PopupNavigation.Instance.RemovePageAsync(popup, false);
+                foreach (var file in new[] { "preferences.json", "secure-storage.json" })
+                    File.Delete(Path.Combine(FileSystem.AppDataDirectory, file));
+            });
+            UserDialogs.Answers.Clear();
+        }
+
+        // Starts the app with no stored session (setUp runs before the start) and waits for the boarding navigation.
+        public static (App App, FreshNavigationContainer Nav) Start(Action setUp = null)
+        {
+            Reset();
+            setUp?.Invoke();
+            var app = Handset.Launch(() => new App());
+            Assert.True(Handset.WaitUntil(() => app.MainPage is FreshNavigationContainer nav && nav.CurrentPage is BoardingView, Wait));
+            return (app, Handset.MainThread.Invoke(() => (FreshNavigationContainer)app.MainPage));
+        }
+
+        // The page on top of the current navigation (tab or boarding stack).
+        public static Page Top(Application app) => Handset.MainThread.Invoke(() =>
+            app.MainPage is TabbedPage tabs ? ((NavigationPage)tabs.CurrentPage).CurrentPage : ((NavigationPage)app.MainPage).CurrentPage);
+
+        public static T Vm<T>(Application app) where T : class => Top(app).BindingContext as T;
+
+        public static object Get(object target, string name) => target.GetType().GetProperty(name).GetValue(target);
+
+        public static void Set(object target, string name, object value) => target.GetType().GetProperty(name).SetValue(target, value);
+
+        // Runs a bound command (by property name) on the main thread.
+        public static void Run(object vm, string command, object parameter = null) =>
+            Handset.MainThread.Invoke(() => ((ICommand)Get(vm, command)).Execute(parameter));
+
+        public static void WaitTop<TPage>(Application app) where TPage : Page =>
+            Assert.True(Handset.WaitUntil(() => Top(app) is TPage, Wait), $"{typeof(TPage).Name} not shown; top is {Top(app)?.GetType().Name}");
+
+        // Boarding > Start > Login: the app shows the Login page, login is its (internal) view model.
+        public static App ToLogin(out object login, Action setUp = null)
+        {
+            var (app, _) = Start(setUp);
+            Run(Vm<BoardingViewModel>(app), nameof(BoardingViewModel.Start));
+            WaitTop<StartView>(app);
+            Run(Vm<StartViewModel>(app), nameof(StartViewModel.ActivateAccount));
+            WaitTop<LoginView>(app);
+            login = Top(app).BindingContext;
+            return app;
+        }
+
+        // Logs in through the app's own pages, as a user does, and waits for the tabs and the loaded profile.
+        public static LoggedIn LogIn(PhoneFixture fixture, string phone = Admin)
+        {
+            var app = ToLogin(out var login);
+            Handset.MainThread.Invoke(() => Set(login, "Mobile", phone));
+            Run(login, "Continue");
+            WaitTop<VerifyPinView>(app);
+            var pin = Vm<VerifyPinViewModel>(app);
+            Handset.MainThread.Invoke(() => pin.PinCode = fixture.Server.LastCode(phone));
+            Run(pin, nameof(VerifyPinViewModel.Next));
+            Assert.True(Handset.WaitUntil(() => pin.IsActiveUser, Wait), "PIN not accepted");
+            Run(pin, nameof(VerifyPinViewModel.GoToStartPage));
+            Assert.True(Handset.WaitUntil(() => app.MainPage is FreshTabbedNavigationContainer, Wait), "tabs not shown");
+            var tabs = Handset.MainThread.Invoke(() => (FreshTabbedNavigationContainer)app.MainPage);
+            var home = Handset.MainThread.Invoke(() => (HomeViewModel)((NavigationPage)tabs.Children[0]).RootPage.BindingContext);
+            Assert.True(Handset.WaitUntil(() => home.ProfileInfoState == State.Success, Wait), "profile not loaded");
+            return new LoggedIn { App = app, Tabs = tabs, Home = home };
+        }
+    }
+}
