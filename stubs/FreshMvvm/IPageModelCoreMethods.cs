@@ -43,12 +43,21 @@ namespace FreshMvvm
 
         // A page model shown modally pushes onto its own container while that is open; once the modal
         // is closed, onto the navigation of the page model that opened it (the page underneath). A page
-        // already popped pushes onto the selected tab's navigation, as the tabbed navigation service does.
+        // already popped, or one in a tab, pushes onto the selected tab's navigation, as the tabbed
+        // navigation service does (so a push after SwitchSelectedTab lands on the tab switched to).
         INavigation PushNavigation =>
             _page.Parent is Page container && ModalContainers.TryGetValue(container, out _) && !ModalNavigation.ModalStack.Contains(container)
                 && _pageModel.PreviousPageModel?.CurrentPage != null
                 ? _pageModel.PreviousPageModel.CurrentPage.Navigation
-                : _page.Parent == null && FindTabbedContainer()?.CurrentPage is Page tab ? tab.Navigation : _page.Navigation;
+                : _page.Parent == null && FindTabbedContainer()?.CurrentPage is Page tab ? tab.Navigation : (TabsAbove()?.CurrentPage ?? _page).Navigation;
+
+        FreshTabbedNavigationContainer TabsAbove()
+        {
+            for (Element e = _page.Parent; e != null; e = e.Parent)
+                if (e is FreshTabbedNavigationContainer found)
+                    return found;
+            return null;
+        }
 
         public async Task PushPageModel<T>(object data, bool modal = false, bool animate = true) where T : FreshBasePageModel
         {

@@ -1,5 +1,6 @@
-// Stands in for the phone's launcher: sets up the phone (stubs/Phone), creates the app's own App, starts it and
-// shows its first page, then keeps the main thread running and prints each page that the screen shows.
+// Stands in for the phone's launcher: sets up the phone (stubs/Phone), launches the Android part's MainActivity through
+// stubs/Android (it loads and starts the app's own App), shows the app's first page, then keeps the main thread
+// running and prints each page that the screen shows.
 // The app talks to the backend stand-in (stubs/Server), started here on 127.0.0.1 unless TELRANIA_API_URL already
 // names a server. Runs until Ctrl+C, or for the number of seconds given as the first argument.
 using System;
@@ -26,11 +27,14 @@ namespace Host
                 Console.WriteLine("Server: " + server.Address);
             }
 
-            Handset.Start();
+            Handset.Start(deviceServices: false);
             Handset.Screen.PageShown += (line, page) => Console.WriteLine(line);
             Handset.MainThread.UnhandledException += e => Console.Error.WriteLine("Unhandled on the main thread: " + e);
 
-            var app = Handset.Launch(() => new App());
+            var activity = (Xamarin.Forms.Platform.Android.FormsAppCompatActivity)Handset.MainThread.Invoke(() =>
+                Android.StandIn.AndroidSystem.LaunchMainActivity(typeof(TelraNia.Droid.MainActivity).Assembly));
+            var app = activity.LoadedApplication;
+            Handset.Show(app);
 
             using var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) =>

@@ -423,7 +423,8 @@ namespace Server
 
             app.MapGet("/api/positionings/mine", (HttpContext ctx) => Run(s, ctx, c =>
             {
-                var list = s.Alerts.Where(a => a.AlertType == "position" && a.CustomerId == c.Customer.Id && a.UserId == c.User.UserId).OrderByDescending(a => a.SentTs).ToList();
+                // The caller's positioning log: the positionings that located the caller (who and why).
+                var list = s.Alerts.Where(a => a.AlertType == "position" && a.CustomerId == c.Customer.Id && a.Messages.Any(m => m.UserId == c.User.UserId)).OrderByDescending(a => a.SentTs).ToList();
                 int size = QueryInt(ctx, "PageSize", 50);
                 return Results.Json(new
                 {

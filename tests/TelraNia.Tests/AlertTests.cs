@@ -17,7 +17,7 @@ using UserDialogs = Acr.UserDialogs.UserDialogs;
 namespace TelraNia.Tests
 {
     [Collection("Phone")]
-    public class AlertTests
+    public class AlertTests : IDisposable
     {
         readonly PhoneFixture _fixture;
 
@@ -25,10 +25,25 @@ namespace TelraNia.Tests
 
         Store Store => _fixture.Server.Store;
 
-        // Logs in on a new app. The apps earlier tests started are gone, as their process would be on a phone:
-        // their page models no longer hear MessagingCenter (their calls with an old device id would log out this one).
+        // Logs in on a new app, after the apps of earlier tests are gone.
         LoggedIn LogIn(string phone = Session.Admin)
         {
+            EndLastApp();
+            return Session.LogIn(_fixture, phone);
+        }
+
+        // The app this test started ends too, so it disturbs no later test.
+        public void Dispose() => EndLastApp();
+
+        // Ends the last app as its process would end on a phone: its "sent" page is let go back by itself (3 s), its
+        // calls end, and its page models no longer hear MessagingCenter (their calls with an old device id would log
+        // out the next app).
+        static void EndLastApp()
+        {
+            var last = Handset.MainThread.Invoke(() => Application.Current);
+            if (last != null)
+                Assert.True(Handset.WaitUntil(() => !(Session.Top(last) is SentOkView), Session.Wait));
+            Session.WaitForQuiet();
             Handset.MainThread.Invoke(() =>
             {
                 var center = MessagingCenter.Instance;
@@ -38,7 +53,6 @@ namespace TelraNia.Tests
                         if ((subscriptions[i].GetType().GetProperty("Subscriber")?.GetValue(subscriptions[i]) as WeakReference)?.Target?.GetType().Assembly == typeof(App).Assembly)
                             subscriptions.RemoveAt(i);
             });
-            return Session.LogIn(_fixture, phone);
         }
 
         // An alert in customer 1 sent by senderId, stored as the send route stores it (one message per recipient device).
@@ -121,7 +135,11 @@ namespace TelraNia.Tests
             Assert.True(Handset.WaitUntil(() => Listed(list, first.AlertId), Session.Wait));
             var later = Seed(3, Company);
 
-            Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp", new AlertDto { AlertId = later.AlertId, AlertType = "alert", EventType = "start" }));
+            PushData push;
+            lock (Store.Gate)
+                push = Store.Pushes.Last(p => p.AlertId == later.AlertId && p.UserId == 1);
+            // What the Android part's AlertHelper hands the shared app for a push received in the foreground.
+            Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp", new AlertDto { AlertId = push.AlertId, AlertType = push.AlertType, EventType = push.EventType }));
             Assert.True(Handset.WaitUntil(() => list.Alerts.FirstOrDefault()?.AlertId == later.AlertId, Session.Wait));
         }
 
@@ -138,7 +156,7 @@ namespace TelraNia.Tests
 
             UserDialogs.Answers.Enqueue(confirm);
             var row = Handset.MainThread.Invoke(() => list.Alerts.First(a => a.AlertId == alert.AlertId));
-            Handset.MainThread.Invoke(() => list.DeleteAlert(row)).Wait(Session.Wait);
+            Handset.MainThread.Invoke(() => { _ = list.DeleteAlert(row); });
             Assert.True(Handset.WaitUntil(() => Listed(list, alert.AlertId) == !confirm && !list.IsLoadingAlerts, Session.Wait));
             lock (Store.Gate)
                 Assert.Equal(!confirm, Store.Alerts.Contains(alert));
@@ -197,9 +215,36 @@ namespace TelraNia.Tests
         {
             var s = LogIn();
             var (_, details) = Details(Seed(3, Company), s);
+            UserDialogs.Answers.Enqueue(TelraNia.Resources.AppResources.Share);
+            Session.Run(details, nameof(AlertDetailsViewModel.OpenAlertActionMenu));
+            lock (Xamarin.Essentials.Share.Requests)
+                Assert.Contains("Title: " + details.PageTitle, Xamarin.Essentials.Share.Requests.Last().Text);
+
             UserDialogs.Answers.Enqueue(TelraNia.Resources.AppResources.SendACopy);
             Session.Run(details, nameof(AlertDetailsViewModel.OpenAlertActionMenu));
             Assert.True(Handset.WaitUntil(() => Session.Top(s.App).BindingContext is SendAlertViewModel vm && vm.NewTitle == details.PageTitle, Session.Wait));
+        }
+
+        [Fact]
+        public void UserClosesOwnAlertFromItsListItemAndTheListTurnsToClosed()
+        {
+            var s = LogIn("+4790000002");
+            var mine = Seed(2, Company);
+            var karis = Seed(3, Company);
+            var list = OpenAlertsTab(s);
+            Assert.True(Handset.WaitUntil(() => Listed(list, mine.AlertId) && Listed(list, karis.AlertId), Session.Wait));
+            Cell Row(AlertRecord a) => Handset.MainThread.Invoke(() => new TelraNia.Views.Templates.AlertListItemView { BindingContext = list.Alerts.First(x => x.AlertId == a.AlertId) });
+            Assert.Empty(Row(karis).ContextActions);
+
+            var close = Row(mine).ContextActions.Single(m => m.IsDestructive);
+            Handset.MainThread.Invoke(() => close.Command.Execute(close.CommandParameter));
+            Assert.True(Handset.WaitUntil(() => TopPopup() is UpdateAlertPopupView, Session.Wait));
+            var popup = (UpdateAlertPopupViewModel)Handset.MainThread.Invoke(() => TopPopup().BindingContext);
+            Assert.False(popup.ShowUpdate);
+            Session.Run(popup, nameof(UpdateAlertPopupViewModel.Submit));
+            Assert.True(Handset.WaitUntil(() => list.ShowsClosedAlerts && Listed(list, mine.AlertId) && !Listed(list, karis.AlertId), Session.Wait));
+            lock (Store.Gate)
+                Assert.Equal("completed", mine.Status);
         }
 
         [Fact]
@@ -223,6 +268,7 @@ namespace TelraNia.Tests
             Session.WaitTop<SentOkView>(s.App);
             lock (Store.Gate)
                 Assert.Equal("finished", mission.Status);
+            Session.WaitTop<AlertListView>(s.App);
         }
 
         [Fact]
@@ -289,23 +335,30 @@ namespace TelraNia.Tests
             var s = LogIn();
             var alert = Seed(1, Company);
             lock (Store.Gate)
-                alert.Messages.Single(m => m.UserId == 3).Status = "delivered";
+            {
+                foreach (var m in alert.Messages.Where(m => m.UserId == 3))
+                    m.Status = "delivered";
+                alert.Messages.Add(new MessageData { MessageId = Store.NextId(), UserName = "Mum", DeviceId = "+4799999999", Channel = "sms", Status = "sent" });
+            }
             var (_, details) = Details(alert, s);
 
             Session.Run(details, nameof(AlertDetailsViewModel.ViewReceiverDetails));
-            Assert.True(Handset.WaitUntil(() => Session.Top(s.App).BindingContext is DeliveryStatusViewModel vm && vm.Users.Count == 3, Session.Wait), Session.Top(s.App).GetType().Name + Handset.MainThread.Unhandled.LastOrDefault());
+            Assert.True(Handset.WaitUntil(() => Session.Top(s.App).BindingContext is DeliveryStatusViewModel vm && vm.Users.Count == 4, Session.Wait));
             var status = Session.Vm<DeliveryStatusViewModel>(s.App);
             Handset.MainThread.Invoke(() =>
             {
-                Assert.Equal((3d, 1d, 2d, "33%"), (status.TotalUniqueUsers, status.TotalUsersDelivered, status.TotalUsersNotDelivered, status.DeliveredPercent));
-                Assert.Equal(new[] { 2f, 1f }, status.OverviewChart.Entries.Select(e => e.Value));
+                // An SMS counts as delivered, though its user's state stays undetermined.
+                Assert.Equal((4d, 2d, 2d, "50%"), (status.TotalUniqueUsers, status.TotalUsersDelivered, status.TotalUsersNotDelivered, status.DeliveredPercent));
+                Assert.Equal(new[] { 2f, 2f }, status.OverviewChart.Entries.Select(e => e.Value));
+                Assert.Equal(TelraNia.Models.Enums.DeliveryState.Indeterminate, status.Users.Single(u => u.UserName == "Mum").DeliveryState);
             });
 
             var kari = Handset.MainThread.Invoke(() => status.Users.Single(u => u.Id == 3));
             Session.Run(status, nameof(DeliveryStatusViewModel.OpenUserDetails), kari);
-            Assert.True(Handset.WaitUntil(() => Session.Top(s.App).BindingContext is DeliveryStatusUserDetailsViewModel vm && vm.Messages.Count == 1, Session.Wait));
-            var device = Handset.MainThread.Invoke(() => Session.Vm<DeliveryStatusUserDetailsViewModel>(s.App).Messages[0]);
-            Assert.True(device.Success && device.IsIos);
+            Assert.True(Handset.WaitUntil(() => Session.Top(s.App).BindingContext is DeliveryStatusUserDetailsViewModel vm && vm.Messages.Count > 0, Session.Wait));
+            var devices = Handset.MainThread.Invoke(() => Session.Vm<DeliveryStatusUserDetailsViewModel>(s.App).Messages.ToList());
+            Assert.All(devices, d => Assert.True(d.Success && d.IsPush));
+            Assert.Contains(devices, d => d.DeviceId == "dev-kari" && d.IsIos);
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace TelraNia.Tests
         static string[] Names(object teams) => ((IEnumerable)teams)?.Cast<Team>().Select(t => t.Name).OrderBy(n => n).ToArray();
 
         // Home's "companies" shows the Company tab; its view model (internal) loads when the tab appears.
-        static object OpenCompanyTab(LoggedIn s)
+        internal static object OpenCompanyTab(LoggedIn s)
         {
             Run(s.Home, nameof(HomeViewModel.ShowCompanies));
             Assert.True(Until(() => Top(s.App).GetType().Name == "CompanyView"), "Company tab not shown");
@@ -39,7 +39,7 @@ namespace TelraNia.Tests
             return vm;
         }
 
-        static TeamDetailsViewModel OpenTeam(LoggedIn s, object list, string name)
+        internal static TeamDetailsViewModel OpenTeam(LoggedIn s, object list, string name)
         {
             Run(list, "ViewTeamDetails", Handset.MainThread.Invoke(() => ((IEnumerable)Get(list, "MyTeams")).Cast<Team>().First(t => t.Name == name)));
             WaitTop<TelraNia.Views.TeamDetailsView>(s.App);
@@ -88,7 +88,8 @@ namespace TelraNia.Tests
 
             Assert.True(Until(() => Names(Get(vm, "MyTeams"))?.SequenceEqual(new[] { "Coaches" }) == true && (int)Get(vm, "CustomerMemberCount") == 2));
             Assert.Equal("Nordby Sport", ((Customer)Get(vm, "CurrentCustomer")).Name);
-            Assert.Contains("\"selectedCustomerId\":2,", Preferences.Get("UserCacheKey", ""));
+            // (The cache itself is not read: earlier tests' apps, still subscribed in this process, rewrite it on the event.)
+            Assert.Equal(2, s.User.SelectedCustomerId);
             Assert.True(Until(() => s.Home.CompanyName == "Nordby Sport"), s.Home.CompanyName);
             Assert.True(Until(() => !s.Home.HomePageMenuItems.Any(x => x.Image.Contains("teamCall"))));
         }
@@ -108,7 +109,9 @@ namespace TelraNia.Tests
             Assert.Equal("kari@belrolor.example", Email.Composed.Last().To.Single());
 
             On(() => team.ActionMenuItems[0].Action.Execute(null));
-            Assert.True(Until(() => Top(s.App).BindingContext is SendAlertViewModel));
+            Assert.True(Until(() => Top(s.App).BindingContext is SendAlertViewModel a && a.Teams.Any(t => t.Selected)), "alert for the team not shown");
+            var send = Vm<SendAlertViewModel>(s.App);
+            Assert.Equal((10L, true), (send.Teams.Single(t => t.Selected).Data.TeamId, send.IsTypeAlert));
         }
 
         // Home's conference tile, a team from my teams, the team's Conference action, confirmed.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Com.OneSignal;
 using Phone;
 using Rg.Plugins.Popup.Services;
@@ -27,6 +28,21 @@ namespace TelraNia.Tests
 
         Store Store => _fixture.Server.Store;
 
+        // Logs in on a new app; the page models of earlier tests' apps hear no more messages, as on a phone their
+        // process would be gone (with their old device id they would log this app out).
+        LoggedIn LogIn(string phone = Session.Admin)
+        {
+            Handset.MainThread.Invoke(() =>
+            {
+                var all = (System.Collections.IDictionary)typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessagingCenter.Instance);
+                foreach (System.Collections.IList list in all.Values)
+                    for (var i = list.Count - 1; i >= 0; i--)
+                        if (((WeakReference)list[i].GetType().GetProperty("Subscriber").GetValue(list[i])).Target?.GetType().Assembly == typeof(App).Assembly)
+                            list.RemoveAt(i);
+            });
+            return Session.LogIn(_fixture, phone);
+        }
+
         static bool Wait(Func<bool> condition) => Handset.WaitUntil(condition, Session.Wait);
 
         static HomeView HomePage(LoggedIn s) => Handset.MainThread.Invoke(() => (HomeView)((NavigationPage)s.Tabs.Children[0]).RootPage);
@@ -40,11 +56,11 @@ namespace TelraNia.Tests
         static object ModalVm(LoggedIn s) => Handset.MainThread.Invoke(() =>
             s.App.MainPage.Navigation.ModalStack.LastOrDefault() is NavigationPage nav ? nav.CurrentPage.BindingContext : null);
 
-        // An active alert from Kari (3) to Jane (1) in customer 1.
-        AlertRecord SeedAlert()
+        // An active alert to Jane (1) in customer 1 (before she logs in she has no device: she sends it herself).
+        AlertRecord SeedAlert(long senderId)
         {
             lock (Store.Gate)
-                return Store.AddAlert(new AlertRecord { AlertType = "alert", CustomerId = 1, UserId = 3, Title = "H" + Guid.NewGuid().ToString("N").Substring(0, 6), Message = "Body", Target = new TargetData { Users = { 1 } } },
+                return Store.AddAlert(new AlertRecord { AlertType = "alert", CustomerId = 1, UserId = senderId, Title = "H" + Guid.NewGuid().ToString("N").Substring(0, 6), Message = "Body", Target = new TargetData { Users = { 1 } } },
                     new List<UserData> { Store.User(1) }, _fixture.Server.Address);
         }
 
@@ -61,7 +77,7 @@ namespace TelraNia.Tests
             }
             try
             {
-                var s = Session.LogIn(_fixture, phone);
+                var s = LogIn(phone);
                 Assert.True(Wait(() => s.Home.HomePageMenuItems.Count == 6));
                 Handset.MainThread.Invoke(() =>
                 {
@@ -90,7 +106,7 @@ namespace TelraNia.Tests
         [Fact]
         public void ThemeSheetSwitchesToDarkThroughThemeHelper()
         {
-            var s = Session.LogIn(_fixture);
+            var s = LogIn();
             try
             {
                 UserDialogs.Answers.Enqueue(Handset.MainThread.Invoke(() => TranslationManager.Translate("DarkTheme")));
@@ -110,13 +126,11 @@ namespace TelraNia.Tests
         [Fact]
         public void LatestAlertCardOpensDetailsAndFollowsPush()
         {
-            var first = SeedAlert();
-            var s = Session.LogIn(_fixture);
-            var ok0 = Wait(() => s.Home.HasActiveAlert && s.Home.LatestActiveAlert?.AlertId == first.AlertId);
-            Handset.MainThread.Invoke(() => Console.WriteLine($"DBG0 {first.AlertId} {s.Home.HasActiveAlert} {s.Home.LatestActiveAlert?.AlertId} {s.Home.LatestActiveAlert?.SentTs:o} {first.SentTs:o}"));
-            Assert.True(ok0);
+            var first = SeedAlert(1);
+            var s = LogIn();
+            Assert.True(Wait(() => s.Home.HasActiveAlert && s.Home.LatestActiveAlert?.AlertId == first.AlertId));
 
-            var second = SeedAlert();
+            var second = SeedAlert(3);
             PushData push;
             lock (Store.Gate)
                 push = Store.Pushes.Single(p => p.AlertId == second.AlertId && p.DeviceId == s.User.DeviceId);
@@ -125,12 +139,11 @@ namespace TelraNia.Tests
             Assert.True(Wait(() => s.Home.LatestActiveAlert?.AlertId == second.AlertId && s.Home.LatestActiveAlert.Title == second.Title));
 
             Tap(StatusCard(s, 1));
-            var ok = Wait(() => Session.Top(s.App).BindingContext is AlertDetailsViewModel vm && vm.AlertInfo?.AlertId == second.AlertId);
-            Handset.MainThread.Invoke(() => Console.WriteLine("DBG top=" + Session.Top(s.App) + " " + (Session.Top(s.App).BindingContext as AlertDetailsViewModel)?.AlertInfo?.AlertId + " " + string.Join("|", Handset.Screen.Shown) + " unh=" + string.Join("|", Handset.MainThread.Unhandled)));
-            Assert.True(ok);
+            Assert.True(Wait(() => Session.Top(s.App).BindingContext is AlertDetailsViewModel vm && vm.AlertInfo?.AlertId == second.AlertId));
         }
 
-        // One mission / subscription opens its details, several open the list.
+        // One mission / subscription opens its details, several open the list. The subscriptions start after Home
+        // has loaded: the tracking-subscriber push refreshes the banner.
         [Theory]
         [InlineData(1)]
         [InlineData(2)]
@@ -142,35 +155,42 @@ namespace TelraNia.Tests
                 for (var i = 0; i < count; i++)
                 {
                     missions.Add(new MissionData { Id = Store.NextId(), UserId = 1, CustomerId = 1, Title = "Patrol " + i, Start = DateTimeOffset.Now, End = DateTimeOffset.Now.AddHours(2), Remind = DateTimeOffset.Now.AddHours(1), Created = DateTime.UtcNow, StartedBy = 1 });
-                    trackings.Add(new TrackingData { TrackingId = Store.NextId(), UserId = 3 - i, CustomerId = 1, SubscriberIds = { 1 }, Created = DateTime.UtcNow, DeviceId = i == 0 ? "dev-kari" : "dev-ola" });
                     Store.Missions.Add(missions[i]);
-                    Store.Trackings.Add(trackings[i]);
                 }
             try
             {
-                var s = Session.LogIn(_fixture);
+                var s = LogIn();
                 var home = s.Home;
-                Assert.True(Wait(() => home.ShowActiveMissions && home.ActiveMissions.Count == count && home.TrackingSubscriptions.Count == count));
+                Assert.True(Wait(() => home.ShowActiveMissions && home.ActiveMissions.Count == count && home.Scenarios != null));
+                lock (Store.Gate)
+                    for (var i = 0; i < count; i++)
+                    {
+                        trackings.Add(new TrackingData { TrackingId = Store.NextId(), UserId = 3 - i, CustomerId = 1, SubscriberIds = { 1 }, Created = DateTime.UtcNow, DeviceId = i == 0 ? "dev-kari" : "dev-ola" });
+                        Store.Trackings.Add(trackings[i]);
+                    }
+                Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp", new AlertDto { AlertType = "trackingSubscriberNotification", EventType = "start", CustomerId = 1 }));
+                Assert.True(Wait(() => home.TrackingSubscriptions.Count == count));
                 Handset.MainThread.Invoke(() =>
                 {
                     Assert.Equal(count == 1 ? "Patrol 0" : "2 " + TranslationManager.Translate("activeMissions"), home.ActiveMissionText);
+                    Assert.Equal(count == 1, home.RemainingMissionTimeString?.StartsWith(TranslationManager.Translate("ExpiresIn")) == true);
                     Assert.Equal(count == 1 ? "Kari Hansen" : "", home.TrackingSubscriberName);
                 });
 
-                Tap(StatusCard(s, 4));
-                if (count == 1)
-                    Assert.True(Wait(() => Session.Top(s.App).BindingContext is MissionDetailsViewModel vm && vm.Mission?.Id == missions[0].Id));
-                else
-                    Assert.True(Wait(() => Session.Top(s.App).BindingContext is MissionListViewModel vm && vm.Missions.Count == 2));
-                Handset.MainThread.Invoke(() => s.Tabs.CurrentPage.Navigation.PopToRootAsync(false));
-                Session.WaitTop<HomeView>(s.App);
-
-                Assert.True(Wait(() => home.TrackingSubscriptions.Count == count));
                 Tap(StatusCard(s, count == 1 ? 2 : 3));
                 if (count == 1)
                     Assert.True(Wait(() => Session.Top(s.App).BindingContext is TrackDetailsViewModel vm && vm.TrackingSubscription?.Id == trackings[0].TrackingId));
                 else
                     Assert.True(Wait(() => Session.Top(s.App).BindingContext is TrackingSubscriptionsListViewModel vm && vm.TrackingSubscriptions.Count == 2));
+                Handset.MainThread.Invoke(() => s.Tabs.CurrentPage.Navigation.PopToRootAsync(false));
+                Session.WaitTop<HomeView>(s.App);
+
+                Assert.True(Wait(() => home.ActiveMissions.Count == count));
+                Tap(StatusCard(s, 4));
+                if (count == 1)
+                    Assert.True(Wait(() => Session.Top(s.App).BindingContext is MissionDetailsViewModel vm && vm.Mission?.Id == missions[0].Id));
+                else
+                    Assert.True(Wait(() => Session.Top(s.App).BindingContext is MissionListViewModel vm && vm.Missions.Count == 2));
             }
             finally
             {
@@ -182,10 +202,33 @@ namespace TelraNia.Tests
             }
         }
 
+        // A message stored for Home (a tapped info notification) is shown on the next appearance, once.
+        [Fact]
+        public void StoredInfoMessageShowsOnce()
+        {
+            var s = LogIn();
+            Assert.True(Wait(() => s.Home.Scenarios != null));
+            var title = "Info " + Guid.NewGuid().ToString("N");
+            Handset.MainThread.Invoke(() =>
+            {
+                Preferences.Set("HasInfoMessage", true);
+                Preferences.Set("InfoMessageTitle", title);
+                Preferences.Set("InfoMessageBody", "Drill at noon");
+            });
+            for (var i = 0; i < 2; i++)
+            {
+                var before = s.Home.Scenarios;
+                Handset.MainThread.Invoke(() => s.Tabs.CurrentPage = s.Tabs.Children[1]);
+                Handset.MainThread.Invoke(() => s.Tabs.CurrentPage = s.Tabs.Children[0]);
+                Assert.True(Wait(() => !Preferences.Get("HasInfoMessage", false) && s.Home.Scenarios != before));
+            }
+            Assert.Single(UserDialogs.Shown, d => d.Kind == "Alert" && d.Title == title && d.Message == "Drill at noon");
+        }
+
         [Fact]
         public void FavouriteScenarioTapOpensSendPopup()
         {
-            var s = Session.LogIn(_fixture);
+            var s = LogIn();
             Assert.True(Wait(() => s.Home.Scenarios?.Count == 3));
             Assert.Equal(new[] { "Fire drill", "Intruder", "Need first aid" }, Handset.MainThread.Invoke(() => s.Home.Scenarios.Select(x => x.Name).ToArray()));
             Handset.MainThread.Invoke(() =>
@@ -204,7 +247,7 @@ namespace TelraNia.Tests
             App.PushToken = "tok-" + Guid.NewGuid().ToString("N");
             try
             {
-                var s = Session.LogIn(_fixture);
+                var s = LogIn();
                 var deviceId = s.User.DeviceId;
                 string Stored()
                 {
@@ -231,7 +274,7 @@ namespace TelraNia.Tests
             Handset.Notifications.NotificationsAllowed = false;
             try
             {
-                var s = Session.LogIn(_fixture);
+                var s = LogIn();
                 Assert.True(Wait(() => ModalVm(s) is PushPrimerViewModel));
                 Assert.Equal(Xamarin.Forms.StateSquid.State.Error, s.Home.PushEnabledState);
                 var primer = (PushPrimerViewModel)ModalVm(s);
@@ -253,14 +296,15 @@ namespace TelraNia.Tests
             Permissions.SetStatus<Permissions.LocationAlways>(status);
             try
             {
-                var s = Session.LogIn(_fixture);
+                var s = LogIn();
                 Assert.True(Wait(() => s.Home.Scenarios != null));
                 var popup = Handset.MainThread.Invoke(() => PopupNavigation.Instance.PopupStack.OfType<LocationPrimerPopupView>().SingleOrDefault());
                 Assert.Equal(status != PermissionStatus.Granted, popup != null);
                 if (popup == null)
                     return;
                 Session.Run(popup.BindingContext, nameof(LocationPrimerPopupViewModel.Close));
-                Assert.True(Wait(() => PopupNavigation.Instance.PopupStack.Count == 0));
+                var ask = Handset.MainThread.Invoke(() => TranslationManager.Translate("GrantLocationPermission"));
+                Assert.True(Wait(() => PopupNavigation.Instance.PopupStack.Count == 0 && UserDialogs.Shown.Last().Title == ask));
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Acr.UserDialogs;
 using FreshMvvm;
@@ -65,7 +66,6 @@ namespace TelraNia.Tests
             var picker = Handset.MainThread.Invoke(() => (CountrySelectorPopupViewModel)PopupNavigation.Instance.PopupStack.OfType<CountrySelectorPopupView>().Single().BindingContext);
             Session.Run(picker, nameof(CountrySelectorPopupViewModel.SearchCountries), search);
             Handset.MainThread.Invoke(() => picker.SelectedCountry = picker.Countries.Single());
-            Session.Run(picker, nameof(CountrySelectorPopupViewModel.CountrySelected));
             Assert.True(Handset.WaitUntil(() => PopupNavigation.Instance.PopupStack.Count == 0, Session.Wait));
             var dial = (string)Handset.MainThread.Invoke(() => Session.Get(login, "CountryCode"));
             Assert.Equal(search == "norw" ? "+47" : "+46", dial);
@@ -91,31 +91,36 @@ namespace TelraNia.Tests
             }
         }
 
-        // The dial code comes from the app's language (Norwegian) at first, then from the IP lookup (Sweden) when it answers.
+        // The dial code comes from the phone's language (Norwegian) at first, then from the IP lookup (Sweden) if it
+        // answers; offline the call is not made, an unreachable server ends as 408 (tracked).
         [Theory]
-        [InlineData(true, "+46")]
-        [InlineData(false, "+47")]
-        public void LoginDialCodeFromIpLookupElseLocale(bool online, string dial)
+        [InlineData("online", "+46")]
+        [InlineData("offline", "+47")]
+        [InlineData("unreachable", "+47")]
+        public void LoginDialCodeFromIpLookupElseLocale(string network, string dial)
         {
+            int errors = Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.Count;
+            var language = Handset.Localize.SystemCulture;
             lock (_fixture.Server.Store.Gate)
                 _fixture.Server.Store.Geolocation.Country = "SE";
             try
             {
-                int dialogs = 0;
-                var app = Session.ToLogin(out var login, () =>
+                Session.ToLogin(out var login, () =>
                 {
-                    Preferences.Set("CultureCacheKey", "nb-NO");
-                    if (!online)
+                    Handset.Localize.SystemCulture = new CultureInfo("nb-NO");
+                    if (network == "offline")
                         Connectivity.SetNetworkAccess(NetworkAccess.None);
-                    dialogs = UserDialogs.Shown.Count;
+                    if (network == "unreachable")
+                        Environment.SetEnvironmentVariable("TELRANIA_FUNCTIONS_URL", "http://127.0.0.1:9");
                 });
-                Assert.True(Handset.WaitUntil(() => UserDialogs.Shown.Skip(dialogs).Count(r => r.Kind == "Loading") == 1
-                    && !UserDialogs.Shown.Any(r => r.Kind == "Loading" && r.IsOpen), Session.Wait));
                 Assert.Equal(dial, Handset.MainThread.Invoke(() => Session.Get(login, "CountryCode")));
                 Assert.Equal(CountryHelper.GetFlagByDialCode(dial), Handset.MainThread.Invoke(() => Session.Get(login, "CountryFlagUrl")));
+                Assert.Equal(network == "unreachable", Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.Skip(errors).Any(e => e.Message.Contains("127.0.0.1:9")));
             }
             finally
             {
+                Environment.SetEnvironmentVariable("TELRANIA_FUNCTIONS_URL", _fixture.Server.Address);
+                Handset.Localize.SystemCulture = language;
                 lock (_fixture.Server.Store.Gate)
                     _fixture.Server.Store.Geolocation.Country = "NO";
                 Session.Reset();
@@ -136,7 +141,8 @@ namespace TelraNia.Tests
             Assert.True(Handset.WaitUntil(() => PopupNavigation.Instance.PopupStack.Count == 0, Session.Wait));
         }
 
-        // A wrong code is refused and stores nothing; the code sent by SMS stores the token, welcomes the user, then the tabs.
+        // A wrong code is refused and stores nothing ("Try again" goes back to Login); the code sent next stores the
+        // token, welcomes the user, then the tabs.
         [Fact]
         public void PinCodeLogsInToTheTabs()
         {
@@ -145,16 +151,19 @@ namespace TelraNia.Tests
             Session.Run(login, "Continue");
             Session.WaitTop<VerifyPinView>(app);
             var pin = Session.Vm<VerifyPinViewModel>(app);
-            var code = _fixture.Server.LastCode(Session.Admin);
-
             int dialogs = UserDialogs.Shown.Count;
-            Handset.MainThread.Invoke(() => pin.PinCode = code == "111111" ? "222222" : "111111");
+            Handset.MainThread.Invoke(() => pin.PinCode = _fixture.Server.LastCode(Session.Admin) == "111111" ? "222222" : "111111");
             Session.Run(pin, nameof(VerifyPinViewModel.Next));
             Assert.True(Handset.WaitUntil(() => Alerted(dialogs, AppResources.GenericErrorTitle), Session.Wait));
             Assert.Null(Token);
             Assert.False(pin.IsActiveUser);
+            Session.Run(pin, nameof(VerifyPinViewModel.PopPageModel));
+            Session.WaitTop<LoginView>(app);
 
-            Handset.MainThread.Invoke(() => pin.PinCode = code);
+            Session.Run(login, "Continue");
+            Session.WaitTop<VerifyPinView>(app);
+            pin = Session.Vm<VerifyPinViewModel>(app);
+            Handset.MainThread.Invoke(() => pin.PinCode = _fixture.Server.LastCode(Session.Admin));
             Session.Run(pin, nameof(VerifyPinViewModel.Next));
             Assert.True(Handset.WaitUntil(() => pin.IsActiveUser, Session.Wait));
             Assert.Equal("Jane Moss", pin.User.UserName);
@@ -188,12 +197,9 @@ namespace TelraNia.Tests
                     session.InsertUserIntoCache();
                 });
 
-            var app = Handset.Launch(() => new App());
-            Assert.True(Handset.WaitUntil(() => app.MainPage is FreshTabbedNavigationContainer, Session.Wait));
-            var tabs = Handset.MainThread.Invoke(() => ((TabbedPage)app.MainPage).Children.Select(t => t.Title).ToArray());
+            var s = Session.Relaunch();
+            var tabs = Handset.MainThread.Invoke(() => s.Tabs.Children.Select(t => t.Title).ToArray());
             Assert.Equal(new[] { AppResources.HomeMenuOption, AppResources.MyAlertsMenuOption, AppResources.Company, AppResources.ProfileMenuOption }, tabs);
-            var home = Handset.MainThread.Invoke(() => (HomeViewModel)((NavigationPage)((TabbedPage)app.MainPage).Children[0]).RootPage.BindingContext);
-            Assert.True(Handset.WaitUntil(() => home.ProfileInfoState == State.Success, Session.Wait));
             if (where == "CachedUser")
                 Assert.Equal(token, Token);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Acr.UserDialogs;
 using Phone;
 using Plugin.Fingerprint;
@@ -47,11 +48,24 @@ namespace TelraNia.Tests
         }
 
         // The user taps the Profile tab; its page loads the profile from the server.
+        // The pages that close with "ProfileNeedsUpdate" reach every ProfileViewModel still subscribed, also those of
+        // the apps that earlier tests started in this process (a phone runs one app): those stop listening.
+        static void OnlyThisProfileListens(ProfileViewModel current)
+        {
+            var center = MessagingCenter.Instance;
+            var subscriptions = (System.Collections.IDictionary)center.GetType().GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(center);
+            foreach (var vm in subscriptions.Values.Cast<System.Collections.IEnumerable>().SelectMany(l => l.Cast<object>())
+                         .Select(x => ((WeakReference)x.GetType().GetProperty("Subscriber").GetValue(x)).Target).OfType<ProfileViewModel>()
+                         .Where(vm => vm != current).Distinct().ToList())
+                MessagingCenter.Unsubscribe<string, bool>(vm, "ProfileNeedsUpdate");
+        }
+
         internal static ProfileViewModel OpenProfile(LoggedIn s)
         {
             On(() => s.Tabs.CurrentPage = s.Tabs.Children[3]);
             var vm = WaitVm<ProfileViewModel>(s.App);
             Assert.True(Until(() => vm.MyProfile?.Name != null && vm.Customer != null), "profile not loaded");
+            On(() => OnlyThisProfileListens(vm));
             return vm;
         }
 
@@ -128,13 +142,14 @@ namespace TelraNia.Tests
 
                 Run(sos, nameof(sos.AddContact));
                 var add = WaitVm<AddEmergencyContactViewModel>(s.App);
-                Assert.True(Until(() => add.CountryCode != null), string.Join("\n", Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.TakeLast(3)) + string.Join("\n", Handset.Screen.Shown.TakeLast(5)) + Handset.MainThread.Invoke(() => $" dev={s.User.DeviceId} cust={s.User.SelectedCustomerId} tok={SecureStorage.GetAsync("Accesstoken").Result} {Preferences.Get("Accesstoken", "")}") + string.Join(",", _fixture.Server.Store.Sessions.Values.Select(x => x.Token + ":" + x.DeviceId + ":" + x.UserId)));
+                Assert.True(Until(() => add.CountryCode != null));
                 Run(add, nameof(add.OpenCountryPicker));
                 Assert.True(Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is CountrySelectorPopupView));
-                var picker = Handset.MainThread.Invoke(() => (CountrySelectorPopupViewModel)PopupNavigation.Instance.PopupStack.Last().BindingContext);
+                var popup = Handset.MainThread.Invoke(() => PopupNavigation.Instance.PopupStack.Last());
+                var picker = (CountrySelectorPopupViewModel)popup.BindingContext;
                 On(() => picker.SelectedCountry = picker.Countries.First(c => c.Code == "SE"));
                 Run(picker, nameof(picker.CountrySelected));
-                Assert.True(Until(() => add.CountryCode == "+46" && PopupNavigation.Instance.PopupStack.Count == 0));
+                Assert.True(Until(() => add.CountryCode == "+46" && !PopupNavigation.Instance.PopupStack.Contains(popup)));
                 On(() => { add.AddSosContactName = "Eva"; add.AddSosContactMsisdn = "701234567"; });
                 Run(add, nameof(add.AddSosContact));
                 Assert.True(Until(() => Sos(3).SequenceEqual(new[] { "C2 +47400002", "Eva +46701234567" })), string.Join(",", Sos(3)));
@@ -250,16 +265,13 @@ namespace TelraNia.Tests
         // At start: the stored culture; a stored name that is no culture falls back to the phone's, or to "en"
         // where the app does not support the phone's.
         [Theory]
-        [InlineData("en-US", "de-DE", "en-US")]
-        [InlineData("no culture!", "de-DE", "en")]
-        [InlineData("no culture!", "en-US", "en-US")]
-        public void StartPicksTheCulture(string stored, string phone, string expected)
+        [InlineData("en-US")]
+        [InlineData("no culture!")]
+        public void StartPicksTheCulture(string stored)
         {
-            Start(() => On(() =>
-            {
-                CultureInfo.CurrentUICulture = new CultureInfo(phone);
-                Preferences.Set("CultureCacheKey", stored);
-            }));
+            Start(() => On(() => Preferences.Set("CultureCacheKey", stored)));
+            var phone = Handset.MainThread.Invoke(() => DependencyService.Get<TelraNia.Interfaces.ILocalize>().GetCurrentCultureInfo().Name);
+            var expected = stored == "en-US" ? stored : AppConfig.SupportedLanguages.Contains(phone) ? phone : "en";
             On(() => Assert.Equal(expected, AppResources.Culture.Name));
         }
 

@@ -1,8 +1,9 @@
-// Usage:
-//   Session.Reset();                                   // a freshly installed phone: no token, no cached user, no popups
-//   var s = Session.LogIn(fixture);                   // admin "+4790000001" logs in through Boarding > Start > Login > PIN
-//   var s = Session.LogIn(fixture, "+4790000002");    // another seed user
-//   s.App, s.Tabs (the four tabs), s.Home (HomeViewModel, profile loaded), s.User (the cached user); Session.Top(s.App) = page on top
+// Usage (every test starts with one of these, so order does not matter):
+//   var s = Session.LogIn(fixture [, "+4790000002"]);  // reset, then Boarding > Start > Login > PIN as the seed user (admin by default)
+//   s.App, s.Tabs (Home, Alerts, Company, Profile), s.Home (HomeViewModel, profile loaded), s.User (cached user); the app is idle
+//   (no request in flight); Home's Init leaves its LocationPrimerPopupView on PopupNavigation (location not granted). Session.Relaunch()
+//   restarts the app on the stored token; Session.Reset() = a new install; Session.Start()/ToLogin() stop at boarding/Login.
+//   Helpers: Session.Top(app) (page on top), Vm<T>(app), Run(vm, "Command"), WaitTop<TPage>(app), WaitForQuiet(), Wait (30 s).
 using System;
 using System.Diagnostics;
 using System.Globalization;
@@ -38,7 +39,6 @@ namespace TelraNia.Tests
         public const string Admin = "+4790000001";
         public static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
 
-        static CultureInfo _phoneCulture;
         static int _requests;
 
         // Counts the app's HTTP requests in flight, so a reset can wait for the last app's calls to end.
@@ -54,7 +54,7 @@ namespace TelraNia.Tests
 
         // Waits until the last app has made no request for half a second (its calls would otherwise answer 440 once
         // the token is gone, and send the next app to boarding).
-        static void WaitForQuiet()
+        public static void WaitForQuiet()
         {
             var end = DateTime.UtcNow + Wait;
             var quietSince = DateTime.UtcNow;
@@ -77,8 +77,6 @@ namespace TelraNia.Tests
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
             Handset.MainThread.Invoke(() =>
             {
-                _phoneCulture ??= CultureInfo.CurrentUICulture;
-                CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = _phoneCulture;
                 foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse())
                     PopupNavigation.Instance.RemovePageAsync(popup, false);
                 foreach (var file in new[] { "preferences.json", "secure-storage.json" })
@@ -120,9 +118,13 @@ namespace TelraNia.Tests
             var (app, _) = Start(setUp);
             Run(Vm<BoardingViewModel>(app), nameof(BoardingViewModel.Start));
             WaitTop<StartView>(app);
+            int dialogs = UserDialogs.Shown.Count;
             Run(Vm<StartViewModel>(app), nameof(StartViewModel.ActivateAccount));
             WaitTop<LoginView>(app);
             login = Top(app).BindingContext;
+            // The page looks up the country from the IP while showing the loading indicator.
+            Assert.True(Handset.WaitUntil(() => UserDialogs.Shown.Skip(dialogs).Any(r => r.Kind == "Loading")
+                && !UserDialogs.Shown.Any(r => r.Kind == "Loading" && r.IsOpen), Wait), "IP lookup not done");
             return app;
         }
 
@@ -138,10 +140,19 @@ namespace TelraNia.Tests
             Run(pin, nameof(VerifyPinViewModel.Next));
             Assert.True(Handset.WaitUntil(() => pin.IsActiveUser, Wait), "PIN not accepted");
             Run(pin, nameof(VerifyPinViewModel.GoToStartPage));
+            return Shown(app);
+        }
+
+        // Starts the app again, as the user does after closing it; a stored token leads to the tabs.
+        public static LoggedIn Relaunch() => Shown(Handset.Launch(() => new App()));
+
+        static LoggedIn Shown(App app)
+        {
             Assert.True(Handset.WaitUntil(() => app.MainPage is FreshTabbedNavigationContainer, Wait), "tabs not shown");
             var tabs = Handset.MainThread.Invoke(() => (FreshTabbedNavigationContainer)app.MainPage);
             var home = Handset.MainThread.Invoke(() => (HomeViewModel)((NavigationPage)tabs.Children[0]).RootPage.BindingContext);
             Assert.True(Handset.WaitUntil(() => home.ProfileInfoState == State.Success, Wait), "profile not loaded");
+            WaitForQuiet();
             return new LoggedIn { App = app, Tabs = tabs, Home = home };
         }
     }

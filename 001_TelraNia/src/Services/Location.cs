@@ -14,7 +14,7 @@ namespace TelraNia.Services
     /// The tracking loop that the platform's background location service runs while "Track me"
     /// is on: every minute it takes a position fix and sends it as a "Location" message (the home
     /// page posts it to the tracking API). When the chosen tracking time is over it sends
-    /// "ServiceStopped" and ends.
+    /// "ServiceStopped" and ends; when it ends it tells the tracking API that the tracking stopped.
     /// </summary>
     public class Location
     {
@@ -38,7 +38,7 @@ namespace TelraNia.Services
                         var trackingId = FreshIOC.Container.Resolve<IUserSession>().User.ActiveTrackingId;
                         MainThread.BeginInvokeOnMainThread(() =>
                             MessagingCenter.Send(new StopServiceMessage { TrackingId = trackingId }, "ServiceStopped"));
-                        return;
+                        break;
                     }
 
                     try
@@ -72,6 +72,19 @@ namespace TelraNia.Services
             {
                 // Stopping the service cancels the token; the loop just ends.
             }
+
+            await StopTrack();
+        }
+
+        // The tracking is over: the tracking API is told (App.SendStopTrack) and the session forgets it.
+        static async Task StopTrack()
+        {
+            var session = FreshIOC.Container.Resolve<IUserSession>();
+            var user = session.User;
+            await App.SendStopTrack(user.DeviceId, user.SelectedCustomerId, await SecureStorage.GetAsync("Accesstoken"), user.ActiveTrackingId);
+            user.ActiveTrackingId = -1;
+            session.InsertUserIntoCache();
+            Xamarin.Essentials.Preferences.Remove("TrackingEndTimeStamp");
         }
     }
 }

@@ -82,6 +82,12 @@ namespace TelraNia.ViewModels
             await LoadingScreenView.ShowLoggedInView(_userSession.User);
         });
 
+        // "Try again": back to the login page to ask for a new code.
+        public Command PopPageModel => new Command(async () =>
+        {
+            await CoreMethods.PopPageModel(false, true);
+        });
+
         private async Task VerifyCode()
         {
             if (string.IsNullOrWhiteSpace(PinCode))

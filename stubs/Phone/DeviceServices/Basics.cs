@@ -18,12 +18,12 @@ namespace Phone
 {
     public class PhoneLocalize : ILocalize
     {
-        // The phone's language; a machine with none set reads as en-GB, the Android part's fallback.
-        public CultureInfo GetCurrentCultureInfo()
-        {
-            var culture = CultureInfo.CurrentUICulture;
-            return string.IsNullOrEmpty(culture.Name) ? new CultureInfo("en-GB") : culture;
-        }
+        // The phone's system language: the machine's, or en-GB (the Android part's fallback) when it has none. The app's
+        // SetLocale does not change it; the host or a test may.
+        public CultureInfo SystemCulture { get; set; } =
+            string.IsNullOrEmpty(CultureInfo.InstalledUICulture.Name) ? new CultureInfo("en-GB") : CultureInfo.InstalledUICulture;
+
+        public CultureInfo GetCurrentCultureInfo() => SystemCulture;
 
         public void SetLocale(CultureInfo info)
         {

@@ -18,10 +18,16 @@ namespace Phone
             DependencyService.Register<INotificationService, PhoneNotificationService>();
             DependencyService.Register<IDownloader, PhoneDownloader>();
             DependencyService.Register<IFlicService, PhoneFlicService>();
+            Tracking = new PhoneLocationTracking();
         }
+
+        // The background location service that the tracking loop runs in.
+        public static PhoneLocationTracking Tracking { get; private set; }
 
         // The phone's Flic buttons, which a test or the host pairs and presses.
         public static PhoneFlicService Flic => (PhoneFlicService)DependencyService.Get<IFlicService>();
+
+        public static PhoneLocalize Localize => (PhoneLocalize)DependencyService.Get<ILocalize>();
 
         public static PhoneNotificationService Notifications => (PhoneNotificationService)DependencyService.Get<INotificationService>();
     }

@@ -17,8 +17,9 @@ namespace Phone
 
         public static Screen Screen { get; private set; }
 
-        // Sets up the phone once; later calls find it set up.
-        public static void Start()
+        // Sets up the phone once; later calls find it set up. Without deviceServices the Android part registers its own
+        // (its MainActivity does, when launched through stubs/Android).
+        public static void Start(bool deviceServices = true)
         {
             lock (Gate)
             {
@@ -31,7 +32,8 @@ namespace Phone
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
                 Registrar.RegisterAll(Array.Empty<Type>());
-                RegisterDeviceServices();
+                if (deviceServices)
+                    RegisterDeviceServices();
                 Screen = MainThread.Invoke(() => new Screen());
             }
         }
@@ -50,6 +52,9 @@ namespace Phone
                 return app;
             });
         }
+
+        // Shows an app that its activity has loaded and started.
+        public static void Show(Application app) => MainThread.Invoke(() => Screen.Attach(app));
 
         // Waits until condition, checked on the main thread, holds; false when timeout passes first.
         public static bool WaitUntil(Func<bool> condition, TimeSpan timeout)

@@ -61,12 +61,13 @@ namespace Phone
             return text;
         }
 
-        // Takes over the app's window: its MainPage now is what the screen shows; later changes follow.
+        // Takes over the app's window: its MainPage now is what the screen shows; later changes follow while it is the
+        // current app.
         internal void Attach(Application app)
         {
             app.PropertyChanged += (s, e) =>
             {
-                if (e.PropertyName == nameof(Application.MainPage))
+                if (e.PropertyName == nameof(Application.MainPage) && app == Application.Current)
                     ShowMainPage(app.MainPage);
             };
             app.DescendantAdded += (s, e) => Watch(e.Element);

@@ -1,0 +1,203 @@
+using System;
+using System.Linq;
+using Phone;
+using Rg.Plugins.Popup.Services;
+using Server;
+using TelraNia.Models;
+using TelraNia.Models.Flic;
+using TelraNia.Models.LocalDbModels;
+using TelraNia.Services;
+using TelraNia.ViewModels;
+using TelraNia.Views;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+using static TelraNia.Tests.ProfileTests;
+using static TelraNia.Tests.Session;
+
+namespace TelraNia.Tests
+{
+    [Collection("Phone")]
+    public class FlicTests
+    {
+        readonly PhoneFixture _fixture;
+
+        public FlicTests(PhoneFixture fixture) => _fixture = fixture;
+
+        // On the Profile tab the user scans and presses a new button to pair it; its tile appears.
+        static TAFlicButton Pair(ProfileViewModel profile, string name = "Desk")
+        {
+            var address = "F1:1C:" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Run(profile, nameof(profile.ScanForButtons));
+            Assert.True(profile.FlicIsScanning && Handset.Flic.Pair(address, name));
+            Assert.True(Until(() => !profile.FlicIsScanning && profile.FlicButtons.Any(b => b.Address == address)));
+            return Handset.MainThread.Invoke(() => profile.FlicButtons.Single(b => b.Address == address));
+        }
+
+        static FlicButtonViewModel OpenButton(LoggedIn s, ProfileViewModel profile, TAFlicButton button)
+        {
+            Run(profile, nameof(profile.ViewButtonDetails), button);
+            var vm = WaitVm<FlicButtonViewModel>(s.App);
+            Assert.True(Until(() => vm.SetDoubleClickAction != null));
+            return vm;
+        }
+
+        static T Db<T>(System.Threading.Tasks.Task<T> task) => task.GetAwaiter().GetResult();
+
+        int AlertCount() { lock (_fixture.Server.Store.Gate) return _fixture.Server.Store.Alerts.Count; }
+
+        static void Bind(LoggedIn s, TAFlicButton button, string clickType, int scenarioId) =>
+            Db(LocalDbService.AddFlicAction(new FlicButtonAction { UserId = s.User.UserId, ButtonId = button.Uuid, ClickType = clickType, CustomerId = s.User.SelectedCustomerId, EventId = scenarioId, EventType = "Scenario" }));
+
+        [Fact]
+        public void ButtonPageRenamesSetsTheStickerShowsTheBatteryAndTheTileFollows()
+        {
+            var s = LogIn(_fixture);
+            var profile = OpenProfile(s);
+            var button = Pair(profile);
+            var vm = OpenButton(s, profile, button);
+            On(() => vm.NewName = "Kitchen");
+            Assert.True(vm.ChangeNameBtnEnabled);
+            Run(vm, nameof(vm.SaveName));
+            Assert.True(Until(() => Handset.Flic.GetButton(button.Address).Name == "Kitchen" && !vm.IsNameEditMode));
+
+            Run(vm, nameof(vm.OpenStickerSelector));
+            Assert.True(Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is FlicStickerSelectorPopupView));
+            var popup = Handset.MainThread.Invoke(() => PopupNavigation.Instance.PopupStack.Last());
+            Run(popup.BindingContext, nameof(FlicStickerSelectorPopupViewModel.StickerSelected), new FlicButtonSticker { StickerName = "sticker2" });
+            Assert.True(Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup)));
+            Assert.Equal("sticker2", Db(LocalDbService.GetStickerName(button.Uuid)));
+
+            Handset.Flic.ReportBattery(button.Address, 4, 2.6);
+            Assert.True(Until(() => vm.BatteryNeedsReplacement));
+
+            On(() => s.Tabs.CurrentPage.Navigation.PopAsync());
+            Assert.True(Until(() => profile.FlicButtons.Any(b => b.Uuid == button.Uuid && b.Name == "Kitchen" && b.StickerName == "sticker2")));
+        }
+
+        [Fact]
+        public void ScenarioIsBoundToDoubleClickShownWithItsRecipientsAndDeleted()
+        {
+            var s = LogIn(_fixture);
+            var profile = OpenProfile(s);
+            var button = Pair(profile);
+            var vm = OpenButton(s, profile, button);
+            Run(vm, nameof(vm.SetDoubleClickAction));
+            var edit = WaitVm<EditFlicActionViewModel>(s.App);
+            Assert.True(Until(() => edit.Scenarios.Count == 3));
+            Run(edit, nameof(edit.AddAction), Handset.MainThread.Invoke(() => edit.Scenarios.Single(x => x.Name == "Intruder")));
+            WaitTop<FlicButtonView>(s.App);
+            var stored = Db(LocalDbService.GetFlickAction(1, button.Uuid, "DoubleClick"));
+            Assert.Equal((101, "Scenario"), (stored.EventId, stored.EventType));
+            Assert.True(Until(() => vm.DoubleClickButtonDescription?.Title == "Intruder" && vm.ClickButtonDescription == null));
+
+            Run(vm, nameof(vm.SetDoubleClickAction));
+            edit = WaitVm<EditFlicActionViewModel>(s.App);
+            Assert.True(Until(() => edit.Scenario?.Name == "Intruder" && edit.TotalRecipients == 2 && edit.Recipients.Count == 2));
+            Run(edit, nameof(edit.DeleteAction));
+            WaitTop<FlicButtonView>(s.App);
+            Assert.Null(Db(LocalDbService.GetFlickAction(1, button.Uuid, "DoubleClick")));
+            Assert.True(Until(() => vm.DoubleClickButtonDescription == null));
+        }
+
+        [Fact]
+        public void DisconnectForgetsTheButtonItsActionsAndSticker()
+        {
+            var s = LogIn(_fixture);
+            var profile = OpenProfile(s);
+            var button = Pair(profile);
+            Bind(s, button, "Click", 100);
+            Db(LocalDbService.AddSticker(button.Uuid, "sticker1"));
+            var vm = OpenButton(s, profile, button);
+            Run(vm, nameof(vm.DisconnectButton));
+            WaitTop<ProfileView>(s.App);
+            Assert.Null(Handset.Flic.GetButton(button.Address));
+            Assert.Empty(Db(LocalDbService.GetActionsForButton(1, button.Uuid)));
+            Assert.Equal("", Db(LocalDbService.GetStickerName(button.Uuid)));
+            Assert.True(Until(() => profile.FlicButtons.All(b => b.Uuid != button.Uuid)));
+        }
+
+        // Away from the Flic pages, a double-click sends the bound scenario with the last known position;
+        // a click with nothing bound posts the "no action" notification.
+        [Fact]
+        public void DoubleClickSendsTheBoundScenarioAndAnUnboundClickNotifies()
+        {
+            var s = LogIn(_fixture);
+            var button = Pair(OpenProfile(s));
+            Bind(s, button, "DoubleClick", 101);
+            On(() => s.Tabs.CurrentPage = s.Tabs.Children[0]);
+            Permissions.SetStatus<Permissions.LocationWhenInUse>(PermissionStatus.Granted);
+            Geolocation.CurrentFix = new Xamarin.Essentials.Location(59.91, 10.75);
+            try
+            {
+                Handset.Flic.Click(button.Address, false, true).Wait();
+                lock (_fixture.Server.Store.Gate)
+                {
+                    var alert = _fixture.Server.Store.Alerts.Last();
+                    Assert.Equal(("Intruder", 1L, 59.91), (alert.Title, alert.UserId, alert.Position?.Lat ?? 0));
+                }
+
+                var count = AlertCount();
+                Handset.Flic.Click(button.Address).Wait();
+                Assert.Equal(count, AlertCount());
+                var note = Handset.Notifications.Posted.Last();
+                Assert.Equal((button.Address, $"{TelraNia.Helpers.TranslationManager.Translate("FlicButton")} 'Desk'"), (note.ButtonAddress, note.Title));
+            }
+            finally
+            {
+                Permissions.SetStatus<Permissions.LocationWhenInUse>(PermissionStatus.Denied);
+                Geolocation.CurrentFix = null;
+            }
+        }
+
+        // Flags of one press: the later flag wins (hold over double-click over click); the scenario bound to that
+        // type is sent.
+        [Theory]
+        [InlineData(true, false, false, "Fire drill")]
+        [InlineData(false, true, false, "Intruder")]
+        [InlineData(false, true, true, "First aid needed")]
+        public void ClickTypeChoosesTheBoundScenario(bool single, bool twice, bool hold, string sent)
+        {
+            var s = LogIn(_fixture);
+            var button = Pair(OpenProfile(s));
+            Bind(s, button, "Click", 100);
+            Bind(s, button, "DoubleClick", 101);
+            Bind(s, button, "Hold", 102);
+            On(() => s.Tabs.CurrentPage = s.Tabs.Children[0]);
+            var count = AlertCount();
+            Handset.Flic.Click(button.Address, single, twice, hold).Wait();
+            lock (_fixture.Server.Store.Gate)
+                Assert.Equal(new[] { sent }, _fixture.Server.Store.Alerts.Skip(count).Select(a => a.Title));
+        }
+
+        // While the Profile, a button's page or its action page is in front, a press only flashes the button there.
+        [Fact]
+        public void PressWhileAFlicPageIsInFrontOnlyFlashes()
+        {
+            var s = LogIn(_fixture);
+            var profile = OpenProfile(s);
+            var button = Pair(profile);
+            Bind(s, button, "Click", 100);
+            var flashed = 0;
+            On(() => profile.AnimateButtonPanel = uuid => { flashed += uuid == button.Uuid ? 1 : 0; return System.Threading.Tasks.Task.CompletedTask; });
+            var (count, notes) = (AlertCount(), Handset.Notifications.Posted.Count);
+            Handset.Flic.Click(button.Address).Wait();
+            Assert.True(Until(() => flashed == 1));
+
+            var vm = OpenButton(s, profile, button);
+            Assert.True(Until(() => vm.ClickButtonDescription != null));
+            bool? panel = null;
+            On(() => vm.AnimateClickPanel = active => panel = active);
+            Handset.Flic.Click(button.Address).Wait();
+            Assert.True(Until(() => panel == true));
+
+            Run(vm, nameof(vm.SetHoldAction));
+            var edit = WaitVm<EditFlicActionViewModel>(s.App);
+            var flashes = 0;
+            On(() => edit.AnimateInfoPanel = () => flashes++);
+            Handset.Flic.Click(button.Address, false, false, true).Wait();
+            Assert.True(Until(() => flashes == 1));
+            Assert.Equal((count, notes), (AlertCount(), Handset.Notifications.Posted.Count));
+        }
+    }
+}
