@@ -190,12 +190,12 @@ namespace TelraNia.Tests
             });
         }
 
-        // Opens the active alert's details from the Alerts tab, after a fresh admin login.
-        (LoggedIn, AlertDetailsViewModel) Details(AlertRecord alert, LoggedIn s)
+        // Opens the active alert's details from the Alerts tab and waits for them and the timeline.
+        static AlertDetailsViewModel Details(AlertRecord alert, LoggedIn s)
         {
             var details = Open<AlertDetailsViewModel>(s, OpenAlertsTab(s), alert);
             Assert.True(Handset.WaitUntil(() => details.AlertInfo?.AlertId == alert.AlertId && details.TimelineGrouped != null && details.CanUpdateAndClose, Session.Wait), "details not loaded");
-            return (s, details);
+            return details;
         }
 
         [Fact]
@@ -203,7 +203,7 @@ namespace TelraNia.Tests
         {
             var s = LogIn();
             var alert = Seed(3, Company);
-            var (_, details) = Details(alert, s);
+            var details = Details(alert, s);
             lock (Store.Gate)
                 alert.Status = "completed";
             Session.Run(details, nameof(AlertDetailsViewModel.ReloadTimeline));
@@ -214,7 +214,7 @@ namespace TelraNia.Tests
         public void ActionMenuSendsACopyToSendAlert()
         {
             var s = LogIn();
-            var (_, details) = Details(Seed(3, Company), s);
+            var details = Details(Seed(3, Company), s);
             UserDialogs.Answers.Enqueue(TelraNia.Resources.AppResources.Share);
             Session.Run(details, nameof(AlertDetailsViewModel.OpenAlertActionMenu));
             lock (Xamarin.Essentials.Share.Requests)
@@ -260,7 +260,7 @@ namespace TelraNia.Tests
             var alert = Seed(1, Company, type: "missionAlarm");
             lock (Store.Gate)
                 alert.MissionId = mission.Id;
-            var (_, details) = Details(alert, s);
+            var details = Details(alert, s);
             Assert.True(Handset.WaitUntil(() => details.CanFinishMission, Session.Wait));
 
             UserDialogs.Answers.Enqueue(true);
@@ -276,7 +276,7 @@ namespace TelraNia.Tests
         {
             var s = LogIn();
             var alert = Seed(3, Company);
-            var (_, details) = Details(alert, s);
+            var details = Details(alert, s);
 
             Submit(details, TelraNia.Resources.AppResources.AddUpdate, "Fire is out");
             Assert.True(Handset.WaitUntil(() => details.TimelineGrouped.SelectMany(g => g).Any(t => t.Message == "Fire is out"), Session.Wait), "update not shown");
@@ -307,7 +307,7 @@ namespace TelraNia.Tests
         {
             var s = LogIn();
             var alert = Seed(3, Company);
-            var (_, details) = Details(alert, s);
+            var details = Details(alert, s);
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(file, "floor plan");
 
@@ -340,7 +340,7 @@ namespace TelraNia.Tests
                     m.Status = "delivered";
                 alert.Messages.Add(new MessageData { MessageId = Store.NextId(), UserName = "Mum", DeviceId = "+4799999999", Channel = "sms", Status = "sent" });
             }
-            var (_, details) = Details(alert, s);
+            var details = Details(alert, s);
 
             Session.Run(details, nameof(AlertDetailsViewModel.ViewReceiverDetails));
             Assert.True(Handset.WaitUntil(() => Session.Top(s.App).BindingContext is DeliveryStatusViewModel vm && vm.Users.Count == 4, Session.Wait));
@@ -365,7 +365,7 @@ namespace TelraNia.Tests
         public void WhyDidIReceiveThisExplainsTheTarget()
         {
             var s = LogIn();
-            var (_, details) = Details(Seed(3, new TargetData { Teams = new List<long> { 10 } }), s);
+            var details = Details(Seed(3, new TargetData { Teams = new List<long> { 10 } }), s);
             Assert.Equal("team", details.ReceivedTarget);
             Session.Run(details, nameof(AlertDetailsViewModel.OpenAlertTargetInfoPopup));
             Assert.True(Handset.WaitUntil(() => TopPopup() is AlertReasonHelpPopupView, Session.Wait));

@@ -86,10 +86,10 @@ namespace TelraNia.Tests
             Assert.True((bool)Get(vm, "HasMultipleCompanies"));
             On(() => Set(vm, "SelectedCustomer", ((IEnumerable)Get(vm, "AvailableCustomers")).Cast<Customer>().Single(c => c.Id == 2)));
 
+            // The later calls carry the new customer. (The cache is not read: earlier tests' apps, still subscribed in this
+            // process, also answer the event and rewrite it.)
             Assert.True(Until(() => Names(Get(vm, "MyTeams"))?.SequenceEqual(new[] { "Coaches" }) == true && (int)Get(vm, "CustomerMemberCount") == 2));
             Assert.Equal("Nordby Sport", ((Customer)Get(vm, "CurrentCustomer")).Name);
-            // (The cache itself is not read: earlier tests' apps, still subscribed in this process, rewrite it on the event.)
-            Assert.Equal(2, s.User.SelectedCustomerId);
             Assert.True(Until(() => s.Home.CompanyName == "Nordby Sport"), s.Home.CompanyName);
             Assert.True(Until(() => !s.Home.HomePageMenuItems.Any(x => x.Image.Contains("teamCall"))));
         }

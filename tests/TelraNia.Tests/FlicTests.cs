@@ -126,6 +126,7 @@ namespace TelraNia.Tests
             var button = Pair(OpenProfile(s));
             Bind(s, button, "DoubleClick", 101);
             On(() => s.Tabs.CurrentPage = s.Tabs.Children[0]);
+            var (permission, fix) = (Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>().Result, Geolocation.CurrentFix);
             Permissions.SetStatus<Permissions.LocationWhenInUse>(PermissionStatus.Granted);
             Geolocation.CurrentFix = new Xamarin.Essentials.Location(59.91, 10.75);
             try
@@ -145,8 +146,8 @@ namespace TelraNia.Tests
             }
             finally
             {
-                Permissions.SetStatus<Permissions.LocationWhenInUse>(PermissionStatus.Denied);
-                Geolocation.CurrentFix = null;
+                Permissions.SetStatus<Permissions.LocationWhenInUse>(permission);
+                Geolocation.CurrentFix = fix;
             }
         }
 

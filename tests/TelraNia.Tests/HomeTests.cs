@@ -89,10 +89,11 @@ namespace TelraNia.Tests
                     Assert.Equal(new[] { "SendSOS", "SendAlert", "Conference", "NewMission", "TrackMe", "Scenario" }.Select(TranslationManager.Translate), tiles.Select(t => t.Title));
                     Assert.Equal(new[] { false, false, free, free, free, free }, tiles.Select(t => t.StartGradientColor == grey));
                     Assert.Equal(6, HomePage(s).FindByName<FlexLayout>("MenuLayout").Children.Count);
-                    tiles[2].Action.Execute(null);
                 });
+                var shown = UserDialogs.Shown.Count;
+                Tap(Handset.MainThread.Invoke(() => ((Frame)HomePage(s).FindByName<FlexLayout>("MenuLayout").Children[2]).Content));
                 if (free)
-                    Assert.Contains(UserDialogs.Shown, d => d.Title == "Locked feature");
+                    Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Title == "Locked feature");
                 else
                     Assert.True(Wait(() => Session.Top(s.App).BindingContext is ConferenceViewModel));
             }
@@ -185,7 +186,9 @@ namespace TelraNia.Tests
                 Handset.MainThread.Invoke(() => s.Tabs.CurrentPage.Navigation.PopToRootAsync(false));
                 Session.WaitTop<HomeView>(s.App);
 
-                Assert.True(Wait(() => home.ActiveMissions.Count == count));
+                var okm = Wait(() => home.ActiveMissions.Count == count);
+                if (!okm) Handset.MainThread.Invoke(() => Console.WriteLine("DBG " + home.ActiveMissions.Count + " " + string.Join("|", Handset.Screen.Shown.TakeLast(5)) + string.Join("|", Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.TakeLast(3)) + string.Join("|", Handset.MainThread.Unhandled)));
+                Assert.True(okm);
                 Tap(StatusCard(s, 4));
                 if (count == 1)
                     Assert.True(Wait(() => Session.Top(s.App).BindingContext is MissionDetailsViewModel vm && vm.Mission?.Id == missions[0].Id));
@@ -231,14 +234,9 @@ namespace TelraNia.Tests
             var s = LogIn();
             Assert.True(Wait(() => s.Home.Scenarios?.Count == 3));
             Assert.Equal(new[] { "Fire drill", "Intruder", "Need first aid" }, Handset.MainThread.Invoke(() => s.Home.Scenarios.Select(x => x.Name).ToArray()));
-            Handset.MainThread.Invoke(() =>
-            {
-                foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse())
-                    PopupNavigation.Instance.RemovePageAsync(popup, false);
-            });
             var item = Handset.MainThread.Invoke(() => HomePage(s).FindByName<StackLayout>("ScenariosLayout").Children[1]);
             Tap(item);
-            Assert.True(Wait(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is SendScenarioPopupView));
+            Assert.True(Wait(() => PopupNavigation.Instance.PopupStack.OfType<SendScenarioPopupView>().SingleOrDefault()?.BindingContext is SendScenarioPopupViewModel vm && vm.Scenario?.Id == 101));
         }
 
         [Fact]
@@ -294,10 +292,11 @@ namespace TelraNia.Tests
         public void LocationPrimerShowsUnlessAlwaysGranted(PermissionStatus status)
         {
             Permissions.SetStatus<Permissions.LocationAlways>(status);
+            var resets = Handset.Notifications.VolumeResets;
             try
             {
                 var s = LogIn();
-                Assert.True(Wait(() => s.Home.Scenarios != null));
+                Assert.True(Wait(() => Handset.Notifications.VolumeResets > resets)); // the last step of Home's Init
                 var popup = Handset.MainThread.Invoke(() => PopupNavigation.Instance.PopupStack.OfType<LocationPrimerPopupView>().SingleOrDefault());
                 Assert.Equal(status != PermissionStatus.Granted, popup != null);
                 if (popup == null)

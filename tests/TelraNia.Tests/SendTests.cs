@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using Acr.UserDialogs;
+using Flex.Controls;
 using Phone;
 using Rg.Plugins.Popup.Services;
 using Server;
@@ -38,21 +39,10 @@ namespace TelraNia.Tests
             return vm;
         }
 
-        // The apps of earlier tests are gone, as a closed app is: their page models hear no more messages
-        // (on a phone their process ends; here they would answer this app's messages with their own session).
         LoggedIn Start(string phone = Admin)
         {
-            On(() =>
-            {
-                var all = (System.Collections.IDictionary)typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessagingCenter.Instance);
-                foreach (System.Collections.IList list in all.Values)
-                    for (var i = list.Count - 1; i >= 0; i--)
-                        if (((WeakReference)list[i].GetType().GetProperty("Subscriber").GetValue(list[i])).Target?.GetType().Assembly == typeof(App).Assembly)
-                            list.RemoveAt(i);
-            });
             return LogIn(_fixture, phone);
         }
-
 
         static void On(Action action) => Handset.MainThread.Invoke(action);
 
@@ -79,13 +69,19 @@ namespace TelraNia.Tests
 
         static long[] Users(AlertRecord alert) => alert.Messages.Select(m => m.UserId).Distinct().OrderBy(x => x).ToArray();
 
-        // Fills the wizard's message, steps to the summary, confirms and sends.
+        // Fills the wizard's message, taps the recipients step (recipients chosen there), then Next to the summary.
         static void Compose(SendAlertViewModel vm, string title, string message, Action recipients = null)
         {
-            On(() => { vm.NewTitle = title; vm.NewMessage = message; });
-            Run(vm, nameof(vm.SetWizardStep), "1");
-            if (recipients != null)
-                On(recipients);
+            On(() =>
+            {
+                vm.NewTitle = title;
+                vm.NewMessage = message;
+                var toggle = vm.CurrentPage.FindByName<FlexButton>("RecipientsToggle");
+                toggle.ClickedCommand.Execute(toggle.ClickedCommandParameter);
+                Assert.True(vm.CurrentPage.FindByName<StackLayout>("RecipientsSelector").IsVisible);
+                Assert.False(vm.CurrentPage.FindByName<StackLayout>("MessageComposer").IsVisible);
+                recipients?.Invoke();
+            });
             Run(vm, nameof(vm.SetWizardStep), "3");
         }
 

@@ -5,6 +5,7 @@
 //   restarts the app on the stored token; Session.Reset() = a new install; Session.Start()/ToLogin() stop at boarding/Login.
 //   Helpers: Session.Top(app) (page on top), Vm<T>(app), Run(vm, "Command"), WaitTop<TPage>(app), WaitForQuiet(), Wait (30 s).
 using System;
+using System.Reflection;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
@@ -77,6 +78,13 @@ namespace TelraNia.Tests
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
             Handset.MainThread.Invoke(() =>
             {
+                // The apps of earlier tests are gone, as a closed app is: their page models hear no more messages
+                // (on a phone their process ends; here they would answer this app's messages with their own session).
+                var all = (System.Collections.IDictionary)typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessagingCenter.Instance);
+                foreach (System.Collections.IList list in all.Values)
+                    for (var i = list.Count - 1; i >= 0; i--)
+                        if (((WeakReference)list[i].GetType().GetProperty("Subscriber").GetValue(list[i])).Target?.GetType().Assembly == typeof(App).Assembly)
+                            list.RemoveAt(i);
                 foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse())
                     PopupNavigation.Instance.RemovePageAsync(popup, false);
                 foreach (var file in new[] { "preferences.json", "secure-storage.json" })

@@ -111,7 +111,7 @@ namespace TelraNia.Tests
                     Assert.Equal((59.91, 10.75, 12L), (tracking.Tracks[0].Lat, tracking.Tracks[0].Lng, tracking.Tracks[0].Radius));
                 // "ServiceStarted" ran the tracking loop: its first fix reached the tracking callback.
                 Assert.True(Until(() => TrackCount(id) >= 2));
-                Assert.True(s.Home.HasActiveTracking);
+                Assert.True(Until(() => s.Home.HasActiveTracking));
 
                 // The loop ends (the time is over, or the service stops): the stop route hears of it.
                 On(() => MessagingCenter.Send(new StopServiceMessage { TrackingId = id }, "ServiceStopped"));
