@@ -39,9 +39,12 @@ namespace TelraNia.Tests
         {
             Session.LogIn(fixture, phone);
             AndroidSystem.MainThread ??= Handset.MainThread;
+            var token = App.PushToken;
+            _restore.Add(() => App.PushToken = token);
             Keep<ILocalize>(); Keep<IDeviceIdentifiers>(); Keep<IToast>(); Keep<ILocationService>(); Keep<IVideoThumbnailService>();
             Swap<INotificationService>(new NotificationServiceDroid()); Swap<IEnvironment>(new EnvironmentDroid());
             Swap<IFlicService>(new FlicServiceDroid()); Swap<IDownloader>(new DownloaderDroid()); Swap<IFileOpener>(new FileOpenerDroid());
+            var crashes = Handset.MainThread.Invoke(() => Handset.MainThread.Unhandled.Count);
             Activity = Handset.MainThread.Invoke(() => (MainActivity)AndroidSystem.LaunchMainActivity(typeof(MainActivity).Assembly));
             App = (App)Activity.LoadedApplication;
             Handset.Show(App);
@@ -49,6 +52,7 @@ namespace TelraNia.Tests
             Home = Handset.MainThread.Invoke(() => (HomeViewModel)((NavigationPage)((TabbedPage)App.MainPage).Children[0]).RootPage.BindingContext);
             Assert.True(Handset.WaitUntil(() => Home.ProfileInfoState == State.Success, Session.Wait), "profile not loaded");
             Session.WaitForQuiet();
+            Assert.Empty(Handset.MainThread.Invoke(() => Handset.MainThread.Unhandled.Skip(crashes).ToList()));
         }
 
         public MainActivity Activity { get; }
@@ -179,16 +183,12 @@ namespace TelraNia.Tests
                 FirebaseMessaging.Deliver(Droid.Message(push));
             Assert.True(Wait(() => Posted(alert.Title) != null));
             Assert.Null(Posted(alert.Title).Notification.FullScreenIntent);
+            Session.WaitForQuiet();
             Handset.MainThread.Invoke(() => NotificationManager.Tap(Posted(alert.Title)));
             if (info)
                 Assert.True(Wait(() => UserDialogs.Shown.Any(r => r.Kind == "Alert" && r.Title == alert.Title && r.Message == "Read me")));
             else
-            {
-                var ok = Wait(() => Session.Top(d.App).BindingContext is AlertDetailsViewModel vm && vm.AlertInfo?.AlertId == alert.AlertId);
-                foreach (var i in AndroidSystem.StartedActivities) Console.WriteLine("DBG " + i.Component?.Type + " " + i.GetBooleanExtra("ShowTimeline", false) + " " + i.GetLongExtra("AlertId", 0) + " " + i.GetStringExtra("AlertType"));
-                Console.WriteLine("DBG top " + Session.Top(d.App)?.GetType() + " " + alert.AlertId + " " + (Session.Top(d.App).BindingContext as AlertDetailsViewModel)?.AlertInfo?.AlertId);
-                Assert.True(ok);
-            }
+                Assert.True(Wait(() => Session.Top(d.App).BindingContext is AlertDetailsViewModel vm && vm.AlertInfo?.AlertId == alert.AlertId));
         }
 
         // G4: the mission reminder's alarm fires, the reminder shows on its channel, and its tap opens the mission.
@@ -293,6 +293,88 @@ namespace TelraNia.Tests
             Assert.Contains(MediaStore.Sounds, m => m.Title.ToLower().Contains("sinus"));
             _ = new NotificationServiceDroid();
             Assert.Equal(channels, NotificationManager.Channels);
+        }
+
+        // L8: the device id is the Firebase installation id, kept in secure storage; GPS off is seen and its settings
+        // open; the status bar follows the theme; toasts show.
+        [Fact]
+        public void PlatformHelpersAnswerTheSharedApp()
+        {
+            using var d = new Droid(_fixture);
+            var stored = SecureStorage.GetAsync("jalreNixDeviceId").Result;
+            try
+            {
+                SecureStorage.Remove("jalreNixDeviceId");
+                Assert.Equal(Firebase.Installations.FirebaseInstallations.Id, d.DeviceId);
+                Assert.Equal(Firebase.Installations.FirebaseInstallations.Id, SecureStorage.GetAsync("jalreNixDeviceId").Result);
+                var location = DependencyService.Get<ILocationService>();
+                Android.Locations.LocationManager.EnabledProviders.Remove(Android.Locations.LocationManager.GpsProvider);
+                Assert.False(location.IsLocationServiceEnabled());
+                location.OpenGlobalLocationSettings();
+                Assert.Equal("android.settings.LOCATION_SOURCE_SETTINGS", AndroidSystem.StartedActivities.Last().Action);
+                DependencyService.Get<IEnvironment>().SetStatusBarForTheme("Dark");
+                Assert.True(Wait(() => Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.Window.StatusBarColor == Android.Graphics.Color.ParseColor("#262828").ToArgb()));
+                DependencyService.Get<IToast>().Short("Saved");
+                Assert.Equal("Saved", Toast.Shown.Last());
+            }
+            finally
+            {
+                Android.Locations.LocationManager.EnabledProviders.Add(Android.Locations.LocationManager.GpsProvider);
+                SecureStorage.SetAsync("jalreNixDeviceId", stored).Wait();
+            }
+        }
+
+        // L1 rules: silent mode, muted comments and the alert's silent flag turn the sound off (silent channel); otherwise
+        // the channel and sound follow the type and event, and a known sound file replaces the sound.
+        [Theory]
+        [InlineData("alert", "start", "", "alert", "bell")]
+        [InlineData("alert", "start", "file:SINUS", "alert", "sinus")]
+        [InlineData("alert", "comment", "", "comment", "droplet")]
+        [InlineData("alert", "comment", "mute", "silent", "silence")]
+        [InlineData("alarm", "start", "silentUser", "silent", "silence")]
+        [InlineData("position", "start", "silentAlert", "silent", "silence")]
+        public void SoundAndChannelFollowTheRules(string type, string eventType, string setting, string channel, string sound)
+        {
+            Session.Reset();
+            Preferences.Set("UserCacheKey", Newtonsoft.Json.JsonConvert.SerializeObject(new User
+            {
+                UserId = 1, MuteComments = setting == "mute", SilentStopTimeStamp = setting == "silentUser" ? DateTime.Now.AddHours(1) : DateTime.Now.AddHours(-1)
+            }));
+            var service = new NotificationServiceDroid();
+            Assert.True(Wait(() => NotificationManager.Channels.Count == 10));
+            var title = "R" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            service.ShowLocalNotification(new AlertDto { AlertId = 5, AlertType = type, EventType = eventType, Title = title, Message = "m", Silent = setting == "silentAlert", SoundFile = setting.StartsWith("file:") ? setting.Substring(5) : null }, null);
+            var posted = Posted(title);
+            Assert.Equal(channel + "_" + VersionTracking.CurrentVersion, posted.Channel.Id);
+            var uri = posted.Notification.Sound.ToString();
+            Assert.Contains(sound, (MediaStore.Sounds.FirstOrDefault(m => uri.EndsWith("/" + m.Id)).Title ?? uri).ToLower());
+            Assert.Equal(type == "alarm", posted.Notification.FullScreenIntent != null);
+            Preferences.Remove("UserCacheKey");
+        }
+
+        // I3, L2: a positioning push is answered with the fix, or with no position without a fix or in hidden mode; an
+        // alert whose target the phone is outside of gets the not-in-target answer and no notification.
+        [Theory]
+        [InlineData("position", true, false, "delivered")]
+        [InlineData("position", false, false, "noPos")]
+        [InlineData("position", true, true, "noPos")]
+        [InlineData("alert", true, false, "noTarget")]
+        public void PushesAreAnsweredByThePositionRules(string type, bool fix, bool hidden, string status)
+        {
+            using var d = new Droid(_fixture);
+            if (fix)
+                Geolocation.CurrentFix = new Xamarin.Essentials.Location(59.91, 10.75) { Accuracy = 9, Timestamp = DateTimeOffset.Now };
+            if (hidden)
+                Handset.MainThread.Invoke(() =>
+                {
+                    var session = FreshMvvm.FreshIOC.Container.Resolve<IUserSession>();
+                    session.User.NoPosStopTimeStamp = DateTime.Now.AddHours(1);
+                    session.InsertUserIntoCache();
+                });
+            var (alert, push) = Seed(d, type);
+            FirebaseMessaging.Deliver(Droid.Message(push, type == "alert" ? new[] { ("polygon", "[{\"lat\":0,\"lng\":0},{\"lat\":0,\"lng\":1},{\"lat\":1,\"lng\":0}]") } : new (string, string)[0]));
+            Assert.True(Wait(() => Status(alert, d.DeviceId) == status));
+            Assert.Equal(type == "position", Posted(alert.Title) != null);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace TelraNia.Tests
         }
 
         [Fact]
-        public void SwitchingCompanyCachesItReloadsTheTabAndHomeFollows()
+        public void SwitchingCompanyReloadsTheTabForTheNewCustomerAndHomeFollows()
         {
             var s = LogIn(_fixture);
             var vm = OpenCompanyTab(s);

@@ -183,12 +183,9 @@ namespace TelraNia.Tests
                     Assert.True(Wait(() => Session.Top(s.App).BindingContext is TrackDetailsViewModel vm && vm.TrackingSubscription?.Id == trackings[0].TrackingId));
                 else
                     Assert.True(Wait(() => Session.Top(s.App).BindingContext is TrackingSubscriptionsListViewModel vm && vm.TrackingSubscriptions.Count == 2));
+                var scenarios = home.Scenarios;
                 Handset.MainThread.Invoke(() => s.Tabs.CurrentPage.Navigation.PopToRootAsync(false));
-                Session.WaitTop<HomeView>(s.App);
-
-                var okm = Wait(() => home.ActiveMissions.Count == count);
-                if (!okm) Handset.MainThread.Invoke(() => Console.WriteLine("DBG " + home.ActiveMissions.Count + " " + string.Join("|", Handset.Screen.Shown.TakeLast(5)) + string.Join("|", Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.TakeLast(3)) + string.Join("|", Handset.MainThread.Unhandled)));
-                Assert.True(okm);
+                Assert.True(Wait(() => home.Scenarios != scenarios && home.ActiveMissions.Count == count)); // Home's appearance refreshed all
                 Tap(StatusCard(s, 4));
                 if (count == 1)
                     Assert.True(Wait(() => Session.Top(s.App).BindingContext is MissionDetailsViewModel vm && vm.Mission?.Id == missions[0].Id));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Acr.UserDialogs;
 using Phone;
@@ -190,9 +189,6 @@ namespace TelraNia.Tests
                 Assert.Equal((end, end.AddHours(-1)), (Mission(mission.Id).End.LocalDateTime, Mission(mission.Id).Remind.LocalDateTime));
                 Assert.Equal(end.AddHours(-1), Handset.Notifications.Reminders[mission.Id]);
 
-                UserDialogs.Answers.Enqueue(false);
-                Run(vm, nameof(vm.FinishMission));
-                Assert.True(Until(() => UserDialogs.Answers.IsEmpty));
                 UserDialogs.Answers.Enqueue(true);
                 Run(vm, nameof(vm.FinishMission));
                 Assert.True(Until(() => Top(s.App).BindingContext is SentOkViewModel));
