@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Phone;
 using Rg.Plugins.Popup.Services;
 using Server;
@@ -13,11 +12,12 @@ using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 using Xunit;
 using UserDialogs = Acr.UserDialogs.UserDialogs;
+using MenuItem = Xamarin.Forms.MenuItem;
 
 namespace TelraNia.Tests
 {
     [Collection("Phone")]
-    public class AlertTests : IDisposable
+    public class AlertTests
     {
         readonly PhoneFixture _fixture;
 
@@ -25,35 +25,7 @@ namespace TelraNia.Tests
 
         Store Store => _fixture.Server.Store;
 
-        // Logs in on a new app, after the apps of earlier tests are gone.
-        LoggedIn LogIn(string phone = Session.Admin)
-        {
-            EndLastApp();
-            return Session.LogIn(_fixture, phone);
-        }
-
-        // The app this test started ends too, so it disturbs no later test.
-        public void Dispose() => EndLastApp();
-
-        // Ends the last app as its process would end on a phone: its "sent" page is let go back by itself (3 s), its
-        // calls end, and its page models no longer hear MessagingCenter (their calls with an old device id would log
-        // out the next app).
-        static void EndLastApp()
-        {
-            var last = Handset.MainThread.Invoke(() => Application.Current);
-            if (last != null)
-                Assert.True(Handset.WaitUntil(() => !(Session.Top(last) is SentOkView), Session.Wait));
-            Session.WaitForQuiet();
-            Handset.MainThread.Invoke(() =>
-            {
-                var center = MessagingCenter.Instance;
-                var all = (System.Collections.IDictionary)center.GetType().GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(center);
-                foreach (System.Collections.IList subscriptions in all.Values)
-                    for (var i = subscriptions.Count - 1; i >= 0; i--)
-                        if ((subscriptions[i].GetType().GetProperty("Subscriber")?.GetValue(subscriptions[i]) as WeakReference)?.Target?.GetType().Assembly == typeof(App).Assembly)
-                            subscriptions.RemoveAt(i);
-            });
-        }
+        LoggedIn LogIn(string phone = Session.Admin) => Session.LogIn(_fixture, phone);
 
         // An alert in customer 1 sent by senderId, stored as the send route stores it (one message per recipient device).
         AlertRecord Seed(long senderId, TargetData target, string status = "active", string type = "alert", params (DateTime When, string Text)[] comments)
@@ -85,10 +57,24 @@ namespace TelraNia.Tests
 
         static bool Listed(AlertListViewModel vm, long id) => vm.Alerts?.Any(a => a.AlertId == id) == true;
 
+        // The alert's row in the list shown on the Alerts tab, as that ListView makes it for the screen.
+        static (ListView View, int Index, Cell Cell) Row(LoggedIn s, AlertRecord alert) => Handset.MainThread.Invoke(() =>
+        {
+            var page = ((NavigationPage)s.Tabs.Children[1]).RootPage;
+            var shown = new[] { "AlertsList", "ClosedAlertsList" }.Select(page.FindByName<ListView>).Single(v => v.IsVisible);
+            var index = shown.ItemsSource.Cast<AlertSummary>().ToList().FindIndex(a => a.AlertId == alert.AlertId);
+            return (shown, index, shown.TemplatedItems[index]);
+        });
+
+        // A long-press on the alert's row shows its actions; the user taps the one chosen.
+        static void Act(LoggedIn s, AlertRecord alert, Func<MenuItem, bool> which) =>
+            Handset.MainThread.Invoke(() => ((IMenuItemController)Row(s, alert).Cell.ContextActions.Single(which)).Activate());
+
         static T Open<T>(LoggedIn s, AlertListViewModel list, AlertRecord alert) where T : class
         {
             Assert.True(Handset.WaitUntil(() => Listed(list, alert.AlertId), Session.Wait), "alert not listed");
-            Session.Run(list, nameof(AlertListViewModel.ViewAlertDetails), Handset.MainThread.Invoke(() => list.Alerts.First(a => a.AlertId == alert.AlertId)));
+            var (view, index, cell) = Row(s, alert);
+            Handset.MainThread.Invoke(() => view.NotifyRowTapped(index, cell));
             Assert.True(Handset.WaitUntil(() => Session.Top(s.App).BindingContext is T, Session.Wait), typeof(T).Name + " not shown");
             return Session.Vm<T>(s.App);
         }
@@ -155,8 +141,7 @@ namespace TelraNia.Tests
             Assert.True(Handset.WaitUntil(() => Listed(list, alert.AlertId), Session.Wait));
 
             UserDialogs.Answers.Enqueue(confirm);
-            var row = Handset.MainThread.Invoke(() => list.Alerts.First(a => a.AlertId == alert.AlertId));
-            Handset.MainThread.Invoke(() => { _ = list.DeleteAlert(row); });
+            Act(s, alert, m => m.IsDestructive);
             Assert.True(Handset.WaitUntil(() => Listed(list, alert.AlertId) == !confirm && !list.IsLoadingAlerts, Session.Wait));
             lock (Store.Gate)
                 Assert.Equal(!confirm, Store.Alerts.Contains(alert));
@@ -233,11 +218,9 @@ namespace TelraNia.Tests
             var karis = Seed(3, Company);
             var list = OpenAlertsTab(s);
             Assert.True(Handset.WaitUntil(() => Listed(list, mine.AlertId) && Listed(list, karis.AlertId), Session.Wait));
-            Cell Row(AlertRecord a) => Handset.MainThread.Invoke(() => new TelraNia.Views.Templates.AlertListItemView { BindingContext = list.Alerts.First(x => x.AlertId == a.AlertId) });
-            Assert.Empty(Row(karis).ContextActions);
+            Assert.Empty(Row(s, karis).Cell.ContextActions);
 
-            var close = Row(mine).ContextActions.Single(m => m.IsDestructive);
-            Handset.MainThread.Invoke(() => close.Command.Execute(close.CommandParameter));
+            Act(s, mine, m => m.IsDestructive);
             Assert.True(Handset.WaitUntil(() => TopPopup() is UpdateAlertPopupView, Session.Wait));
             var popup = (UpdateAlertPopupViewModel)Handset.MainThread.Invoke(() => TopPopup().BindingContext);
             Assert.False(popup.ShowUpdate);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Com.OneSignal;
 using Phone;
 using Rg.Plugins.Popup.Services;
@@ -28,20 +27,7 @@ namespace TelraNia.Tests
 
         Store Store => _fixture.Server.Store;
 
-        // Logs in on a new app; the page models of earlier tests' apps hear no more messages, as on a phone their
-        // process would be gone (with their old device id they would log this app out).
-        LoggedIn LogIn(string phone = Session.Admin)
-        {
-            Handset.MainThread.Invoke(() =>
-            {
-                var all = (System.Collections.IDictionary)typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessagingCenter.Instance);
-                foreach (System.Collections.IList list in all.Values)
-                    for (var i = list.Count - 1; i >= 0; i--)
-                        if (((WeakReference)list[i].GetType().GetProperty("Subscriber").GetValue(list[i])).Target?.GetType().Assembly == typeof(App).Assembly)
-                            list.RemoveAt(i);
-            });
-            return Session.LogIn(_fixture, phone);
-        }
+        LoggedIn LogIn(string phone = Session.Admin) => Session.LogIn(_fixture, phone);
 
         static bool Wait(Func<bool> condition) => Handset.WaitUntil(condition, Session.Wait);
 
