@@ -113,11 +113,11 @@ namespace TelraNia.Tests
 
         static bool Wait(Func<bool> condition) => Handset.WaitUntil(condition, Session.Wait);
 
-        (AlertRecord Alert, PushData Push) Seed(Droid d, string type, long sender = 3, bool silent = false)
+        (AlertRecord Alert, PushData Push) Seed(Droid d, string type, long sender = 3)
         {
             lock (Store.Gate)
             {
-                var alert = Store.AddAlert(new AlertRecord { AlertType = type, CustomerId = 1, UserId = sender, Title = "A" + Guid.NewGuid().ToString("N").Substring(0, 6), Message = "Body", Silent = silent, Target = new TargetData { Users = { 1 } } },
+                var alert = Store.AddAlert(new AlertRecord { AlertType = type, CustomerId = 1, UserId = sender, Title = "A" + Guid.NewGuid().ToString("N").Substring(0, 6), Message = "Body", Target = new TargetData { Users = { 1 } } },
                     new List<UserData> { Store.User(1) }, _fixture.Server.Address);
                 return (alert, Store.Pushes.Single(p => p.AlertId == alert.AlertId && p.DeviceId == d.DeviceId));
             }
@@ -296,7 +296,7 @@ namespace TelraNia.Tests
         }
 
         // L8: the device id is the Firebase installation id, kept in secure storage; GPS off is seen and its settings
-        // open; the status bar follows the theme; toasts show.
+        // open; the status bar follows the theme; toasts show; a download lands in the app's storage and opens in a viewer.
         [Fact]
         public void PlatformHelpersAnswerTheSharedApp()
         {
@@ -316,6 +316,19 @@ namespace TelraNia.Tests
                 Assert.True(Wait(() => Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.Window.StatusBarColor == Android.Graphics.Color.ParseColor("#262828").ToArgb()));
                 DependencyService.Get<IToast>().Short("Saved");
                 Assert.Equal("Saved", Toast.Shown.Last());
+
+                var key = Guid.NewGuid().ToString("N") + ".pdf";
+                lock (Store.Gate)
+                    Store.Uploads[key] = new UploadSlot { Key = key, Content = new byte[] { 1, 2, 3 } };
+                var downloader = DependencyService.Get<IDownloader>();
+                DownloadEventArgs done = null;
+                downloader.OnFileDownloaded = e => done = e;
+                downloader.DownloadFile(_fixture.Server.Address + "/uploads/" + key);
+                Assert.True(Wait(() => done != null));
+                Assert.True(done.FileSaved && System.IO.File.ReadAllBytes(done.FilePath).Length == 3);
+                DependencyService.Get<IFileOpener>().OpenAsync(done.FilePath);
+                var view = AndroidSystem.StartedActivities.Last();
+                Assert.Equal((Intent.ActionView, "content"), (view.Action, view.Data.Scheme));
             }
             finally
             {
@@ -359,6 +372,8 @@ namespace TelraNia.Tests
         [InlineData("position", false, false, "noPos")]
         [InlineData("position", true, true, "noPos")]
         [InlineData("alert", true, false, "noTarget")]
+        [InlineData("missionPosition", true, false, "delivered")]
+        [InlineData("missionPosition", false, false, "noPos")]
         public void PushesAreAnsweredByThePositionRules(string type, bool fix, bool hidden, string status)
         {
             using var d = new Droid(_fixture);
@@ -374,7 +389,7 @@ namespace TelraNia.Tests
             var (alert, push) = Seed(d, type);
             FirebaseMessaging.Deliver(Droid.Message(push, type == "alert" ? new[] { ("polygon", "[{\"lat\":0,\"lng\":0},{\"lat\":0,\"lng\":1},{\"lat\":1,\"lng\":0}]") } : new (string, string)[0]));
             Assert.True(Wait(() => Status(alert, d.DeviceId) == status));
-            Assert.Equal(type == "position", Posted(alert.Title) != null);
+            Assert.Equal(type != "alert", Posted(alert.Title) != null);
         }
     }
 }

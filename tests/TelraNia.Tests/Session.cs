@@ -87,8 +87,12 @@ namespace TelraNia.Tests
                             list.RemoveAt(i);
                 foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse())
                     PopupNavigation.Instance.RemovePageAsync(popup, false);
+                // The phone keeps its own id across a new install, so the apps of earlier tests never call with a
+                // device that the stored token does not belong to.
+                var deviceId = DependencyService.Get<IDeviceIdentifiers>().GetDeviceId();
                 foreach (var file in new[] { "preferences.json", "secure-storage.json" })
                     File.Delete(Path.Combine(FileSystem.AppDataDirectory, file));
+                SecureStorage.SetAsync("jalreNixDeviceId", deviceId).Wait();
             });
             UserDialogs.Answers.Clear();
         }
