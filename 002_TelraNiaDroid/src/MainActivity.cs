@@ -28,7 +28,7 @@ namespace TelraNia.Droid
             CrossCurrentActivity.Current.Init(this, savedInstanceState);
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
             // The home page lists the paired Flic buttons, so the library is set up first.
-            //TMP IO.Flic.Flic2libandroid.Flic2Manager.Init(ApplicationContext, new Handler());
+            IO.Flic.Flic2libandroid.Flic2Manager.Init(ApplicationContext, new Handler());
 
             // The device services that carry no [assembly: Dependency].
             DependencyService.Register<ILocalize, LocalizeDroid>();

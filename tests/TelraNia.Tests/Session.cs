@@ -76,6 +76,7 @@ namespace TelraNia.Tests
             WaitForQuiet();
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
+            Handset.Services.StopTimers();
             Handset.MainThread.Invoke(() =>
             {
                 // The apps of earlier tests are gone, as a closed app is: their page models hear no more messages

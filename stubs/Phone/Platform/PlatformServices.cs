@@ -113,12 +113,18 @@ namespace Phone
         }
 
         // Runs callback on the main thread every interval for as long as it returns true.
+        int _generation;
+
+        // Ends every timer started so far, as the end of an app's process ends its timers.
+        public void StopTimers() => Interlocked.Increment(ref _generation);
+
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
+            var generation = _generation;
             timer = new Timer(_ => _mainThread.Post(() =>
             {
-                if (callback())
+                if (generation == _generation && callback())
                     timer.Change(interval, Timeout.InfiniteTimeSpan);
                 else
                     timer.Dispose();
