@@ -92,6 +92,9 @@ namespace Server
                     deviceId = deviceId ?? issued.DeviceId;
                     if (!string.IsNullOrEmpty(deviceId) && user.Devices.All(d => d.Id != deviceId))
                     {
+                        // A phone belongs to the one user who last logged in on it.
+                        foreach (var other in s.Users)
+                            other.Devices.RemoveAll(d => d.Id == deviceId);
                         user.Devices.Add(new DeviceData { Id = deviceId, Name = "Phone", Os = "android" });
                     }
                     var session = new Session { Token = Guid.NewGuid().ToString("N"), UserId = user.UserId, DeviceId = deviceId };
