@@ -28,7 +28,9 @@ namespace TelraNia.Tests
         static TAFlicButton Pair(ProfileViewModel profile, string name = "Desk")
         {
             var address = "F1:1C:" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            // The tab's own loads of the buttons paired before end first, so none of them lists the old ones last.
+            // The tab's own loads of the buttons paired before (on appearing, and after GetMe) end first, so none of
+            // them lists the old ones last.
+            Session.WaitForQuiet();
             Assert.True(Until(() => profile.FlicButtons?.Count == Handset.Flic.GetButtons().Count()));
             Run(profile, nameof(profile.ScanForButtons));
             Assert.True(profile.FlicIsScanning && Handset.Flic.Pair(address, name));
