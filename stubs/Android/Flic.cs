@@ -285,6 +285,8 @@ namespace IO.Flic.Flic2libandroid
             lock (Gate)
                 _paired.Remove(button);
             button.Unpaired();
+            // The forgotten button leaves pairing mode; BringNear puts it back.
+            button.IsNear = false;
         }
     }
 }

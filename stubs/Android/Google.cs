@@ -136,7 +136,12 @@ namespace Firebase.Messaging
             }
         }
 
-        public Android.Gms.Tasks.Task GetToken() => new Android.Gms.Tasks.Task(new Java.Lang.String(Token));
+        /// <summary>Whether Firebase's servers can be reached (Play services present, online); without, GetToken fails.</summary>
+        public static bool Available { get; set; } = true;
+
+        public Android.Gms.Tasks.Task GetToken() => Available
+            ? new Android.Gms.Tasks.Task(new Java.Lang.String(Token))
+            : new Android.Gms.Tasks.Task(null, new System.IO.IOException("SERVICE_NOT_AVAILABLE"));
 
         /// <summary>Hands a push to the app, as Firebase does: its FirebaseMessagingService (the service whose intent
         /// filter is com.google.firebase.MESSAGING_EVENT) gets OnMessageReceived on the main thread.</summary>

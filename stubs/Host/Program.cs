@@ -27,7 +27,7 @@ namespace Host
                 Console.WriteLine("Server: " + server.Address);
             }
 
-            Handset.Start(deviceServices: false);
+            Handset.Start();
             Handset.Screen.PageShown += (line, page) => Console.WriteLine(line);
             Handset.MainThread.UnhandledException += e => Console.Error.WriteLine("Unhandled on the main thread: " + e);
 

@@ -29,29 +29,19 @@ using Xunit;
 
 namespace TelraNia.Tests
 {
-    // The app as Android starts it: logged in (Session), then MainActivity launched through stubs/Android with 002's own
-    // device services answering. Dispose closes its activities and services and gives the other tests Phone's services back.
+    // The app as Android starts it, logged in (Session): MainActivity launched through stubs/Android with 002's own
+    // device services answering. Dispose closes its activities and services.
     public sealed class Droid : IDisposable
     {
-        readonly List<Action> _restore = new List<Action>();
+        readonly string _token = App.PushToken;
 
         public Droid(PhoneFixture fixture, string phone = Session.Admin)
         {
-            Session.LogIn(fixture, phone);
-            AndroidSystem.MainThread ??= Handset.MainThread;
-            var token = App.PushToken;
-            _restore.Add(() => App.PushToken = token);
-            Keep<ILocalize>(); Keep<IDeviceIdentifiers>(); Keep<IToast>(); Keep<ILocationService>(); Keep<IVideoThumbnailService>();
-            Swap<INotificationService>(new NotificationServiceDroid()); Swap<IEnvironment>(new EnvironmentDroid());
-            Swap<IFlicService>(new FlicServiceDroid()); Swap<IDownloader>(new DownloaderDroid()); Swap<IFileOpener>(new FileOpenerDroid());
             var crashes = Handset.MainThread.Invoke(() => Handset.MainThread.Unhandled.Count);
-            Activity = Handset.MainThread.Invoke(() => (MainActivity)AndroidSystem.LaunchMainActivity(typeof(MainActivity).Assembly));
-            App = (App)Activity.LoadedApplication;
-            Handset.Show(App);
-            Assert.True(Handset.WaitUntil(() => App.MainPage is FreshMvvm.FreshTabbedNavigationContainer, Session.Wait), "tabs not shown");
-            Home = Handset.MainThread.Invoke(() => (HomeViewModel)((NavigationPage)((TabbedPage)App.MainPage).Children[0]).RootPage.BindingContext);
-            Assert.True(Handset.WaitUntil(() => Home.ProfileInfoState == State.Success, Session.Wait), "profile not loaded");
-            Session.WaitForQuiet();
+            var s = Session.LogIn(fixture, phone);
+            Activity = Handset.MainThread.Invoke(() => AndroidSystem.Activities.OfType<MainActivity>().Single());
+            App = s.App;
+            Home = s.Home;
             Assert.Empty(Handset.MainThread.Invoke(() => Handset.MainThread.Unhandled.Skip(crashes).ToList()));
         }
 
@@ -59,18 +49,6 @@ namespace TelraNia.Tests
         public App App { get; }
         public HomeViewModel Home { get; }
         public string DeviceId => DependencyService.Get<IDeviceIdentifiers>().GetDeviceId();
-
-        void Keep<T>() where T : class
-        {
-            var phone = DependencyService.Get<T>();
-            _restore.Add(() => DependencyService.RegisterSingleton(phone));
-        }
-
-        void Swap<T>(T droid) where T : class
-        {
-            Keep<T>();
-            DependencyService.RegisterSingleton(droid);
-        }
 
         // A push as Firebase hands it to the app, with the keys the server sent for this device.
         public static RemoteMessage Message(PushData push, params (string Key, string Value)[] more)
@@ -91,13 +69,9 @@ namespace TelraNia.Tests
             {
                 foreach (var service in AndroidSystem.Services)
                     AndroidSystem.Application.StopService(new Intent(AndroidSystem.Application, service.GetType()));
-                foreach (var activity in AndroidSystem.Activities.Reverse())
-                    activity.Finish();
-                MessagingCenter.Unsubscribe<StartServiceMessage>(Activity, "ServiceStarted");
-                MessagingCenter.Unsubscribe<StopServiceMessage>(Activity, "ServiceStopped");
-                MessagingCenter.Unsubscribe<ToggleFlicServiceOnOffMessage>(Activity, "ToggleFlicService");
             });
-            _restore.ForEach(r => r());
+            Session.Close();
+            App.PushToken = _token;
             Geolocation.CurrentFix = null;
         }
     }
@@ -353,6 +327,7 @@ namespace TelraNia.Tests
             {
                 UserId = 1, MuteComments = setting == "mute", SilentStopTimeStamp = setting == "silentUser" ? DateTime.Now.AddHours(1) : DateTime.Now.AddHours(-1)
             }));
+            NotificationManager.Clear();
             var service = new NotificationServiceDroid();
             Assert.True(Wait(() => NotificationManager.Channels.Count == 10));
             var title = "R" + Guid.NewGuid().ToString("N").Substring(0, 6);

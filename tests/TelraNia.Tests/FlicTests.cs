@@ -1,8 +1,12 @@
 using System;
 using System.Linq;
+using Android.App;
+using Android.StandIn;
+using IO.Flic.Flic2libandroid;
 using Phone;
 using Rg.Plugins.Popup.Services;
 using Server;
+using TelraNia.Droid.Services;
 using TelraNia.Models;
 using TelraNia.Models.Flic;
 using TelraNia.Models.LocalDbModels;
@@ -24,15 +28,26 @@ namespace TelraNia.Tests
 
         public FlicTests(PhoneFixture fixture) => _fixture = fixture;
 
-        // On the Profile tab the user scans and presses a new button to pair it; its tile appears.
+        // On the Profile tab the user scans with a new button in pairing mode near the phone; the scan pairs it, its tile
+        // appears, and the Flic service connects it.
         static TAFlicButton Pair(ProfileViewModel profile, string name = "Desk")
         {
             var address = "F1:1C:" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            var near = Flic2Manager.BringNear(address, null, name);
             Run(profile, nameof(profile.ScanForButtons));
-            Assert.True(profile.FlicIsScanning && Handset.Flic.Pair(address, name));
             Assert.True(Until(() => !profile.FlicIsScanning && profile.FlicButtons.Any(b => b.Address == address)));
+            Assert.True(Until(() => AndroidSystem.GetService<FlicService>() != null && near.ConnectionState == Flic2Button.ConnectionStateConnectedReady));
             return Handset.MainThread.Invoke(() => profile.FlicButtons.Single(b => b.Address == address));
         }
+
+        static Flic2Button Button(TAFlicButton button) => Flic2Manager.Instance.GetButtonByBdAddr(button.Address);
+
+        // The user presses the button (a click unless told otherwise).
+        static void Press(TAFlicButton button, bool single = true, bool twice = false, bool hold = false) =>
+            On(() => Button(button).Press(single, twice, hold));
+
+        static PostedNotification NoActionNote(TAFlicButton button) =>
+            NotificationManager.Posted.LastOrDefault(p => p.Notification.ContentIntent?.Intent.GetStringExtra("ButtonAddress") == button.Address);
 
         static FlicButtonViewModel OpenButton(LoggedIn s, ProfileViewModel profile, TAFlicButton button)
         {
@@ -59,7 +74,7 @@ namespace TelraNia.Tests
             On(() => vm.NewName = "Kitchen");
             Assert.True(vm.ChangeNameBtnEnabled);
             Run(vm, nameof(vm.SaveName));
-            Assert.True(Until(() => Handset.Flic.GetButton(button.Address).Name == "Kitchen" && !vm.IsNameEditMode));
+            Assert.True(Until(() => Button(button).Name == "Kitchen" && !vm.IsNameEditMode));
 
             Run(vm, nameof(vm.OpenStickerSelector));
             Assert.True(Until(() => PopupNavigation.Instance.PopupStack.LastOrDefault() is FlicStickerSelectorPopupView));
@@ -68,7 +83,7 @@ namespace TelraNia.Tests
             Assert.True(Until(() => !PopupNavigation.Instance.PopupStack.Contains(popup)));
             Assert.Equal("sticker2", Db(LocalDbService.GetStickerName(button.Uuid)));
 
-            Handset.Flic.ReportBattery(button.Address, 4, 2.6);
+            On(() => Button(button).ReportBattery(4, 2.6f));
             Assert.True(Until(() => vm.BatteryNeedsReplacement));
 
             On(() => s.Tabs.CurrentPage.Navigation.PopAsync());
@@ -111,7 +126,7 @@ namespace TelraNia.Tests
             var vm = OpenButton(s, profile, button);
             Run(vm, nameof(vm.DisconnectButton));
             WaitTop<ProfileView>(s.App);
-            Assert.Null(Handset.Flic.GetButton(button.Address));
+            Assert.Null(Button(button));
             Assert.Empty(Db(LocalDbService.GetActionsForButton(1, button.Uuid)));
             Assert.Equal("", Db(LocalDbService.GetStickerName(button.Uuid)));
             Assert.True(Until(() => profile.FlicButtons.All(b => b.Uuid != button.Uuid)));
@@ -131,7 +146,9 @@ namespace TelraNia.Tests
             Geolocation.CurrentFix = new Xamarin.Essentials.Location(59.91, 10.75);
             try
             {
-                Handset.Flic.Click(button.Address, false, true).Wait();
+                var sent = AlertCount();
+                Press(button, false, true);
+                Assert.True(Until(() => AlertCount() > sent));
                 lock (_fixture.Server.Store.Gate)
                 {
                     var alert = _fixture.Server.Store.Alerts.Last();
@@ -139,10 +156,11 @@ namespace TelraNia.Tests
                 }
 
                 var count = AlertCount();
-                Handset.Flic.Click(button.Address).Wait();
+                Press(button);
+                Assert.True(Until(() => NoActionNote(button) != null));
                 Assert.Equal(count, AlertCount());
-                var note = Handset.Notifications.Posted.Last();
-                Assert.Equal((button.Address, $"{TelraNia.Helpers.TranslationManager.Translate("FlicButton")} 'Desk'"), (note.ButtonAddress, note.Title));
+                var note = NoActionNote(button);
+                Assert.Equal((button.Address, $"{TelraNia.Helpers.TranslationManager.Translate("FlicButton")} 'Desk'"), (note.Notification.ContentIntent.Intent.GetStringExtra("ButtonAddress"), note.Notification.ContentTitle));
             }
             finally
             {
@@ -166,7 +184,9 @@ namespace TelraNia.Tests
             Bind(s, button, "Hold", 102);
             On(() => s.Tabs.CurrentPage = s.Tabs.Children[0]);
             var count = AlertCount();
-            Handset.Flic.Click(button.Address, single, twice, hold).Wait();
+            Press(button, single, twice, hold);
+            Assert.True(Until(() => AlertCount() > count));
+            WaitForQuiet();
             lock (_fixture.Server.Store.Gate)
                 Assert.Equal(new[] { sent }, _fixture.Server.Store.Alerts.Skip(count).Select(a => a.Title));
         }
@@ -181,24 +201,24 @@ namespace TelraNia.Tests
             Bind(s, button, "Click", 100);
             var flashed = 0;
             On(() => profile.AnimateButtonPanel = uuid => { flashed += uuid == button.Uuid ? 1 : 0; return System.Threading.Tasks.Task.CompletedTask; });
-            var (count, notes) = (AlertCount(), Handset.Notifications.Posted.Count);
-            Handset.Flic.Click(button.Address).Wait();
+            var (count, notes) = (AlertCount(), NotificationManager.Posted.Count);
+            Press(button);
             Assert.True(Until(() => flashed == 1));
 
             var vm = OpenButton(s, profile, button);
             Assert.True(Until(() => vm.ClickButtonDescription != null));
             bool? panel = null;
             On(() => vm.AnimateClickPanel = active => panel = active);
-            Handset.Flic.Click(button.Address).Wait();
+            Press(button);
             Assert.True(Until(() => panel == true));
 
             Run(vm, nameof(vm.SetHoldAction));
             var edit = WaitVm<EditFlicActionViewModel>(s.App);
             var flashes = 0;
             On(() => edit.AnimateInfoPanel = () => flashes++);
-            Handset.Flic.Click(button.Address, false, false, true).Wait();
+            Press(button, false, false, true);
             Assert.True(Until(() => flashes == 1));
-            Assert.Equal((count, notes), (AlertCount(), Handset.Notifications.Posted.Count));
+            Assert.Equal((count, notes), (AlertCount(), NotificationManager.Posted.Count));
         }
     }
 }

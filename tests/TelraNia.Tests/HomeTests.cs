@@ -101,7 +101,7 @@ namespace TelraNia.Tests
                 var dark = Color.FromHex("#6F8F8E");
                 Assert.True(Wait(() => ThemeHelper.CurrentTheme == "Dark" && s.Home.HomePageMenuItems[0].StartGradientColor == dark));
                 Assert.Equal("Dark", Preferences.Get("Theme", ""));
-                Assert.Equal("dark", ((PhoneEnvironment)DependencyService.Get<IEnvironment>()).StatusBarTheme);
+                Assert.True(Wait(() => Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.Window.StatusBarColor == Android.Graphics.Color.ParseColor("#262828").ToArgb()));
             }
             finally
             {
@@ -252,20 +252,20 @@ namespace TelraNia.Tests
         [Fact]
         public void PushPrimerShowsWhenNotificationsOffAndAcceptRegisters()
         {
-            Handset.Notifications.NotificationsAllowed = false;
+            AndroidX.Core.App.NotificationManagerCompat.Enabled = false;
             try
             {
                 var s = LogIn();
                 Assert.True(Wait(() => ModalVm(s) is PushPrimerViewModel));
                 Assert.Equal(Xamarin.Forms.StateSquid.State.Error, s.Home.PushEnabledState);
                 var primer = (PushPrimerViewModel)ModalVm(s);
-                Handset.Notifications.NotificationsAllowed = true;
+                AndroidX.Core.App.NotificationManagerCompat.Enabled = true;
                 Session.Run(primer, nameof(PushPrimerViewModel.AcceptPushClick));
                 Assert.True(Wait(() => s.App.MainPage.Navigation.ModalStack.Count == 0 && s.Home.PushEnabledState == Xamarin.Forms.StateSquid.State.Success));
             }
             finally
             {
-                Handset.Notifications.NotificationsAllowed = true;
+                AndroidX.Core.App.NotificationManagerCompat.Enabled = true;
             }
         }
 
@@ -275,11 +275,13 @@ namespace TelraNia.Tests
         public void LocationPrimerShowsUnlessAlwaysGranted(PermissionStatus status)
         {
             Permissions.SetStatus<Permissions.LocationAlways>(status);
-            var resets = Handset.Notifications.VolumeResets;
+            // An alarm has raised the ring volume; Home's Init puts it back.
+            Android.Media.AudioManager.SetVolume(Android.Media.Stream.Ring, 3);
+            Handset.MainThread.Invoke(() => TelraNia.Droid.NotificationVolumeOverride.TurnItUpTo11(Android.StandIn.AndroidSystem.Application));
             try
             {
                 var s = LogIn();
-                Assert.True(Wait(() => Handset.Notifications.VolumeResets > resets)); // the last step of Home's Init
+                Assert.True(Wait(() => Android.Media.AudioManager.Volume(Android.Media.Stream.Ring) == 3)); // the last step of Home's Init
                 var popup = Handset.MainThread.Invoke(() => PopupNavigation.Instance.PopupStack.OfType<LocationPrimerPopupView>().SingleOrDefault());
                 Assert.Equal(status != PermissionStatus.Granted, popup != null);
                 if (popup == null)

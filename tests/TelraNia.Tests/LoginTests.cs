@@ -100,14 +100,13 @@ namespace TelraNia.Tests
         public void LoginDialCodeFromIpLookupElseLocale(string network, string dial)
         {
             int errors = Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.Count;
-            var language = Handset.Localize.SystemCulture;
             lock (_fixture.Server.Store.Gate)
                 _fixture.Server.Store.Geolocation.Country = "SE";
             try
             {
                 Session.ToLogin(out var login, () =>
                 {
-                    Handset.Localize.SystemCulture = new CultureInfo("nb-NO");
+                    Session.SetPhoneLanguage(new CultureInfo("nb-NO"));
                     if (network == "offline")
                         Connectivity.SetNetworkAccess(NetworkAccess.None);
                     if (network == "unreachable")
@@ -120,7 +119,6 @@ namespace TelraNia.Tests
             finally
             {
                 Environment.SetEnvironmentVariable("TELRANIA_FUNCTIONS_URL", _fixture.Server.Address);
-                Handset.Localize.SystemCulture = language;
                 lock (_fixture.Server.Store.Gate)
                     _fixture.Server.Store.Geolocation.Country = "NO";
                 Session.Reset();
@@ -227,7 +225,7 @@ namespace TelraNia.Tests
                     session.User.SelectedCustomerId = 99;
                     session.InsertUserIntoCache();
                 });
-                Handset.Launch(() => new App());
+                Session.Launch();
             }
 
             Assert.True(Handset.WaitUntil(() => Application.Current.MainPage is FreshNavigationContainer nav && nav.CurrentPage is BoardingView, Session.Wait));

@@ -27,6 +27,10 @@ namespace TelraNia.Tests
 
         static bool Until(Func<bool> condition) => Handset.WaitUntil(condition, Wait);
 
+        // The time (local) of the reminder alarm set for a mission, or null when none is set.
+        static DateTime? Reminder(long id) => Android.App.AlarmManager.Alarms.Where(a => a.Operation.Intent.GetLongExtra("MissionId", 0) == id)
+            .Select(a => (DateTime?)DateTimeOffset.FromUnixTimeMilliseconds(a.TriggerAtMillis).LocalDateTime).LastOrDefault();
+
         static T WaitVm<T>(Application app) where T : class
         {
             T vm = null;
@@ -99,7 +103,7 @@ namespace TelraNia.Tests
                 Assert.Equal(("Night patrol", "Warehouse B"), (stored.Title, stored.Description));
                 Assert.Equal(tomorrow.AddHours(10), stored.End.LocalDateTime);
                 Assert.Equal(tomorrow.AddHours(9.5), stored.Remind.LocalDateTime);
-                Assert.Equal(tomorrow.AddHours(9.5), Handset.Notifications.Reminders[stored.Id]);
+                Assert.Equal(tomorrow.AddHours(9.5), Reminder(stored.Id));
                 WaitTop<HomeView>(s.App);
             }
             finally
@@ -187,13 +191,13 @@ namespace TelraNia.Tests
                 Run(vm, nameof(vm.UpdateMission));
                 Assert.True(Until(() => vm.Mission.End == end && vm.RemainingMissionTimeString?.StartsWith("1 day") == true), vm.RemainingMissionTimeString);
                 Assert.Equal((end, end.AddHours(-1)), (Mission(mission.Id).End.LocalDateTime, Mission(mission.Id).Remind.LocalDateTime));
-                Assert.Equal(end.AddHours(-1), Handset.Notifications.Reminders[mission.Id]);
+                Assert.Equal(end.AddHours(-1), Reminder(mission.Id));
 
                 UserDialogs.Answers.Enqueue(true);
                 Run(vm, nameof(vm.FinishMission));
                 Assert.True(Until(() => Top(s.App).BindingContext is SentOkViewModel));
                 Assert.Equal("finished", Mission(mission.Id).Status);
-                Assert.False(Handset.Notifications.Reminders.ContainsKey(mission.Id));
+                Assert.Null(Reminder(mission.Id));
                 WaitTop<HomeView>(s.App);
             }
             finally

@@ -8,7 +8,8 @@ using Xunit;
 namespace TelraNia.Tests
 {
     /// <summary>
-    /// Starts the backend stand-in and the phone once, as the host does, with the phone's data folder in a new
+    /// Starts the backend stand-in and the phone once, as the host does (the app's own Android part registers the device
+    /// services when its MainActivity starts), with the phone's data folder in a new
     /// temporary folder.
     /// </summary>
     public sealed class PhoneFixture : IDisposable
@@ -21,6 +22,7 @@ namespace TelraNia.Tests
             var dataDir = Path.Combine(Path.GetTempPath(), "telrania-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("TELRANIA_DATA_DIR", dataDir);
             Handset.Start();
+            Android.StandIn.AndroidSystem.MainThread = Handset.MainThread;
         }
 
         public global::Server.StandIn Server { get; }

@@ -59,6 +59,11 @@ namespace TelraNia.Tests
         public void FindSendsTheReasonThenPollsUntilEveryDeviceIsFoundAndStops()
         {
             var s = LogIn(_fixture);
+            // Ola and Kari carry their own phones: this phone, where earlier tests logged them in, is Jane's alone.
+            var mine = Handset.MainThread.Invoke(() => DependencyService.Get<TelraNia.Interfaces.IDeviceIdentifiers>().GetDeviceId());
+            lock (Store.Gate)
+                foreach (var user in new long[] { 2, 3 })
+                    Store.User(user).Devices.RemoveAll(d => d.Id == mine);
             lock (Geocoding.KnownPlaces)
                 Geocoding.KnownPlaces.Add(Storgata);
             try
@@ -219,9 +224,13 @@ namespace TelraNia.Tests
         [InlineData(false, "token-diagnosis", State.Error, State.None)]
         public void DiagnosisWithoutATokenOrPushPermissionSendsNoTestAlert(bool allowed, string token, State push, State rest)
         {
+            // Without a token Firebase gives none from the start; the GPS is off.
+            App.PushToken = null;
+            Firebase.Messaging.FirebaseMessaging.Available = token != null;
             var s = LogIn(_fixture);
-            Handset.Notifications.NotificationsAllowed = allowed;
+            AndroidX.Core.App.NotificationManagerCompat.Enabled = allowed;
             App.PushToken = token;
+            Android.Locations.LocationManager.EnabledProviders.Remove(Android.Locations.LocationManager.GpsProvider);
             try
             {
                 int before;
@@ -236,8 +245,10 @@ namespace TelraNia.Tests
             }
             finally
             {
-                Handset.Notifications.NotificationsAllowed = true;
+                AndroidX.Core.App.NotificationManagerCompat.Enabled = true;
                 App.PushToken = null;
+                Firebase.Messaging.FirebaseMessaging.Available = true;
+                Android.Locations.LocationManager.EnabledProviders.Add(Android.Locations.LocationManager.GpsProvider);
             }
         }
 
@@ -296,9 +307,12 @@ namespace TelraNia.Tests
             Assert.Equal(_fixture.Server.Address + "/uploads/" + key, Handset.MainThread.Invoke(() => ((Grid)popup.Content).Children.OfType<TemplatedContentView>().Single().Content as PdfViewer)?.Url);
 
             Run(vm, nameof(vm.DownloadAttachment));
-            var opener = (PhoneFileOpener)DependencyService.Get<TelraNia.Interfaces.IFileOpener>();
-            Assert.True(Until(() => { lock (opener.Opened) return opener.Opened.Any(p => p.EndsWith(key)); }), "file not opened");
-            Assert.Equal(bytes, System.IO.File.ReadAllBytes(opener.Opened.Last(p => p.EndsWith(key))));
+            // The file opens in a viewer app (an ActionView intent with the file's content URI).
+            bool Opened(Android.Content.Intent i) => i.Action == Android.Content.Intent.ActionView && i.Data.ToString().EndsWith(key);
+            Assert.True(Until(() => Android.StandIn.AndroidSystem.StartedActivities.Any(Opened)), "file not opened");
+            var android = Android.StandIn.AndroidSystem.Application;
+            var file = Android.StandIn.AndroidSystem.StartedActivities.Last(Opened).Data.ToString().Split("/files/", 2)[1];
+            Assert.Equal(bytes, System.IO.File.ReadAllBytes(new[] { android.FilesDir.AbsolutePath, android.GetExternalFilesDir(null).AbsolutePath }.Select(r => System.IO.Path.Combine(r, file)).First(System.IO.File.Exists)));
             Assert.Equal(("100%", false), (vm.DownloadPercent, vm.IsDownloading));
         }
 

@@ -228,12 +228,11 @@ namespace TelraNia.Tests
         {
             var s = LogIn(_fixture);
             var vm = OpenProfile(s);
-            var env = (PhoneEnvironment)DependencyService.Get<TelraNia.Interfaces.IEnvironment>();
             var light = Handset.MainThread.Invoke(() => Application.Current.Resources["PageBackground"]);
             try
             {
                 On(() => vm.IsDarkTheme = true);
-                Assert.True(Until(() => env.StatusBarTheme == "dark" && !Equals(Application.Current.Resources["PageBackground"], light)));
+                Assert.True(Until(() => Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.Window.StatusBarColor == Android.Graphics.Color.ParseColor("#262828").ToArgb() && !Equals(Application.Current.Resources["PageBackground"], light)));
                 On(() => Assert.Equal(("Dark", true, false), (Preferences.Get("Theme", ""), vm.IsDarkTheme, vm.IsAutoTheme)));
             }
             finally

@@ -301,6 +301,9 @@ namespace TelraNia.Tests
         {
             var s = Start();
             Geolocation.CurrentFix = fix ? new Location(60, 5) : null;
+            // Without a fix the phone's GPS is off.
+            if (!fix)
+                Android.Locations.LocationManager.EnabledProviders.Remove(Android.Locations.LocationManager.GpsProvider);
             Permissions.SetStatus<Permissions.LocationWhenInUse>(granted ? PermissionStatus.Granted : PermissionStatus.Denied);
             On(() => s.User.NoPosStopTimeStamp = hidden ? DateTime.Now.AddHours(1) : DateTime.MinValue);
             try
@@ -321,6 +324,7 @@ namespace TelraNia.Tests
             finally
             {
                 Geolocation.CurrentFix = null;
+                Android.Locations.LocationManager.EnabledProviders.Add(Android.Locations.LocationManager.GpsProvider);
                 Permissions.SetStatus<Permissions.LocationWhenInUse>(PermissionStatus.Denied);
                 On(() => s.User.NoPosStopTimeStamp = DateTime.MinValue);
             }

@@ -13,9 +13,11 @@ using System.IO;
 using System.Threading;
 using System.Windows.Input;
 using Acr.UserDialogs;
+using Android.StandIn;
 using FreshMvvm;
 using Phone;
 using Rg.Plugins.Popup.Services;
+using TelraNia.Droid;
 using TelraNia.Interfaces;
 using TelraNia.Models;
 using TelraNia.ViewModels;
@@ -73,9 +75,17 @@ namespace TelraNia.Tests
         public static void Reset()
         {
             Handset.Start();
+            Close();
+            // The new install's services are its own; only a tracking loop stays on (it stands for another user's phone).
+            Handset.MainThread.Invoke(() =>
+            {
+                foreach (var service in AndroidSystem.Services.Where(x => !(x is TelraNia.Droid.Services.AndroidLocationService)))
+                    AndroidSystem.Application.StopService(new Android.Content.Intent(AndroidSystem.Application, service.GetType()));
+            });
             WaitForQuiet();
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = null;
+            SetPhoneLanguage();
             Handset.Services.StopTimers();
             Handset.MainThread.Invoke(() =>
             {
@@ -84,18 +94,46 @@ namespace TelraNia.Tests
                 var all = (System.Collections.IDictionary)typeof(MessagingCenter).GetField("_subscriptions", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(MessagingCenter.Instance);
                 foreach (System.Collections.IList list in all.Values)
                     for (var i = list.Count - 1; i >= 0; i--)
-                        if (((WeakReference)list[i].GetType().GetProperty("Subscriber").GetValue(list[i])).Target?.GetType().Assembly == typeof(App).Assembly)
+                        if (((WeakReference)list[i].GetType().GetProperty("Subscriber").GetValue(list[i])).Target?.GetType().Assembly is Assembly a && (a == typeof(App).Assembly || a == typeof(MainActivity).Assembly))
                             list.RemoveAt(i);
                 foreach (var popup in PopupNavigation.Instance.PopupStack.Reverse())
                     PopupNavigation.Instance.RemovePageAsync(popup, false);
                 // The phone keeps its own id across a new install, so the apps of earlier tests never call with a
                 // device that the stored token does not belong to.
-                var deviceId = DependencyService.Get<IDeviceIdentifiers>().GetDeviceId();
+                var deviceId = DependencyService.Get<IDeviceIdentifiers>()?.GetDeviceId();
                 foreach (var file in new[] { "preferences.json", "secure-storage.json" })
                     File.Delete(Path.Combine(FileSystem.AppDataDirectory, file));
-                SecureStorage.SetAsync("jalreNixDeviceId", deviceId).Wait();
+                if (deviceId != null)
+                    SecureStorage.SetAsync("jalreNixDeviceId", deviceId).Wait();
             });
             UserDialogs.Answers.Clear();
+        }
+
+        // The phone's system language, which Android's Locale.Default gives (the stand-in reads it from the main thread's
+        // culture): the machine's, or en-GB (the Android part's fallback) when it has none.
+        public static void SetPhoneLanguage(CultureInfo language = null)
+        {
+            language ??= string.IsNullOrEmpty(CultureInfo.InstalledUICulture.Name) ? new CultureInfo("en-GB") : CultureInfo.InstalledUICulture;
+            Handset.MainThread.Invoke(() => CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = language);
+        }
+
+        // The user closes the app: its activities finish (the app goes to sleep); its services keep running, as on a
+        // phone (a tracking started by another user's app stays on).
+        public static void Close() => Handset.MainThread.Invoke(() =>
+        {
+            foreach (var activity in AndroidSystem.Activities.Reverse())
+                activity.Finish();
+        });
+
+        // Starts the app as Android does: the launcher starts MainActivity, which loads and starts a new App; the
+        // screen shows it.
+        public static App Launch()
+        {
+            Close();
+            var activity = Handset.MainThread.Invoke(() => AndroidSystem.LaunchMainActivity(typeof(MainActivity).Assembly));
+            var app = (App)((Xamarin.Forms.Platform.Android.FormsAppCompatActivity)activity).LoadedApplication;
+            Handset.Show(app);
+            return app;
         }
 
         // Starts the app with no stored session (setUp runs before the start) and waits for the boarding navigation.
@@ -103,7 +141,7 @@ namespace TelraNia.Tests
         {
             Reset();
             setUp?.Invoke();
-            var app = Handset.Launch(() => new App());
+            var app = Launch();
             Assert.True(Handset.WaitUntil(() => app.MainPage is FreshNavigationContainer nav && nav.CurrentPage is BoardingView, Wait));
             return (app, Handset.MainThread.Invoke(() => (FreshNavigationContainer)app.MainPage));
         }
@@ -157,7 +195,7 @@ namespace TelraNia.Tests
         }
 
         // Starts the app again, as the user does after closing it; a stored token leads to the tabs.
-        public static LoggedIn Relaunch() => Shown(Handset.Launch(() => new App()));
+        public static LoggedIn Relaunch() => Shown(Launch());
 
         static LoggedIn Shown(App app)
         {

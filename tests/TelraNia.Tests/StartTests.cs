@@ -13,7 +13,7 @@ namespace TelraNia.Tests
         public void StartWithoutStoredTokenShowsBoardingNavigation()
         {
             Session.Reset();
-            var app = Handset.Launch(() => new App());
+            var app = Session.Launch();
 
             Assert.True(Handset.WaitUntil(() => app.MainPage is FreshNavigationContainer, TimeSpan.FromSeconds(30)));
             Assert.IsType<BoardingView>(Handset.MainThread.Invoke(() => ((FreshNavigationContainer)app.MainPage).CurrentPage));

@@ -48,13 +48,17 @@ namespace TelraNia.Tests
                 return Tracking(id).Tracks.Count;
         }
 
+        // AndroidLocationService's loop reports its end (the service stopped it) to Analytics.
+        static int LoopEnds() => Microsoft.AppCenter.Analytics.Analytics.TrackedEvents.Count(e => e.Key == "Tracking LocationService");
+
         // No tracking of Ola or Kari stays active; the phone's loop has ended.
         void StopAll()
         {
-            if (!Handset.Tracking.Loop.IsCompleted)
+            if (Android.StandIn.AndroidSystem.GetService<TelraNia.Droid.Services.AndroidLocationService>() != null)
             {
+                var ends = LoopEnds();
                 On(() => MessagingCenter.Send(new StopServiceMessage(), "ServiceStopped"));
-                Assert.True(Handset.Tracking.Loop.Wait(Wait));
+                Assert.True(Until(() => LoopEnds() > ends));
             }
             lock (Store.Gate)
             {
@@ -114,8 +118,9 @@ namespace TelraNia.Tests
                 Assert.True(Until(() => s.Home.HasActiveTracking));
 
                 // The loop ends (the time is over, or the service stops): the stop route hears of it.
+                var ends = LoopEnds();
                 On(() => MessagingCenter.Send(new StopServiceMessage { TrackingId = id }, "ServiceStopped"));
-                Assert.True(Handset.Tracking.Loop.Wait(Wait));
+                Assert.True(Until(() => LoopEnds() > ends));
                 Assert.False(Tracking(id).Active);
                 Assert.Equal(-1, s.User.ActiveTrackingId);
             }
@@ -166,10 +171,11 @@ namespace TelraNia.Tests
                 On(() => Assert.Equal("59 minutes", track.RemainingTrackingTime));
 
                 var shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+                var ends = LoopEnds();
                 Run(track, nameof(track.StopTracking));
                 WaitTop<HomeView>(s.App);
                 Assert.Contains(Acr.UserDialogs.UserDialogs.Shown.Skip(shown), d => d.Title == TranslationManager.Translate("SharingStopped"));
-                Assert.True(Handset.Tracking.Loop.Wait(Wait));
+                Assert.True(Until(() => LoopEnds() > ends));
                 Assert.False(Tracking(id).Active);
                 Assert.False(home.HasActiveTracking);
                 Assert.Equal(-1, s.User.ActiveTrackingId);

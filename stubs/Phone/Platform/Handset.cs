@@ -1,6 +1,5 @@
 // Stands in for what Android does before and while the app runs: Forms.Init (platform services, device info,
-// system resources, registrar), the device services that the Android part registers, the main thread, and the
-// activity that loads the app, starts it and shows its first page.
+// system resources, registrar), the main thread, and the screen that shows the app that its activity has loaded.
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -17,9 +16,9 @@ namespace Phone
 
         public static Screen Screen { get; private set; }
 
-        // Sets up the phone once; later calls find it set up. Without deviceServices the Android part registers its own
-        // (its MainActivity does, when launched through stubs/Android).
-        public static void Start(bool deviceServices = true)
+        // Sets up the phone once; later calls find it set up. The device services are the Android part's own: its
+        // MainActivity registers them when launched through stubs/Android.
+        public static void Start()
         {
             lock (Gate)
             {
@@ -32,25 +31,8 @@ namespace Phone
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
                 Registrar.RegisterAll(Array.Empty<Type>());
-                if (deviceServices)
-                    RegisterDeviceServices();
                 Screen = MainThread.Invoke(() => new Screen());
             }
-        }
-
-        static partial void RegisterDeviceServices();
-
-        // Creates the app on the main thread, starts it and shows its MainPage, as the launcher activity does.
-        public static T Launch<T>(Func<T> createApp) where T : Application
-        {
-            Start();
-            return MainThread.Invoke(() =>
-            {
-                var app = createApp();
-                app.SendStart();
-                Screen.Attach(app);
-                return app;
-            });
         }
 
         // Shows an app that its activity has loaded and started.
