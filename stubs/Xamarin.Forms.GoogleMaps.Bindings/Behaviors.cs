@@ -66,16 +66,19 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
         }
     }
 
-    public class BindingPinsBehavior : Behavior<Map>
+    /// <summary>Keeps one of the map's lists equal to the bound collection.</summary>
+    public abstract class BindingCollectionBehavior<T> : Behavior<Map>
     {
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(ObservableCollection<Pin>), typeof(BindingPinsBehavior), null,
-            propertyChanged: (b, o, n) => ((BindingPinsBehavior)b)._sync.SetSource((ObservableCollection<Pin>)n));
+        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(ObservableCollection<T>), typeof(BindingCollectionBehavior<T>), null,
+            propertyChanged: (b, o, n) => ((BindingCollectionBehavior<T>)b)._sync.SetSource((ObservableCollection<T>)n));
 
-        readonly CollectionSync<Pin> _sync = new CollectionSync<Pin>(map => map.Pins);
+        readonly CollectionSync<T> _sync;
 
-        public ObservableCollection<Pin> Value
+        protected BindingCollectionBehavior(System.Func<Map, IList<T>> target) => _sync = new CollectionSync<T>(target);
+
+        public ObservableCollection<T> Value
         {
-            get => (ObservableCollection<Pin>)GetValue(ValueProperty);
+            get => (ObservableCollection<T>)GetValue(ValueProperty);
             set => SetValue(ValueProperty, value);
         }
 
@@ -94,60 +97,19 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
         }
     }
 
-    public class BindingCirclesBehavior : Behavior<Map>
+    public class BindingPinsBehavior : BindingCollectionBehavior<Pin>
     {
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(ObservableCollection<Circle>), typeof(BindingCirclesBehavior), null,
-            propertyChanged: (b, o, n) => ((BindingCirclesBehavior)b)._sync.SetSource((ObservableCollection<Circle>)n));
-
-        readonly CollectionSync<Circle> _sync = new CollectionSync<Circle>(map => map.Circles);
-
-        public ObservableCollection<Circle> Value
-        {
-            get => (ObservableCollection<Circle>)GetValue(ValueProperty);
-            set => SetValue(ValueProperty, value);
-        }
-
-        protected override void OnAttachedTo(Map map)
-        {
-            base.OnAttachedTo(map);
-            MapBehaviorContext.Attach(this, map);
-            _sync.Attach(map);
-            _sync.SetSource(Value);
-        }
-
-        protected override void OnDetachingFrom(Map map)
-        {
-            _sync.Detach();
-            base.OnDetachingFrom(map);
-        }
+        public BindingPinsBehavior() : base(map => map.Pins) { }
     }
 
-    public class BindingPolylinesBehavior : Behavior<Map>
+    public class BindingCirclesBehavior : BindingCollectionBehavior<Circle>
     {
-        public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(ObservableCollection<Polyline>), typeof(BindingPolylinesBehavior), null,
-            propertyChanged: (b, o, n) => ((BindingPolylinesBehavior)b)._sync.SetSource((ObservableCollection<Polyline>)n));
+        public BindingCirclesBehavior() : base(map => map.Circles) { }
+    }
 
-        readonly CollectionSync<Polyline> _sync = new CollectionSync<Polyline>(map => map.Polylines);
-
-        public ObservableCollection<Polyline> Value
-        {
-            get => (ObservableCollection<Polyline>)GetValue(ValueProperty);
-            set => SetValue(ValueProperty, value);
-        }
-
-        protected override void OnAttachedTo(Map map)
-        {
-            base.OnAttachedTo(map);
-            MapBehaviorContext.Attach(this, map);
-            _sync.Attach(map);
-            _sync.SetSource(Value);
-        }
-
-        protected override void OnDetachingFrom(Map map)
-        {
-            _sync.Detach();
-            base.OnDetachingFrom(map);
-        }
+    public class BindingPolylinesBehavior : BindingCollectionBehavior<Polyline>
+    {
+        public BindingPolylinesBehavior() : base(map => map.Polylines) { }
     }
 
     /// <summary>Moves the map to the bound region whenever it changes.</summary>
