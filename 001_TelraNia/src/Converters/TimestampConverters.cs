@@ -76,11 +76,7 @@ namespace TelraNia.Converter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var time = TimestampValue.Read(value);
-            if (time == null)
-                return null;
-            var local = time.Value.Kind == DateTimeKind.Utc ? time.Value.ToLocalTime() : time.Value;
-            return local.ToString("g", TimestampValue.Culture);
+            return new TimestampCultureConverter().Convert(value, targetType, "shortTimestamp", culture);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

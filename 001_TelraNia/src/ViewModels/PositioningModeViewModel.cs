@@ -66,38 +66,7 @@ namespace TelraNia.ViewModels
                     // These values must match those built in PopulatNoPosModeIntervals; any other
                     // value keeps the old stop time but still enables the mode and writes the
                     // cache.
-                    switch (selectedNoPosModeInterval.Value)
-                    {
-                        case 1:
-                            _userSession.User.NoPosStopTimeStamp = DateTime.Now.AddMinutes(30);
-                            break;
-                        case 2:
-                            _userSession.User.NoPosStopTimeStamp = DateTime.Now.AddHours(1);
-                            break;
-                        case 3:
-                            _userSession.User.NoPosStopTimeStamp = DateTime.Now.AddHours(4);
-                            break;
-                        case 4:
-                            // Midnight at the start of tomorrow, so "Today" ends when the current
-                            // day ends.
-                            _userSession.User.NoPosStopTimeStamp = DateTime.Now.AddDays(1).Date;
-                            break;
-                        case 5:
-                            // Example: on Wednesday (3) this gives (1 - 3 + 7) % 7 = 5, which
-                            // lands on Monday; on Sunday it gives 1.
-                            int daysTillNextMonday = ((int)DayOfWeek.Monday - (int)DateTime.Now.DayOfWeek + 7) % 7;
-                            // On a Monday the formula gives 0, so the pause runs to the following
-                            // Monday instead of ending at once.
-                            if (daysTillNextMonday == 0)
-                                daysTillNextMonday = 7;
-                            _userSession.User.NoPosStopTimeStamp = DateTime.Today.AddDays(daysTillNextMonday).Date;
-                            break;
-                        case 6:
-                            // A stop time 100 years out works as open-ended; the countdown shows
-                            // it as "until further notice" because it is more than 7 days away.
-                            _userSession.User.NoPosStopTimeStamp = DateTime.Today.AddYears(100);
-                            break;
-                    }
+                    _userSession.User.NoPosStopTimeStamp = GetStopTime(selectedNoPosModeInterval.Value, _userSession.User.NoPosStopTimeStamp);
 
                     // Persists the stop time so it survives leaving the page; Init reads it back.
                     _userSession.InsertUserIntoCache();
@@ -206,7 +175,50 @@ namespace TelraNia.ViewModels
             PrivacyModeCountdownIsRunning = false;
         }
 
+        /// <summary>
+        /// The stop time for an interval value; an unknown value keeps the current stop time.
+        /// </summary>
+        internal static DateTime GetStopTime(int intervalValue, DateTime current)
+        {
+            switch (intervalValue)
+            {
+                case 1:
+                    return DateTime.Now.AddMinutes(30);
+                case 2:
+                    return DateTime.Now.AddHours(1);
+                case 3:
+                    return DateTime.Now.AddHours(4);
+                case 4:
+                    // Midnight at the start of tomorrow, so "Today" ends when the current
+                    // day ends.
+                    return DateTime.Now.AddDays(1).Date;
+                case 5:
+                    // Example: on Wednesday (3) this gives (1 - 3 + 7) % 7 = 5, which
+                    // lands on Monday; on Sunday it gives 1.
+                    int daysTillNextMonday = ((int)DayOfWeek.Monday - (int)DateTime.Now.DayOfWeek + 7) % 7;
+                    // On a Monday the formula gives 0, so the pause runs to the following
+                    // Monday instead of ending at once.
+                    if (daysTillNextMonday == 0)
+                        daysTillNextMonday = 7;
+                    return DateTime.Today.AddDays(daysTillNextMonday).Date;
+                case 6:
+                    // A stop time 100 years out works as open-ended; the countdown shows
+                    // it as "until further notice" because it is more than 7 days away.
+                    return DateTime.Today.AddYears(100);
+                default:
+                    return current;
+            }
+        }
+
         private void PopulatNoPosModeIntervals()
+        {
+            NoPosModeIntervals = CreateIntervals();
+        }
+
+        /// <summary>
+        /// The six pause choices; GetStopTime turns their values into stop times.
+        /// </summary>
+        internal static List<TimeInterval> CreateIntervals()
         {
             var intervals = new List<TimeInterval>();
             intervals.Add(new TimeInterval()
@@ -240,7 +252,7 @@ namespace TelraNia.ViewModels
                 LocalizedValue = TranslationManager.Translate("UntilFurtherNotice")
             });
 
-            NoPosModeIntervals = intervals;
+            return intervals;
         }
 
         private void StartPrivacyModeCountdown()

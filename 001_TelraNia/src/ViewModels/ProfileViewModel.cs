@@ -256,7 +256,7 @@ namespace TelraNia.ViewModels
 
                 if (_selectedNoPosModeInterval != null)
                 {
-                    _userSession.User.NoPosStopTimeStamp = GetStopTime(_selectedNoPosModeInterval.Value, _userSession.User.NoPosStopTimeStamp);
+                    _userSession.User.NoPosStopTimeStamp = PositioningModeViewModel.GetStopTime(_selectedNoPosModeInterval.Value, _userSession.User.NoPosStopTimeStamp);
                     _userSession.InsertUserIntoCache();
                     NoPosModeEnabled = true;
                 }
@@ -307,7 +307,7 @@ namespace TelraNia.ViewModels
 
                 if (_selectedSilentModeInterval != null)
                 {
-                    _userSession.User.SilentStopTimeStamp = GetStopTime(_selectedSilentModeInterval.Value, _userSession.User.SilentStopTimeStamp);
+                    _userSession.User.SilentStopTimeStamp = PositioningModeViewModel.GetStopTime(_selectedSilentModeInterval.Value, _userSession.User.SilentStopTimeStamp);
                     _userSession.InsertUserIntoCache();
                     SilentModeEnabled = true;
                 }
@@ -324,8 +324,8 @@ namespace TelraNia.ViewModels
         {
             base.Init(initData);
 
-            NoPosModeIntervals = CreateIntervals();
-            SilentModeIntervals = CreateIntervals();
+            NoPosModeIntervals = PositioningModeViewModel.CreateIntervals();
+            SilentModeIntervals = PositioningModeViewModel.CreateIntervals();
             // A pause that is still running shows as switched on; its interval is not known any
             // more, so the picker stays empty.
             _noPosModeEnabled = _userSession.User.NoPosStopTimeStamp > DateTime.Now;
@@ -511,50 +511,6 @@ namespace TelraNia.ViewModels
             RaisePropertyChanged(nameof(IsAutoTheme));
             RaisePropertyChanged(nameof(IsLightTheme));
             RaisePropertyChanged(nameof(IsDarkTheme));
-        }
-
-        /// <summary>
-        /// The same six choices as PositioningModeViewModel, with the same values.
-        /// </summary>
-        private static List<TimeInterval> CreateIntervals()
-        {
-            return new List<TimeInterval>
-            {
-                new TimeInterval { Value = 1, LocalizedValue = TranslationManager.Translate("30Minutes") },
-                new TimeInterval { Value = 2, LocalizedValue = TranslationManager.Translate("1Hour") },
-                new TimeInterval { Value = 3, LocalizedValue = TranslationManager.Translate("4Hours") },
-                new TimeInterval { Value = 4, LocalizedValue = TranslationManager.Translate("Today") },
-                new TimeInterval { Value = 5, LocalizedValue = TranslationManager.Translate("ThisWeek") },
-                new TimeInterval { Value = 6, LocalizedValue = TranslationManager.Translate("UntilFurtherNotice") }
-            };
-        }
-
-        /// <summary>
-        /// Stop time for an interval value, as PositioningModeViewModel computes it. An unknown
-        /// value keeps the current stop time.
-        /// </summary>
-        private static DateTime GetStopTime(int intervalValue, DateTime current)
-        {
-            switch (intervalValue)
-            {
-                case 1:
-                    return DateTime.Now.AddMinutes(30);
-                case 2:
-                    return DateTime.Now.AddHours(1);
-                case 3:
-                    return DateTime.Now.AddHours(4);
-                case 4:
-                    return DateTime.Now.AddDays(1).Date;
-                case 5:
-                    int daysTillNextMonday = ((int)DayOfWeek.Monday - (int)DateTime.Now.DayOfWeek + 7) % 7;
-                    if (daysTillNextMonday == 0)
-                        daysTillNextMonday = 7;
-                    return DateTime.Today.AddDays(daysTillNextMonday).Date;
-                case 6:
-                    return DateTime.Today.AddYears(100);
-                default:
-                    return current;
-            }
         }
 
         public ICommand EditPhoto => new Command(() =>
