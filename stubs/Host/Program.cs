@@ -12,18 +12,12 @@ namespace Host
 {
     public static class Program
     {
-        static readonly string[] AddressSettings =
-        {
-            "TELRANIA_API_URL", "TELRANIA_FUNCTIONS_URL", "TELRANIA_ALERT_API_URL", "TELRANIA_CLOUD_FUNCTIONS_URL", "TELRANIA_TRACKING_URL"
-        };
-
         public static int Main(string[] args)
         {
             using var server = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("TELRANIA_API_URL")) ? Server.StandIn.Start() : null;
             if (server != null)
             {
-                foreach (var name in AddressSettings)
-                    Environment.SetEnvironmentVariable(name, server.Address);
+                server.PointAppHere();
                 Console.WriteLine("Server: " + server.Address);
             }
 
@@ -33,8 +27,7 @@ namespace Host
 
             var activity = (Xamarin.Forms.Platform.Android.FormsAppCompatActivity)Handset.MainThread.Invoke(() =>
                 Android.StandIn.AndroidSystem.LaunchMainActivity(typeof(TelraNia.Droid.MainActivity).Assembly));
-            var app = activity.LoadedApplication;
-            Handset.Show(app);
+            Handset.Show(activity.LoadedApplication);
 
             using var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (s, e) =>
@@ -47,8 +40,8 @@ namespace Host
             else
                 stop.Wait();
 
-            // Leaving the app sends it to sleep, as the phone does.
-            Handset.MainThread.Invoke(app.SendSleep);
+            // Leaving the app finishes its activity, which sends the app to sleep, as the phone does.
+            Handset.MainThread.Invoke(activity.Finish);
             return 0;
         }
     }

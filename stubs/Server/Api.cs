@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -27,6 +26,7 @@ namespace Server
 
         // ---- request bodies (read case-insensitively; the app sends camelCase or PascalCase) ----
         private class RequestCodeBody { public string DeviceId { get; set; } public string Msisdn { get; set; } }
+        private class VerifyBody { public string Msisdn { get; set; } public string DeviceId { get; set; } public string Code { get; set; } }
         private class PagingBody { public int PageIdx { get; set; } public int RowCount { get; set; } }
         private class CommentBody { public string Message { get; set; } public List<AttachmentData> Attachments { get; set; } }
         private class TimelineBody { public long AlertId { get; set; } public PagingBody Paging { get; set; } }
@@ -72,17 +72,13 @@ namespace Server
 
             app.MapPost("/api/devices/verify", async (HttpContext ctx) =>
             {
-                // The app's VerifyPinCodeBody has no known field names: the number, code and device
-                // are looked for under the names such a body would use.
-                var body = await BodyObject(ctx);
-                var msisdn = Store.NormalizeMsisdn(Text(body, "msisdn", "mobile", "phoneNumber", "phone"));
-                var code = Text(body, "code", "pin", "pinCode", "verificationCode", "otp");
-                var deviceId = Text(body, "deviceId");
+                var body = await Body<VerifyBody>(ctx);
+                var msisdn = Store.NormalizeMsisdn(body.Msisdn);
+                var code = body.Code;
+                var deviceId = body.DeviceId;
                 lock (s.Gate)
                 {
-                    var issued = !string.IsNullOrEmpty(msisdn)
-                        ? (s.Codes.TryGetValue(msisdn, out var byNumber) ? byNumber : null)
-                        : s.Codes.Values.Where(c => deviceId != null && c.DeviceId == deviceId).OrderByDescending(c => c.Issued).FirstOrDefault();
+                    var issued = s.Codes.TryGetValue(msisdn ?? "", out var byNumber) ? byNumber : null;
                     if (issued == null || string.IsNullOrEmpty(code) || code.Trim() != issued.Code)
                     {
                         return Results.Json(new { error = "wrong code" }, Store.Json, statusCode: StatusCodes.Status401Unauthorized);
@@ -113,12 +109,8 @@ namespace Server
             // Test-only: the stand-in's SMS outbox (the codes it has sent), so a host or test can log in.
             app.MapGet("/test/codes/{msisdn}", (string msisdn) =>
             {
-                lock (s.Gate)
-                {
-                    var number = Store.NormalizeMsisdn(Uri.UnescapeDataString(msisdn));
-                    var last = s.Outbox.LastOrDefault(c => c.Msisdn == number);
-                    return last == null ? Results.NotFound() : Results.Json(new { msisdn = last.Msisdn, code = last.Code, issued = last.Issued }, Store.Json);
-                }
+                var last = s.LastCode(Uri.UnescapeDataString(msisdn));
+                return last == null ? Results.NotFound() : Results.Json(new { msisdn = last.Msisdn, code = last.Code, issued = last.Issued }, Store.Json);
             });
 
             // Test-only: the pushes the stand-in would have sent to a device (the FCM data keys).
@@ -215,7 +207,7 @@ namespace Server
                 return Run(s, ctx, c =>
                 {
                     // An SOS goes to the customer's administrators, and by SMS to the sender's SOS contacts.
-                    var admins = s.CustomerUsers(c.Customer.Id).Where(u => u.IsAdmin && u.UserId != c.User.UserId).ToList();
+                    var admins = s.Admins(c.Customer.Id, c.User.UserId);
                     c.Customer.Settings.TryGetValue("emergencyText", out var emergencyText);
                     var alert = s.AddAlert(new AlertRecord
                     {
@@ -720,24 +712,11 @@ namespace Server
         }
 
         // ---- auth: token, device and customer headers, or 440 ----
-        private static string Header(HttpContext ctx, params string[] names)
-        {
-            foreach (var name in names)
-            {
-                string value = ctx.Request.Headers[name];
-                if (!string.IsNullOrEmpty(value))
-                {
-                    return value;
-                }
-            }
-            return null;
-        }
-
         private static IResult Run(Store s, HttpContext ctx, Func<Caller, IResult> handler)
         {
-            var token = Header(ctx, "accessToken", "Authorization");
-            var deviceId = Header(ctx, "deviceId", "device-id");
-            var customerText = Header(ctx, "customerId", "customer-id");
+            string token = ctx.Request.Headers["accessToken"];
+            string deviceId = ctx.Request.Headers["deviceId"];
+            string customerText = ctx.Request.Headers["customerId"];
             lock (s.Gate)
             {
                 if (token == null || deviceId == null || customerText == null || !long.TryParse(customerText, out var customerId)
@@ -775,36 +754,6 @@ namespace Server
             {
                 return new T();
             }
-        }
-
-        private static async Task<JsonObject> BodyObject(HttpContext ctx)
-        {
-            using var reader = new StreamReader(ctx.Request.Body);
-            var text = await reader.ReadToEndAsync();
-            try
-            {
-                return JsonNode.Parse(text, new JsonNodeOptions { PropertyNameCaseInsensitive = true }) as JsonObject ?? new JsonObject();
-            }
-            catch (JsonException)
-            {
-                return new JsonObject();
-            }
-        }
-
-        private static string Text(JsonObject o, params string[] names)
-        {
-            foreach (var name in names)
-            {
-                if (o.TryGetPropertyValue(name, out var node) && node is JsonValue value)
-                {
-                    var text = value.GetValueKind() == JsonValueKind.String ? value.GetValue<string>() : value.ToJsonString();
-                    if (!string.IsNullOrEmpty(text))
-                    {
-                        return text;
-                    }
-                }
-            }
-            return null;
         }
 
         private static int QueryInt(HttpContext ctx, string name, int fallback) =>
@@ -897,17 +846,12 @@ namespace Server
                               ?? alert.Messages.FirstOrDefault(m => m.DeviceId == body.DeviceId);
                 if (message == null)
                 {
-                    var owner = s.Users.FirstOrDefault(u => u.Devices.Any(d => d.Id == body.DeviceId));
-                    if (owner == null)
+                    var owned = s.Users.SelectMany(u => u.Devices.Select(d => (User: u, Device: d))).FirstOrDefault(x => x.Device.Id == body.DeviceId);
+                    if (owned.User == null)
                     {
                         return Results.NotFound();
                     }
-                    var device = owner.Devices.First(d => d.Id == body.DeviceId);
-                    message = new MessageData
-                    {
-                        MessageId = s.NextId(), UserId = owner.UserId, UserName = owner.Name, ProfilePhoto = owner.ProfilePhoto, DeviceId = device.Id,
-                        DeviceName = device.Name, DeviceOS = device.Os, Channel = "push", SentTs = DateTime.UtcNow
-                    };
+                    message = s.NewPushMessage(owned.User, owned.Device, DateTime.UtcNow);
                     alert.Messages.Add(message);
                 }
                 message.Status = status;
@@ -925,7 +869,7 @@ namespace Server
             // A mission still active after its end raises one missionAlarm to the customer's administrators.
             foreach (var mission in s.Missions.Where(m => m.Status == "active" && !m.AlarmFired && m.End <= DateTimeOffset.UtcNow).ToList())
             {
-                var admins = s.CustomerUsers(mission.CustomerId).Where(u => u.IsAdmin && u.UserId != mission.UserId).ToList();
+                var admins = s.Admins(mission.CustomerId, mission.UserId);
                 var alarm = s.AddAlert(new AlertRecord
                 {
                     AlertType = "missionAlarm", CustomerId = mission.CustomerId, UserId = mission.UserId, Title = mission.Title,

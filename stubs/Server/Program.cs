@@ -43,13 +43,13 @@ namespace Server
         }
 
         /// <summary>The last login code sent to this number (the stand-in's SMS outbox), or null.</summary>
-        public string LastCode(string msisdn)
+        public string LastCode(string msisdn) => Store.LastCode(msisdn)?.Code;
+
+        /// <summary>Points the app's address settings (its Helpers/ApiAddresses) at this server.</summary>
+        public void PointAppHere()
         {
-            lock (Store.Gate)
-            {
-                var number = Store.NormalizeMsisdn(msisdn);
-                return Store.Outbox.LastOrDefault(c => c.Msisdn == number)?.Code;
-            }
+            foreach (var name in new[] { "TELRANIA_API_URL", "TELRANIA_FUNCTIONS_URL", "TELRANIA_ALERT_API_URL", "TELRANIA_CLOUD_FUNCTIONS_URL", "TELRANIA_TRACKING_URL" })
+                Environment.SetEnvironmentVariable(name, Address);
         }
 
         public void Dispose()

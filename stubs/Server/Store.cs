@@ -312,6 +312,16 @@ namespace Server
 
         public string NewCode() => _random.Next(0, 1000000).ToString("D6");
 
+        /// <summary>The last login code sent to this number (the SMS outbox), or null.</summary>
+        public IssuedCode LastCode(string msisdn)
+        {
+            lock (Gate)
+            {
+                var number = NormalizeMsisdn(msisdn);
+                return Outbox.LastOrDefault(c => c.Msisdn == number);
+            }
+        }
+
         public static string NormalizeMsisdn(string msisdn)
         {
             if (msisdn == null)
@@ -327,6 +337,10 @@ namespace Server
         public CustomerData Customer(long id) => Customers.FirstOrDefault(c => c.Id == id);
 
         public IEnumerable<UserData> CustomerUsers(long customerId) => Users.Where(u => u.CustomerIds.Contains(customerId));
+
+        /// <summary>The customer's administrators but one (the sender).</summary>
+        public List<UserData> Admins(long customerId, long exceptUserId) =>
+            CustomerUsers(customerId).Where(u => u.IsAdmin && u.UserId != exceptUserId).ToList();
 
         /// <summary>The customer's users that an alert target names (whole company, teams, users, devices).</summary>
         public List<UserData> ResolveTarget(long customerId, TargetData target)
@@ -356,6 +370,22 @@ namespace Server
             return members.Where(u => ids.Contains(u.UserId)).ToList();
         }
 
+        /// <summary>A push message to one device of a user, sent at the given time.</summary>
+        public MessageData NewPushMessage(UserData user, DeviceData device, DateTime sent) => new MessageData
+        {
+            MessageId = NextId(),
+            UserId = user.UserId,
+            UserName = user.Name,
+            ProfilePhoto = user.ProfilePhoto,
+            DeviceId = device.Id,
+            DeviceName = device.Name,
+            DeviceOS = device.Os,
+            Channel = "push",
+            Status = "sent",
+            SentTs = sent,
+            UpdateTs = sent
+        };
+
         /// <summary>
         /// Stores a new alert and one message per device of each recipient (only the named devices
         /// when the target lists devices), and queues the push each device would get.
@@ -370,20 +400,7 @@ namespace Server
             {
                 foreach (var device in user.Devices.Where(d => namedDevices.Count == 0 || namedDevices.Contains(d.Id)))
                 {
-                    var message = new MessageData
-                    {
-                        MessageId = NextId(),
-                        UserId = user.UserId,
-                        UserName = user.Name,
-                        ProfilePhoto = user.ProfilePhoto,
-                        DeviceId = device.Id,
-                        DeviceName = device.Name,
-                        DeviceOS = device.Os,
-                        Channel = "push",
-                        Status = "sent",
-                        SentTs = alert.SentTs,
-                        UpdateTs = alert.SentTs
-                    };
+                    var message = NewPushMessage(user, device, alert.SentTs);
                     alert.Messages.Add(message);
                     Pushes.Add(new PushData
                     {

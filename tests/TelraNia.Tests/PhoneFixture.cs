@@ -17,8 +17,7 @@ namespace TelraNia.Tests
         public PhoneFixture()
         {
             Server = global::Server.StandIn.Start();
-            foreach (var name in new[] { "TELRANIA_API_URL", "TELRANIA_FUNCTIONS_URL", "TELRANIA_ALERT_API_URL", "TELRANIA_CLOUD_FUNCTIONS_URL", "TELRANIA_TRACKING_URL" })
-                Environment.SetEnvironmentVariable(name, Server.Address);
+            Server.PointAppHere();
             var dataDir = Path.Combine(Path.GetTempPath(), "telrania-tests-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("TELRANIA_DATA_DIR", dataDir);
             Handset.Start();
