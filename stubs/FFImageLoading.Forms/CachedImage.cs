@@ -43,6 +43,7 @@ namespace FFImageLoading.Forms
 
         // The source whose load has run, so the same source is not loaded twice.
         ImageSource _loadedSource;
+        object _loadedContext;
 
         [TypeConverter(typeof(ImageSourceConverter))]
         public ImageSource Source
@@ -115,25 +116,27 @@ namespace FFImageLoading.Forms
             set => SetValue(TransformationsProperty, value);
         }
 
-        void OnSourceChanged()
-        {
-            // An image loads once it stands in a visual tree, as a rendered image would.
-            if (Parent != null)
-                Load();
-        }
+        void OnSourceChanged() => LoadIfStale();
 
         protected override void OnParentSet()
         {
             base.OnParentSet();
-            if (Parent != null && !ReferenceEquals(_loadedSource, Source))
-                Load();
+            LoadIfStale();
         }
 
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
-            // The cache key factories read the binding context, so a new context is a new load.
-            if (Parent != null && Source != null)
+            LoadIfStale();
+        }
+
+        /// <summary>
+        /// An image loads once it stands in a visual tree, as a rendered image would, and again for a new source or a new
+        /// binding context (the cache key factories read it).
+        /// </summary>
+        void LoadIfStale()
+        {
+            if (Parent != null && (!ReferenceEquals(_loadedSource, Source) || !ReferenceEquals(_loadedContext, BindingContext)))
                 Load();
         }
 
@@ -141,6 +144,7 @@ namespace FFImageLoading.Forms
         {
             var source = Source;
             _loadedSource = source;
+            _loadedContext = BindingContext;
             if (source == null)
                 return;
 

@@ -104,11 +104,10 @@ namespace FreshMvvm
             foreach (var ctor in type.GetConstructors().OrderByDescending(c => c.GetParameters().Length))
             {
                 var parameters = ctor.GetParameters();
-                if (!parameters.All(p => p.HasDefaultValue || CanResolve(p.ParameterType, new HashSet<Type> { type })))
+                var resolvable = parameters.Select(p => CanResolve(p.ParameterType, new HashSet<Type> { type })).ToArray();
+                if (parameters.Where((p, i) => !resolvable[i] && !p.HasDefaultValue).Any())
                     continue;
-                var args = parameters
-                    .Select(p => CanResolve(p.ParameterType, new HashSet<Type> { type }) ? Resolve(p.ParameterType) : p.DefaultValue)
-                    .ToArray();
+                var args = parameters.Select((p, i) => resolvable[i] ? Resolve(p.ParameterType) : p.DefaultValue).ToArray();
                 try
                 {
                     return ctor.Invoke(args);

@@ -1,7 +1,6 @@
 // Stand-in for FreshMvvm's FreshTabbedNavigationContainer: a TabbedPage whose tabs are each a
 // NavigationPage around the page of a page model.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 
@@ -9,8 +8,6 @@ namespace FreshMvvm
 {
     public class FreshTabbedNavigationContainer : TabbedPage
     {
-        readonly List<Page> _tabRoots = new List<Page>();
-
         public FreshTabbedNavigationContainer(string navigationServiceName)
         {
             NavigationServiceName = navigationServiceName;
@@ -24,7 +21,6 @@ namespace FreshMvvm
             var tab = new NavigationPage(page) { Title = title };
             if (!string.IsNullOrWhiteSpace(icon))
                 tab.IconImageSource = icon;
-            _tabRoots.Add(page);
             Children.Add(tab);
             return tab;
         }
@@ -32,11 +28,11 @@ namespace FreshMvvm
         // Selects the tab whose root page model is of the given type and returns that page model.
         internal FreshBasePageModel SelectTab(Type pageModelType)
         {
-            var index = _tabRoots.FindIndex(p => p.BindingContext?.GetType() == pageModelType);
-            if (index < 0)
+            var tab = Children.OfType<NavigationPage>().FirstOrDefault(t => t.RootPage.BindingContext?.GetType() == pageModelType);
+            if (tab == null)
                 return null;
-            CurrentPage = Children[index];
-            return (FreshBasePageModel)_tabRoots[index].BindingContext;
+            CurrentPage = tab;
+            return (FreshBasePageModel)tab.RootPage.BindingContext;
         }
     }
 }

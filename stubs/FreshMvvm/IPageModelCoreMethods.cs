@@ -109,12 +109,6 @@ namespace FreshMvvm
         public Task DisplayAlert(string title, string message, string cancel)
             => _page.DisplayAlert(title, message, cancel);
 
-        FreshTabbedNavigationContainer FindTabbedContainer()
-        {
-            for (Element e = _page; e != null; e = e.Parent)
-                if (e is FreshTabbedNavigationContainer found)
-                    return found;
-            return Application.Current?.MainPage as FreshTabbedNavigationContainer;
-        }
+        FreshTabbedNavigationContainer FindTabbedContainer() => TabsAbove() ?? Application.Current?.MainPage as FreshTabbedNavigationContainer;
     }
 }

@@ -23,9 +23,6 @@ namespace Microsoft.AppCenter.Crashes
             get { lock (Tracked) return Tracked.ToList(); }
         }
 
-        /// <summary>The last confirmation given for sending crash reports, null before any.</summary>
-        public static UserConfirmation? Confirmation { get; private set; }
-
         public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
         {
             lock (Tracked)
@@ -35,7 +32,6 @@ namespace Microsoft.AppCenter.Crashes
 
         public static void NotifyUserConfirmation(UserConfirmation userConfirmation)
         {
-            Confirmation = userConfirmation;
         }
     }
 }

@@ -8,14 +8,8 @@ namespace Sharpnado.HorizontalListView
 {
     public static class Initializer
     {
-        internal static bool LoggerEnabled { get; private set; }
-
-        internal static bool DebugLogEnabled { get; private set; }
-
         public static void Initialize(bool loggerEnable, bool debugLogEnable)
         {
-            LoggerEnabled = loggerEnable;
-            DebugLogEnabled = debugLogEnable;
         }
     }
 }

@@ -6,16 +6,14 @@ using Xamarin.Forms;
 
 namespace Xamarin.CommunityToolkit.UI.Views
 {
+    [ContentProperty(nameof(ExpandedContent))]
     public class Expander : ContentView
     {
         public static readonly BindableProperty HeaderProperty = BindableProperty.Create(nameof(Header), typeof(View), typeof(Expander), null,
             propertyChanged: (b, o, n) => ((Expander)b).OnHeaderChanged((View)o, (View)n));
 
-        public static readonly BindableProperty ContentTemplateProperty = BindableProperty.Create(nameof(ContentTemplate), typeof(DataTemplate), typeof(Expander), null,
-            propertyChanged: (b, o, n) => ((Expander)b).ShowContent(true));
-
         public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false, BindingMode.TwoWay,
-            propertyChanged: (b, o, n) => ((Expander)b).ShowContent(false));
+            propertyChanged: (b, o, n) => ((Expander)b).ShowContent());
 
         readonly StackLayout _layout = new StackLayout { Spacing = 0 };
         readonly TapGestureRecognizer _headerTap = new TapGestureRecognizer();
@@ -33,11 +31,19 @@ namespace Xamarin.CommunityToolkit.UI.Views
             set => SetValue(HeaderProperty, value);
         }
 
-        /// <summary>Makes the content the first time the expander opens.</summary>
-        public DataTemplate ContentTemplate
+        /// <summary>The view the header shows or hides: the one written inside the tag.</summary>
+        public View ExpandedContent
         {
-            get => (DataTemplate)GetValue(ContentTemplateProperty);
-            set => SetValue(ContentTemplateProperty, value);
+            get => _expandedContent;
+            set
+            {
+                if (_expandedContent != null)
+                    _layout.Children.Remove(_expandedContent);
+                _expandedContent = value;
+                if (value != null)
+                    _layout.Children.Add(value);
+                ShowContent();
+            }
         }
 
         public bool IsExpanded
@@ -60,22 +66,8 @@ namespace Xamarin.CommunityToolkit.UI.Views
             }
         }
 
-        void ShowContent(bool templateChanged)
+        void ShowContent()
         {
-            if (templateChanged && _expandedContent != null)
-            {
-                _layout.Children.Remove(_expandedContent);
-                _expandedContent = null;
-            }
-
-            if (IsExpanded && _expandedContent == null && ContentTemplate != null)
-            {
-                var template = ContentTemplate is DataTemplateSelector selector ? selector.SelectTemplate(BindingContext, this) : ContentTemplate;
-                var created = template.CreateContent();
-                _expandedContent = created is ViewCell cell ? cell.View : (View)created;
-                _layout.Children.Add(_expandedContent);
-            }
-
             if (_expandedContent != null)
                 _expandedContent.IsVisible = IsExpanded;
         }

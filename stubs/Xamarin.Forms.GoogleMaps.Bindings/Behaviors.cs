@@ -8,73 +8,38 @@ using System.Windows.Input;
 namespace Xamarin.Forms.GoogleMaps.Bindings
 {
     /// <summary>Behaviors take no BindingContext of their own: each follows the map it is attached to.</summary>
-    internal static class MapBehaviorContext
+    public abstract class MapBehavior : Behavior<Map>
     {
-        public static void Attach(Behavior behavior, Map map)
+        /// <summary>The map attached to, or null; set once the behavior has taken the map's BindingContext.</summary>
+        protected Map AssociatedMap { get; private set; }
+
+        protected override void OnAttachedTo(Map map)
         {
-            behavior.BindingContext = map.BindingContext;
-            map.BindingContextChanged += (sender, e) => behavior.BindingContext = ((Map)sender).BindingContext;
+            base.OnAttachedTo(map);
+            BindingContext = map.BindingContext;
+            map.BindingContextChanged += OnMapBindingContextChanged;
+            AssociatedMap = map;
         }
+
+        protected override void OnDetachingFrom(Map map)
+        {
+            map.BindingContextChanged -= OnMapBindingContextChanged;
+            AssociatedMap = null;
+            base.OnDetachingFrom(map);
+        }
+
+        void OnMapBindingContextChanged(object sender, System.EventArgs e) => BindingContext = ((Map)sender).BindingContext;
     }
 
-    /// <summary>Keeps a list of the map equal to a bound collection, following the collection's changes.</summary>
-    internal sealed class CollectionSync<T>
-    {
-        readonly System.Func<Map, IList<T>> _target;
-        Map _map;
-        ObservableCollection<T> _source;
-
-        public CollectionSync(System.Func<Map, IList<T>> target)
-        {
-            _target = target;
-        }
-
-        public void Attach(Map map)
-        {
-            _map = map;
-            Sync();
-        }
-
-        public void Detach()
-        {
-            SetSource(null);
-            _map = null;
-        }
-
-        public void SetSource(ObservableCollection<T> source)
-        {
-            if (_source != null)
-                _source.CollectionChanged -= OnCollectionChanged;
-            _source = source;
-            if (_source != null)
-                _source.CollectionChanged += OnCollectionChanged;
-            Sync();
-        }
-
-        void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => Sync();
-
-        void Sync()
-        {
-            if (_map == null)
-                return;
-            var target = _target(_map);
-            target.Clear();
-            if (_source == null)
-                return;
-            foreach (var item in _source)
-                target.Add(item);
-        }
-    }
-
-    /// <summary>Keeps one of the map's lists equal to the bound collection.</summary>
-    public abstract class BindingCollectionBehavior<T> : Behavior<Map>
+    /// <summary>Keeps one of the map's lists equal to the bound collection, following the collection's changes.</summary>
+    public abstract class BindingCollectionBehavior<T> : MapBehavior
     {
         public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(ObservableCollection<T>), typeof(BindingCollectionBehavior<T>), null,
-            propertyChanged: (b, o, n) => ((BindingCollectionBehavior<T>)b)._sync.SetSource((ObservableCollection<T>)n));
+            propertyChanged: (b, o, n) => ((BindingCollectionBehavior<T>)b).OnValueChanged((ObservableCollection<T>)o, (ObservableCollection<T>)n));
 
-        readonly CollectionSync<T> _sync;
+        readonly System.Func<Map, IList<T>> _target;
 
-        protected BindingCollectionBehavior(System.Func<Map, IList<T>> target) => _sync = new CollectionSync<T>(target);
+        protected BindingCollectionBehavior(System.Func<Map, IList<T>> target) => _target = target;
 
         public ObservableCollection<T> Value
         {
@@ -85,15 +50,30 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
         protected override void OnAttachedTo(Map map)
         {
             base.OnAttachedTo(map);
-            MapBehaviorContext.Attach(this, map);
-            _sync.Attach(map);
-            _sync.SetSource(Value);
+            Sync();
         }
 
-        protected override void OnDetachingFrom(Map map)
+        void OnValueChanged(ObservableCollection<T> oldValue, ObservableCollection<T> newValue)
         {
-            _sync.Detach();
-            base.OnDetachingFrom(map);
+            if (oldValue != null)
+                oldValue.CollectionChanged -= OnCollectionChanged;
+            if (newValue != null)
+                newValue.CollectionChanged += OnCollectionChanged;
+            Sync();
+        }
+
+        void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => Sync();
+
+        void Sync()
+        {
+            if (AssociatedMap == null)
+                return;
+            var target = _target(AssociatedMap);
+            target.Clear();
+            if (Value == null)
+                return;
+            foreach (var item in Value)
+                target.Add(item);
         }
     }
 
@@ -113,14 +93,12 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
     }
 
     /// <summary>Moves the map to the bound region whenever it changes.</summary>
-    public class UpdateRegionBehavior : Behavior<Map>
+    public class UpdateRegionBehavior : MapBehavior
     {
         public static readonly BindableProperty RegionProperty = BindableProperty.Create(nameof(Region), typeof(MapSpan), typeof(UpdateRegionBehavior), null,
             propertyChanged: (b, o, n) => ((UpdateRegionBehavior)b).MoveToRegion());
 
         public static readonly BindableProperty AnimatedProperty = BindableProperty.Create(nameof(Animated), typeof(bool), typeof(UpdateRegionBehavior), false);
-
-        Map _map;
 
         public MapSpan Region
         {
@@ -137,26 +115,18 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
         protected override void OnAttachedTo(Map map)
         {
             base.OnAttachedTo(map);
-            _map = map;
-            MapBehaviorContext.Attach(this, map);
             MoveToRegion();
-        }
-
-        protected override void OnDetachingFrom(Map map)
-        {
-            _map = null;
-            base.OnDetachingFrom(map);
         }
 
         void MoveToRegion()
         {
-            if (_map != null && Region != null)
-                _map.MoveToRegion(Region, Animated);
+            if (AssociatedMap != null && Region != null)
+                AssociatedMap.MoveToRegion(Region, Animated);
         }
     }
 
     /// <summary>Runs the bound command when the map raises its event; the event args are the command parameter.</summary>
-    public abstract class EventToCommandBehaviorBase : Behavior<Map>
+    public abstract class EventToCommandBehaviorBase : MapBehavior
     {
         public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehaviorBase), null);
 
@@ -164,12 +134,6 @@ namespace Xamarin.Forms.GoogleMaps.Bindings
         {
             get => (ICommand)GetValue(CommandProperty);
             set => SetValue(CommandProperty, value);
-        }
-
-        protected override void OnAttachedTo(Map map)
-        {
-            base.OnAttachedTo(map);
-            MapBehaviorContext.Attach(this, map);
         }
 
         protected void ExecuteCommand(object parameter)
