@@ -254,7 +254,7 @@ namespace TelraNia
         /// <summary>
         /// Returns null when the platform has no cached location or the lookup throws.
         /// </summary>
-        private static async Task<Position> GetLastLocation()
+        public static async Task<Position> GetLastLocation()
         {
             Position pos = null;
             try

@@ -30,14 +30,6 @@ namespace TelraNia.Droid
             // The home page lists the paired Flic buttons, so the library is set up first.
             IO.Flic.Flic2libandroid.Flic2Manager.Init(ApplicationContext, new Handler());
 
-            // The device services that carry no [assembly: Dependency].
-            DependencyService.Register<ILocalize, LocalizeDroid>();
-            DependencyService.Register<IDeviceIdentifiers, DeviceIdentifiersDroid>();
-            DependencyService.Register<IToast, ToastDroid>();
-            DependencyService.Register<ILocationService, LocationServiceDroid>();
-            DependencyService.Register<IVideoThumbnailService, VideoThumbnailServiceDroid>();
-            DependencyService.Register<ILocationNotification, LocationNotificationHelper>();
-
             SubscribeToMessages();
 
             LoadApplication(new App());

@@ -151,16 +151,6 @@ namespace Firebase.Messaging
             AndroidSystem.RunOnMainThread(() => service.OnMessageReceived(message));
             return service;
         }
-
-        /// <summary>Firebase gives the app a new token: OnNewToken on its FirebaseMessagingService.</summary>
-        public static void RefreshToken()
-        {
-            string token;
-            lock (Instance)
-                token = _token = Guid.NewGuid().ToString("N") + ":APA91b" + Guid.NewGuid().ToString("N");
-            var service = AndroidSystem.CreateService<FirebaseMessagingService>("com.google.firebase.MESSAGING_EVENT");
-            AndroidSystem.RunOnMainThread(() => service.OnNewToken(token));
-        }
     }
 }
 

@@ -52,19 +52,11 @@ namespace Android.Media
             set => Mode = value;
         }
 
-        public int GetStreamVolume(Stream streamType)
-        {
-            lock (Volumes)
-                return Volumes[streamType];
-        }
+        public int GetStreamVolume(Stream streamType) => Volume(streamType);
 
         public int GetStreamMaxVolume(Stream streamType) => MaxVolume;
 
-        public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags)
-        {
-            lock (Volumes)
-                Volumes[streamType] = Math.Max(0, Math.Min(MaxVolume, index));
-        }
+        public void SetStreamVolume(Stream streamType, int index, VolumeNotificationFlags flags) => SetVolume(streamType, index);
 
         /// <summary>The volume of a stream, as the phone's volume settings show it.</summary>
         public static int Volume(Stream streamType)
@@ -76,7 +68,7 @@ namespace Android.Media
         public static void SetVolume(Stream streamType, int index)
         {
             lock (Volumes)
-                Volumes[streamType] = index;
+                Volumes[streamType] = Math.Max(0, Math.Min(MaxVolume, index));
         }
     }
 

@@ -150,8 +150,7 @@ namespace Android.Content.Res
 
         // A class named in a layout by its Java name (androidx.constraintlayout.widget.ConstraintLayout) or its C# name.
         static Type FindType(string name) =>
-            AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+            Android.StandIn.AndroidSystem.LoadedTypes()
                 .FirstOrDefault(t => typeof(View).IsAssignableFrom(t) && string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase));
 
         (string Type, string Name) Entry(int id)

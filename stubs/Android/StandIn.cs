@@ -290,9 +290,13 @@ namespace Android.StandIn
                 main.Post(_ => action(), null);
         }
 
-        static IEnumerable<Type> ComponentsFor(Type baseType, string action) =>
+        /// <summary>The types of the loaded assemblies, where the system looks for the app's classes.</summary>
+        internal static IEnumerable<Type> LoadedTypes() =>
             AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
-                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } });
+
+        static IEnumerable<Type> ComponentsFor(Type baseType, string action) =>
+            LoadedTypes()
                 .Where(t => !t.IsAbstract && baseType.IsAssignableFrom(t) &&
                             t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action)));
     }

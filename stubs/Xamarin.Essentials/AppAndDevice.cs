@@ -10,8 +10,6 @@ namespace Xamarin.Essentials
 {
     public static class VersionTracking
     {
-        const string VersionsKey = "VersionTracking.Versions";
-
         // The running Xamarin.Forms Application's assembly is the app package; without one, the program's own.
         static Assembly AppAssembly =>
             Xamarin.Forms.Application.Current?.GetType().Assembly ?? Assembly.GetEntryAssembly() ?? typeof(VersionTracking).Assembly;
@@ -36,7 +34,7 @@ namespace Xamarin.Essentials
         // True when this version and build had not run on the phone before (set by the first Track of the process).
         public static bool IsFirstLaunchForCurrentBuild { get; private set; }
 
-        // Adds the current version to the versions stored on the phone, the first time it runs.
+        // Adds the current version and build to the builds stored on the phone, the first time it runs.
         public static void Track()
         {
             if (!_tracked)
@@ -47,13 +45,6 @@ namespace Xamarin.Essentials
                 IsFirstLaunchForCurrentBuild = !builds.Contains(build);
                 if (IsFirstLaunchForCurrentBuild)
                     Preferences.Set(BuildsKey, string.Join("|", builds.Append(build)));
-            }
-
-            var versions = Preferences.Get(VersionsKey, "").Split('|', StringSplitOptions.RemoveEmptyEntries).ToList();
-            if (!versions.Contains(CurrentVersion))
-            {
-                versions.Add(CurrentVersion);
-                Preferences.Set(VersionsKey, string.Join("|", versions));
             }
         }
     }

@@ -41,7 +41,7 @@ namespace TelraNia.Droid.Helpers
                     return;
                 }
 
-                var position = hidden ? null : await GetPosition(false);
+                var position = hidden ? null : await GetPosition();
                 if (alert.IsTypePosition())
                 {
                     if (position == null)
@@ -67,7 +67,7 @@ namespace TelraNia.Droid.Helpers
                 return;
             }
 
-            var lastPosition = hidden ? null : await GetPosition(true);
+            var lastPosition = hidden ? null : await App.GetLastLocation();
             var target = ParsePolygon(alert.Polygon);
             // The target check needs a position; without one the alert is delivered as usual.
             if (target != null && lastPosition != null && !IsInside(target, lastPosition))
@@ -120,16 +120,14 @@ namespace TelraNia.Droid.Helpers
         }
 
         /// <summary>
-        /// The last known fix, or a new one; null when there is none or location is not allowed.
-        /// The accuracy in meters becomes the radius.
+        /// A new fix; null when there is none or location is not allowed. The accuracy in meters
+        /// becomes the radius.
         /// </summary>
-        private static async Task<Position> GetPosition(bool lastKnown)
+        private static async Task<Position> GetPosition()
         {
             try
             {
-                var location = lastKnown
-                    ? await Geolocation.GetLastKnownLocationAsync()
-                    : await Geolocation.GetLocationAsync(new GeolocationRequest { DesiredAccuracy = GeolocationAccuracy.High, Timeout = TimeSpan.FromSeconds(10) });
+                var location = await Geolocation.GetLocationAsync(new GeolocationRequest { DesiredAccuracy = GeolocationAccuracy.High, Timeout = TimeSpan.FromSeconds(10) });
                 if (location == null)
                 {
                     return null;

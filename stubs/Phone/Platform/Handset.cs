@@ -6,7 +6,7 @@ using Xamarin.Forms.Internals;
 
 namespace Phone
 {
-    public static partial class Handset
+    public static class Handset
     {
         static readonly object Gate = new object();
 
