@@ -82,12 +82,6 @@ namespace TelraNia.ViewModels
             await LoadingScreenView.ShowLoggedInView(_userSession.User);
         });
 
-        // "Try again": back to the login page to ask for a new code.
-        public Command PopPageModel => new Command(async () =>
-        {
-            await CoreMethods.PopPageModel(false, true);
-        });
-
         private async Task VerifyCode()
         {
             if (string.IsNullOrWhiteSpace(PinCode))
@@ -129,7 +123,7 @@ namespace TelraNia.ViewModels
                             return;
                         }
 
-                        await SaveAccessToken(result.AccessToken);
+                        await LoadingScreenView.SaveAccessToken(result.AccessToken);
 
                         var user = User;
                         user.UserName = result.UserName;
@@ -169,18 +163,6 @@ namespace TelraNia.ViewModels
             await _userDialogs.AlertAsync(AppResources.GenericErrorMessage,
                 AppResources.GenericErrorTitle,
                 AppResources.OKButton);
-        }
-
-        private static async Task SaveAccessToken(string token)
-        {
-            try
-            {
-                await SecureStorage.SetAsync("Accesstoken", token);
-            }
-            catch
-            {
-                Preferences.Set("Accesstoken", token);
-            }
         }
     }
 }

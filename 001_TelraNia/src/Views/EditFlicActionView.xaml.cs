@@ -99,7 +99,7 @@ namespace TelraNia.Views
                         source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(EditFlicActionViewModel))));
                 // "." passes the scenario object itself to AddAction, so the command knows which
                 // scenario was tapped.
-                tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
+                tap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ScenarioBinding());
                 card.GestureRecognizers.Add(tap);
 
                 var grid = new Grid
@@ -161,7 +161,7 @@ namespace TelraNia.Views
                 };
                 Grid.SetRow(nameLabel, 0);
                 Grid.SetColumn(nameLabel, 1);
-                nameLabel.SetBinding(Label.TextProperty, new Binding("Name"));
+                nameLabel.SetBinding(Label.TextProperty, NameBinding());
                 grid.Children.Add(nameLabel);
 
                 var descriptionLabel = new Label
@@ -172,7 +172,7 @@ namespace TelraNia.Views
                 };
                 Grid.SetRow(descriptionLabel, 1);
                 Grid.SetColumn(descriptionLabel, 1);
-                descriptionLabel.SetBinding(Label.TextProperty, new Binding("Description"));
+                descriptionLabel.SetBinding(Label.TextProperty, DescriptionBinding());
                 grid.Children.Add(descriptionLabel);
 
                 var positionLabel = new Label
@@ -183,7 +183,7 @@ namespace TelraNia.Views
                     Text = "\uF3C5",
                     VerticalTextAlignment = TextAlignment.Center
                 };
-                positionLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding("IncludePosition"));
+                positionLabel.SetBinding(VisualElement.IsVisibleProperty, IncludePositionBinding());
                 Grid.SetRowSpan(positionLabel, 2);
                 Grid.SetColumn(positionLabel, 2);
                 positionLabel.SetDynamicResource(Label.TextColorProperty, "BodyColor");

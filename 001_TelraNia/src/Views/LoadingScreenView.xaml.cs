@@ -342,7 +342,7 @@ namespace TelraNia.Views
             return !string.IsNullOrEmpty(accessToken);
         }
 
-        private static async Task SaveAccessToken(string token)
+        internal static async Task SaveAccessToken(string token)
         {
             try
             {
