@@ -170,9 +170,9 @@ namespace TelraNia.Tests
         public void MissionReminderFiresAndItsTapOpensTheMission()
         {
             using var d = new Droid(_fixture);
-            var mission = new MissionData { Id = Store.NextId(), UserId = 1, CustomerId = 1, Title = "Patrol " + Guid.NewGuid().ToString("N").Substring(0, 4), Start = DateTimeOffset.Now, End = DateTimeOffset.Now.AddHours(2), Remind = DateTimeOffset.Now.AddHours(1), Created = DateTime.UtcNow, StartedBy = 1 };
+            MissionData mission;
             lock (Store.Gate)
-                Store.Missions.Add(mission);
+                Store.Missions.Add(mission = new MissionData { Id = Store.NextId(), UserId = 1, CustomerId = 1, Title = "Patrol " + Guid.NewGuid().ToString("N").Substring(0, 4), Start = DateTimeOffset.Now, End = DateTimeOffset.Now.AddHours(2), Remind = DateTimeOffset.Now.AddHours(1), Created = DateTime.UtcNow, StartedBy = 1 });
             try
             {
                 Assert.True(Handset.MainThread.Invoke(() => DependencyService.Get<INotificationService>().AddMissionReminder(DateTime.Now.AddHours(1), mission.Id, 1, mission.Title)).Result);
@@ -196,9 +196,9 @@ namespace TelraNia.Tests
         public void TrackingRunsTheLocationServiceAndSendsPositions()
         {
             using var d = new Droid(_fixture);
-            var tracking = new TrackingData { TrackingId = Store.NextId(), UserId = 1, CustomerId = 1, DeviceId = d.DeviceId, Created = DateTime.UtcNow };
+            TrackingData tracking;
             lock (Store.Gate)
-                Store.Trackings.Add(tracking);
+                Store.Trackings.Add(tracking = new TrackingData { TrackingId = Store.NextId(), UserId = 1, CustomerId = 1, DeviceId = d.DeviceId, Created = DateTime.UtcNow });
             Geolocation.CurrentFix = new Xamarin.Essentials.Location(59.91, 10.75) { Accuracy = 9, Timestamp = DateTimeOffset.Now };
             Preferences.Set("TrackingEndTimeStamp", DateTime.Now.AddHours(1));
             try

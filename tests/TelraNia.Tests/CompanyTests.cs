@@ -23,10 +23,6 @@ namespace TelraNia.Tests
 
         Store Store => _fixture.Server.Store;
 
-        static void On(Action action) => Handset.MainThread.Invoke(action);
-
-        static bool Until(Func<bool> condition) => Handset.WaitUntil(condition, Wait);
-
         static string[] Names(object teams) => ((IEnumerable)teams)?.Cast<Team>().Select(t => t.Name).OrderBy(n => n).ToArray();
 
         // Home's "companies" shows the Company tab; its view model (internal) loads when the tab appears.
@@ -118,7 +114,7 @@ namespace TelraNia.Tests
         static TeamDetailsViewModel ConferenceTeam(LoggedIn s, string name)
         {
             Assert.True(Until(() => s.Home.HomePageMenuItems.Any(x => x.Image.Contains("teamCall"))));
-            On(() => s.Home.HomePageMenuItems.First(x => x.Image.Contains("teamCall")).Action.Execute(null));
+            Tile(s, "teamCall");
             WaitTop<TelraNia.Views.ConferenceView>(s.App);
             var picker = Vm<ConferenceViewModel>(s.App);
             Assert.True(Until(() => picker.MyTeams?.Any(t => t.Name == name) == true));

@@ -23,20 +23,9 @@ namespace TelraNia.Tests
 
         Store Store => _fixture.Server.Store;
 
-        static void On(Action action) => Handset.MainThread.Invoke(action);
-
-        static bool Until(Func<bool> condition) => Handset.WaitUntil(condition, Wait);
-
         // The time (local) of the reminder alarm set for a mission, or null when none is set.
         static DateTime? Reminder(long id) => Android.App.AlarmManager.Alarms.Where(a => a.Operation.Intent.GetLongExtra("MissionId", 0) == id)
             .Select(a => (DateTime?)DateTimeOffset.FromUnixTimeMilliseconds(a.TriggerAtMillis).LocalDateTime).LastOrDefault();
-
-        static T WaitVm<T>(Application app) where T : class
-        {
-            T vm = null;
-            Assert.True(Until(() => (vm = Top(app)?.BindingContext as T) != null), $"{typeof(T).Name} not shown; top is {Top(app)?.GetType().Name}");
-            return vm;
-        }
 
         MissionData Mission(long id)
         {
@@ -73,8 +62,7 @@ namespace TelraNia.Tests
         {
             FinishAll();
             s = LogIn(_fixture, Ola);
-            var home = s.Home;
-            On(() => home.HomePageMenuItems.First(x => x.Image.Contains("mission_icon")).Action.Execute(null));
+            Tile(s, "mission_icon");
             return WaitVm<StartMissionViewModel>(s.App);
         }
 

@@ -31,10 +31,6 @@ namespace TelraNia.Tests
 
         Store Store => _fixture.Server.Store;
 
-        static void On(Action action) => Handset.MainThread.Invoke(action);
-
-        static bool Until(Func<bool> condition) => Handset.WaitUntil(condition, Wait);
-
         static readonly Placemark Storgata = new Placemark
         {
             Location = new Location(59.9139, 10.7522), Thoroughfare = "Storgata", SubThoroughfare = "1", PostalCode = "0155", Locality = "Oslo", CountryName = "Norway"
@@ -227,12 +223,12 @@ namespace TelraNia.Tests
             // Without a token Firebase gives none from the start; the GPS is off.
             App.PushToken = null;
             Firebase.Messaging.FirebaseMessaging.Available = token != null;
-            var s = LogIn(_fixture);
-            AndroidX.Core.App.NotificationManagerCompat.Enabled = allowed;
-            App.PushToken = token;
-            Android.Locations.LocationManager.EnabledProviders.Remove(Android.Locations.LocationManager.GpsProvider);
             try
             {
+                var s = LogIn(_fixture);
+                AndroidX.Core.App.NotificationManagerCompat.Enabled = allowed;
+                App.PushToken = token;
+                Android.Locations.LocationManager.EnabledProviders.Remove(Android.Locations.LocationManager.GpsProvider);
                 int before;
                 lock (Store.Gate)
                     before = Store.Alerts.Count;

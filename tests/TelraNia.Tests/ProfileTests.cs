@@ -29,24 +29,6 @@ namespace TelraNia.Tests
 
         public ProfileTests(PhoneFixture fixture) => _fixture = fixture;
 
-        internal static void On(Action action) => Handset.MainThread.Invoke(action);
-
-        internal static bool Until(Func<bool> condition) => Handset.WaitUntil(condition, Wait);
-
-        // The page the user sees: the top modal (inside its navigation page), else the current tab's page.
-        internal static Page Shown(Application app) => Handset.MainThread.Invoke(() =>
-        {
-            var modal = app.MainPage.Navigation.ModalStack.LastOrDefault();
-            return modal == null ? Top(app) : modal is NavigationPage nav ? nav.CurrentPage : modal;
-        });
-
-        internal static T WaitVm<T>(Application app) where T : class
-        {
-            Page page = null;
-            Assert.True(Until(() => (page = Shown(app))?.BindingContext is T), $"{typeof(T).Name} not shown; shown is {page?.GetType().Name}");
-            return (T)page.BindingContext;
-        }
-
         // The user taps the Profile tab; its page loads the profile from the server.
         // The pages that close with "ProfileNeedsUpdate" reach every ProfileViewModel still subscribed, also those of
         // the apps that earlier tests started in this process (a phone runs one app): those stop listening.
@@ -241,6 +223,12 @@ namespace TelraNia.Tests
             }
 
             Assert.True(Until(() => Preferences.Get("Theme", "") == "Auto" && Equals(Application.Current.Resources["PageBackground"], light)));
+
+            // Light, which the phone shows already, is stored all the same.
+            On(() => vm.IsLightTheme = true);
+            Assert.True(Until(() => Preferences.Get("Theme", "") == "Light"));
+            On(() => vm.IsAutoTheme = true);
+            Assert.True(Until(() => Preferences.Get("Theme", "") == "Auto"));
         }
 
         [Fact]
@@ -292,7 +280,7 @@ namespace TelraNia.Tests
                 On(() => s.Tabs.CurrentPage = s.Tabs.Children[0]);
                 CrossFingerprint.Fingers.Enqueue(recognised);
                 var shown = UserDialogs.Shown.Count;
-                On(() => s.Home.HomePageMenuItems.First(x => x.Image.Contains("alert_white")).Action.Execute(null));
+                Tile(s, "alert_white");
                 Assert.True(Until(() => CrossFingerprint.Fingers.IsEmpty));
                 Func<bool> refused = () => UserDialogs.Shown.Skip(shown).Any(d => d.Title == TranslationManager.Translate("LocalAuthorizationErrorTitle"));
                 if (recognised)
@@ -346,7 +334,7 @@ namespace TelraNia.Tests
         public void MapLayerChoiceIsStoredAndRestylesTheSosMap()
         {
             var s = LogIn(_fixture);
-            On(() => s.Home.HomePageMenuItems.First(x => x.Image.Contains("lifesaver_white")).Action.Execute(null));
+            Tile(s, "lifesaver_white");
             var sos = WaitVm<SendSosViewModel>(s.App);
             var page = Top(s.App);
             Run(sos, nameof(sos.OpenMapLayerOptions));

@@ -24,33 +24,10 @@ namespace TelraNia.Tests
 
         public SendTests(PhoneFixture fixture) => _fixture = fixture;
 
-        // The page the user sees: the top modal (inside its navigation page), else the current tab's page.
-        static Page Shown(Application app) => Handset.MainThread.Invoke(() =>
-        {
-            var modals = app.MainPage.Navigation.ModalStack;
-            var top = modals.Count > 0 ? modals[modals.Count - 1] : null;
-            return top == null ? Top(app) : top is NavigationPage nav ? nav.CurrentPage : top;
-        });
-
-        static T WaitVm<T>(Application app) where T : class
-        {
-            T vm = null;
-            Assert.True(Handset.WaitUntil(() => (vm = Shown(app)?.BindingContext as T) != null, Wait), $"{typeof(T).Name} not shown; shown is {Shown(app)?.GetType().Name}");
-            return vm;
-        }
-
         LoggedIn Start(string phone = Admin)
         {
             return LogIn(_fixture, phone);
         }
-
-        static void On(Action action) => Handset.MainThread.Invoke(action);
-
-        static bool Until(Func<bool> condition) => Handset.WaitUntil(condition, Wait);
-
-        // Taps the Home tile whose icon has that name.
-        static void Tile(LoggedIn s, string icon) =>
-            On(() => s.Home.HomePageMenuItems.First(x => x.Image.Contains(icon)).Action.Execute(null));
 
         AlertRecord Stored(Func<AlertRecord, bool> match)
         {

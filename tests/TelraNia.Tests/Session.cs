@@ -3,7 +3,8 @@
 //   s.App, s.Tabs (Home, Alerts, Company, Profile), s.Home (HomeViewModel, profile loaded), s.User (cached user); the app is idle
 //   (no request in flight); Home's Init leaves its LocationPrimerPopupView on PopupNavigation (location not granted). Session.Relaunch()
 //   restarts the app on the stored token; Session.Reset() = a new install; Session.Start()/ToLogin() stop at boarding/Login.
-//   Helpers: Session.Top(app) (page on top), Vm<T>(app), Run(vm, "Command"), WaitTop<TPage>(app), WaitForQuiet(), Wait (30 s).
+//   Helpers: Session.Top(app) (page on top), Shown(app) (top modal, else top), Vm<T>(app), WaitVm<T>(app), Run(vm, "Command"),
+//   WaitTop<TPage>(app), On(action) (on the main thread), Until(condition), WaitForQuiet(), Wait (30 s).
 using System;
 using System.Reflection;
 using System.Diagnostics;
@@ -191,13 +192,35 @@ namespace TelraNia.Tests
             Run(pin, nameof(VerifyPinViewModel.Next));
             Assert.True(Handset.WaitUntil(() => pin.IsActiveUser, Wait), "PIN not accepted");
             Run(pin, nameof(VerifyPinViewModel.GoToStartPage));
-            return Shown(app);
+            return ShowsTabs(app);
         }
 
-        // Starts the app again, as the user does after closing it; a stored token leads to the tabs.
-        public static LoggedIn Relaunch() => Shown(Launch());
+        public static void On(Action action) => Handset.MainThread.Invoke(action);
 
-        static LoggedIn Shown(App app)
+        public static bool Until(Func<bool> condition) => Handset.WaitUntil(condition, Wait);
+
+        // The page the user sees: the top modal (inside its navigation page), else the current tab's page.
+        public static Page Shown(Application app) => Handset.MainThread.Invoke(() =>
+        {
+            var modal = app.MainPage.Navigation.ModalStack.LastOrDefault();
+            return modal == null ? Top(app) : modal is NavigationPage nav ? nav.CurrentPage : modal;
+        });
+
+        public static T WaitVm<T>(Application app) where T : class
+        {
+            Page page = null;
+            Assert.True(Until(() => (page = Shown(app))?.BindingContext is T), $"{typeof(T).Name} not shown; shown is {page?.GetType().Name}");
+            return (T)page.BindingContext;
+        }
+
+        // Taps the Home tile whose icon has that name.
+        public static void Tile(LoggedIn s, string icon) =>
+            On(() => s.Home.HomePageMenuItems.First(x => x.Image.Contains(icon)).Action.Execute(null));
+
+        // Starts the app again, as the user does after closing it; a stored token leads to the tabs.
+        public static LoggedIn Relaunch() => ShowsTabs(Launch());
+
+        static LoggedIn ShowsTabs(App app)
         {
             Assert.True(Handset.WaitUntil(() => app.MainPage is FreshTabbedNavigationContainer, Wait), "tabs not shown");
             var tabs = Handset.MainThread.Invoke(() => (FreshTabbedNavigationContainer)app.MainPage);

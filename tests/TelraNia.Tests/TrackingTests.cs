@@ -25,17 +25,6 @@ namespace TelraNia.Tests
 
         Store Store => _fixture.Server.Store;
 
-        static void On(Action action) => Handset.MainThread.Invoke(action);
-
-        static bool Until(Func<bool> condition) => Handset.WaitUntil(condition, Wait);
-
-        static T WaitVm<T>(Application app) where T : class
-        {
-            T vm = null;
-            Assert.True(Until(() => (vm = Top(app)?.BindingContext as T) != null), $"{typeof(T).Name} not shown; top is {Top(app)?.GetType().Name}");
-            return vm;
-        }
-
         TrackingData Tracking(long id)
         {
             lock (Store.Gate)
@@ -77,8 +66,7 @@ namespace TelraNia.Tests
             Permissions.SetStatus<Permissions.LocationAlways>(PermissionStatus.Granted);
             Geolocation.CurrentFix = new Location(59.91, 10.75) { Accuracy = 12, Timestamp = DateTimeOffset.Now };
             s = LogIn(_fixture, Ola);
-            var home = s.Home;
-            On(() => home.HomePageMenuItems.First(x => x.Image.Contains("trackMe")).Action.Execute(null));
+            Tile(s, "trackMe");
             var vm = WaitVm<TrackMeSettingsViewModel>(s.App);
             Assert.True(Until(() => vm.SettingsState == Xamarin.Forms.StateSquid.State.Success && vm.CurrentLocation != null));
             return vm;
@@ -164,8 +152,7 @@ namespace TelraNia.Tests
             {
                 var id = Start(s, vm);
                 Assert.True(Until(() => TrackCount(id) >= 2));
-                var home = s.Home;
-                On(() => home.HomePageMenuItems.First(x => x.Image.Contains("trackMe")).Action.Execute(null));
+                Tile(s, "trackMe");
                 var track = WaitVm<ActiveTrackViewModel>(s.App);
                 Assert.True(Until(() => track.TrackCount == TrackCount(id) && track.Pins.Count == TrackCount(id) && track.Polylines.Count == 1));
                 On(() => Assert.Equal("59 minutes", track.RemainingTrackingTime));
@@ -177,7 +164,7 @@ namespace TelraNia.Tests
                 Assert.Contains(Acr.UserDialogs.UserDialogs.Shown.Skip(shown), d => d.Title == TranslationManager.Translate("SharingStopped"));
                 Assert.True(Until(() => LoopEnds() > ends));
                 Assert.False(Tracking(id).Active);
-                Assert.False(home.HasActiveTracking);
+                Assert.False(s.Home.HasActiveTracking);
                 Assert.Equal(-1, s.User.ActiveTrackingId);
             }
             finally

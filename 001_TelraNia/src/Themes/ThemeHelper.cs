@@ -17,6 +17,11 @@ namespace TelraNia.Themes
         {
 		    try
 		    {                
+                // The requested value, such as "auto", is saved before it is resolved, also when
+                // it is the theme shown already.
+                if (theme != null)
+                    Preferences.Set("Theme", theme);
+
                 // A null or unchanged theme still refreshes the tab colours from the current
                 // resources.
                 if (theme == null || theme == CurrentTheme)
@@ -28,8 +33,6 @@ namespace TelraNia.Themes
 			
 		        // Light is the fallback for any name other than light or dark.
 		        ResourceDictionary newTheme = new LightTheme();
-                // The requested value, such as "auto", is saved before it is resolved.
-                Preferences.Set("Theme", theme);
 
                 if (theme.Equals("auto", StringComparison.OrdinalIgnoreCase))
                 {
