@@ -1,5 +1,7 @@
 using System;
 using System.Globalization;
+using System.Reflection;
+using System.Runtime.Serialization;
 using TelraNia.Models.Enums;
 using Xamarin.Forms;
 
@@ -16,18 +18,8 @@ namespace TelraNia.Converter
             switch (value)
             {
                 case AlertType alertType:
-                    switch (alertType)
-                    {
-                        case AlertType.Alarm: return "alarm";
-                        case AlertType.Alert: return "alert";
-                        case AlertType.Sos: return "sos";
-                        case AlertType.Positioning: return "position";
-                        case AlertType.MissionAlarm: return "missionAlarm";
-                        case AlertType.UserTracking: return "userTracking";
-                        case AlertType.TrackingSubscriberNotification: return "trackingSubscriberNotification";
-                        case AlertType.MissionPositioning: return "missionPosition";
-                        default: return "";
-                    }
+                    // The name the enum carries for JSON; none for a value outside it.
+                    return typeof(AlertType).GetField(alertType.ToString())?.GetCustomAttribute<EnumMemberAttribute>()?.Value ?? "";
                 case string text:
                     return text;
                 default:

@@ -508,8 +508,21 @@ namespace TelraNia.ViewModels
         {
             try
             {
-                var data = File.ReadAllBytes(fullPathToFile);
+                return await UploadAttachmentAsync(uploadUrl, File.ReadAllBytes(fullPathToFile), fileName);
+            }
+            catch
+            {
+                return false;
+            }
+        }
 
+        /// <summary>
+        /// Puts the data on an upload link; false for any failure.
+        /// </summary>
+        internal static async Task<bool> UploadAttachmentAsync(string uploadUrl, byte[] data, string fileName)
+        {
+            try
+            {
                 // Links on Azure Blob Storage hosts go through BlockBlobClient, with the link's
                 // own query string as the credential. Any other link gets a plain HTTP PUT.
                 if (uploadUrl.Contains("blob.core.windows.net") && Uri.TryCreate(uploadUrl, UriKind.Absolute, out var uri))

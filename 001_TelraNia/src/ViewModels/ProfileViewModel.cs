@@ -4,8 +4,6 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
@@ -637,16 +635,10 @@ namespace TelraNia.ViewModels
                     return;
                 }
 
-                using (var content = new ByteArrayContent(data))
-                using (var client = new HttpClient())
+                if (!await AddCommentPopupViewModel.UploadAttachmentAsync(uploadLink.PresignedUrl, data, uploadLink.Key))
                 {
-                    content.Headers.ContentType = new MediaTypeHeaderValue("image/jpeg");
-                    var uploadResult = await client.PutAsync(uploadLink.PresignedUrl, content);
-                    if (!uploadResult.IsSuccessStatusCode)
-                    {
-                        await ShowPhotoError();
-                        return;
-                    }
+                    await ShowPhotoError();
+                    return;
                 }
             }
 
