@@ -97,9 +97,8 @@ namespace TelraNia.Tests
         public void TeamDetailsAlertPreselectsTheTeamSendsSilentlyAndTheAlertsTabListsIt()
         {
             var s = Start();
-            On(() => s.Tabs.CurrentPage = s.Tabs.Children[2]);
-            WaitTop<CompanyView>(s.App);
-            var company = Top(s.App).BindingContext;
+            // The tab's whole load ends before a page is pushed on it (the tab goes back to its root after loading).
+            var company = CompanyTests.OpenCompanyTab(s);
             Assert.True(Until(() => (Get(company, "AllTeams") as System.Collections.Generic.List<Team>)?.Count == 2));
             Run(company, "ViewTeamDetails", ((System.Collections.Generic.List<Team>)Get(company, "AllTeams")).First(t => t.TeamId == 11));
             var team = WaitVm<TeamDetailsViewModel>(s.App);
