@@ -15,7 +15,23 @@ namespace TelraNia.Views
             map.UiSettings.ZoomControlsEnabled = false;
             MapHelper.SetMapStyle(map);
             SubscribeToMessagingcenter();
-            DeviceList.ItemTemplate = CreatePositionResultTemplate();
+        }
+
+        // Set by InitializeComponent: the page itself, its map and the list of found devices.
+        PositionResultView PosResults;
+        Map map;
+        ListView DeviceList;
+
+        /// <summary>
+        /// The list's item loader that InitializeComponent sets up; each cell is the result card
+        /// of CreatePositionResultTemplate.
+        /// </summary>
+        private sealed class cq
+        {
+            internal object[] parentValues;
+            internal PositionResultView root;
+
+            internal object LoadDataTemplate() => root.CreatePositionResultTemplate().CreateContent();
         }
 
         private void SubscribeToMessagingcenter()
