@@ -15,6 +15,9 @@ namespace Xamarin.CommunityToolkit.UI.Views
         public static readonly BindableProperty IsExpandedProperty = BindableProperty.Create(nameof(IsExpanded), typeof(bool), typeof(Expander), false, BindingMode.TwoWay,
             propertyChanged: (b, o, n) => ((Expander)b).ShowContent());
 
+        public static readonly BindableProperty ContentTemplateProperty = BindableProperty.Create(nameof(ContentTemplate), typeof(DataTemplate), typeof(Expander), null,
+            propertyChanged: (b, o, n) => ((Expander)b).ShowContent());
+
         readonly StackLayout _layout = new StackLayout { Spacing = 0 };
         readonly TapGestureRecognizer _headerTap = new TapGestureRecognizer();
         View _expandedContent;
@@ -46,6 +49,13 @@ namespace Xamarin.CommunityToolkit.UI.Views
             }
         }
 
+        /// <summary>Makes the content, the first time the expander opens, when none is written inside it.</summary>
+        public DataTemplate ContentTemplate
+        {
+            get => (DataTemplate)GetValue(ContentTemplateProperty);
+            set => SetValue(ContentTemplateProperty, value);
+        }
+
         public bool IsExpanded
         {
             get => (bool)GetValue(IsExpandedProperty);
@@ -68,6 +78,8 @@ namespace Xamarin.CommunityToolkit.UI.Views
 
         void ShowContent()
         {
+            if (_expandedContent == null && IsExpanded && ContentTemplate != null)
+                ExpandedContent = (View)ContentTemplate.CreateContent();
             if (_expandedContent != null)
                 _expandedContent.IsVisible = IsExpanded;
         }

@@ -16,7 +16,6 @@ namespace TelraNia.Views
     /// Implements the <see cref="Rg.Plugins.Popup.Pages.PopupPage" />
     /// </summary>
     /// <seealso cref="Rg.Plugins.Popup.Pages.PopupPage" />
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SendScenarioPopupView : PopupPage
     {
         public SendScenarioPopupView(Scenario scenario)
@@ -31,9 +30,13 @@ namespace TelraNia.Views
 
             // The view model receives this popup's own Navigation.
             BindingContext = new SendScenarioPopupViewModel(userSession, userdialog, Navigation, scenario);
-            AttachmentsLayout.ItemTemplate = new DataTemplate(new dd().LoadDataTemplate);
-            RecipientsHost.Content = CreateRecipientsView();
         }
+
+        // InitializeComponent's templates: an attachment tile, and the recipient list that the
+        // expander shows.
+        private object LoadDocumentTemplate() => new dd().LoadDataTemplate();
+
+        private object LoadRecipientsTemplate() => CreateRecipientsView();
 
         private sealed partial class dd
         {
