@@ -62,6 +62,17 @@ namespace TelraNia.Views
             AlarmTypePanel.SetBinding(BackgroundColorProperty, new Binding(nameof(viewModel.IsTypeAlert), source: viewModel, converter: new BoolToColorConverter(TAXConstants.Transparent, TAXConstants.BackgroundColor)));
 
             AlertSummary.SetBinding(VisualElement.IsVisibleProperty, new Binding(nameof(viewModel.ShowsSummary), source: viewModel));
+
+            TeamsList.ItemTemplate = CreateTeamTemplate();
+        }
+
+        /// <summary>
+        /// A team row's switch: selects or unselects that row's team.
+        /// </summary>
+        private void Switch_Toggled(object sender, ToggledEventArgs e)
+        {
+            if (((Switch)sender).BindingContext is SelectableTeam team)
+                team.Selected = e.Value;
         }
     }
 }
