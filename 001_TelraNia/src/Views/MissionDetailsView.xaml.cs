@@ -58,6 +58,15 @@ namespace TelraNia.Views
             InitializeComponent();
             this.PostponeFrame.IsVisible = false;
             BindableLayout.SetItemTemplate(SubscribersLayout, CreateParticipantTemplate());
+            BindableLayout.SetItemTemplate(RecipientsLayout, new DataTemplate(new TeamMemberTemplate { parentValues = new object[] { RecipientsLayout, this } }.LoadDataTemplate));
+        }
+
+        /// <summary>
+        /// The alarm recipient card; its resources are looked up in these elements first.
+        /// </summary>
+        private sealed partial class TeamMemberTemplate
+        {
+            internal object[] parentValues;
         }
 
         private async void Info_Tapped(object sender, EventArgs e)
