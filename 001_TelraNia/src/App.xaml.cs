@@ -40,6 +40,11 @@ namespace TelraNia
         public static bool IsInForeground { get; set; } = false;
 
         public static string PushToken;
+
+        /// <summary>
+        /// The backgrounds of the theme the app shows, where one is set.
+        /// </summary>
+        public static ThemeBackgrounds Theme { get; set; }
         /// <summary>
         /// When deserializing, Ignore leaves a property at its default if the JSON holds null for
         /// it.

@@ -10,6 +10,7 @@ using TelraNia.Helpers.TemplateSelectors;
 using FFImageLoading.Forms;
 using FFImageLoading.Svg.Forms;
 using FFImageLoading.Transformations;
+using TelraNia.Themes;
 
 namespace TelraNia.Views
 {
@@ -23,6 +24,10 @@ namespace TelraNia.Views
             ChartFrame.WidthRequest = DeviceDisplay.MainDisplayInfo.Width - 40;
             // The chart gets a display-height share, e.g. 1920 / 2.7 ≈ 711.
             ChartFrame.HeightRequest = (DeviceDisplay.MainDisplayInfo.Height) / 2.7;
+            // The chart and status view take opposite grey colours so they contrast; a null theme
+            // counts as non-grey.
+            ChartFrame.BackgroundColor = App.Theme != null && App.Theme.BackgroundColor == ValueGreyTheme.Color().BackgroundColor ? ValueGreyTheme.Color().ViewBackgroundColor : ValueGreyTheme.Color().BackgroundColor;
+            StatusView.BackgroundColor = Color.FromHex(App.Theme != null && App.Theme.BackgroundColor == ValueGreyTheme.Color().BackgroundColor ? ValueGreyTheme.Color().BackgroundColor.ToHex() : ValueGreyTheme.Color().ViewBackgroundColor.ToHex());
             UsersSearchBar.CancelButtonColor = (Color)(App.Current.Resources["TextDark"]);
             var statusTemplates = (DeliveryReportStatusTemplateSelector)Resources["DeliveryReportStatusTemplateSelector"];
             statusTemplates.SuccessItemTemplate = ReportUserTemplate;
