@@ -39,6 +39,11 @@ namespace TelraNia.Tests
         static View StatusCard(LoggedIn s, int index) =>
             Handset.MainThread.Invoke(() => ((StackLayout)HomePage(s).FindByName<ContentView>("StatusPanelHost").Content).Children[index]);
 
+        static bool Visible(LoggedIn s, int index) => Handset.MainThread.Invoke(() => StatusCard(s, index).IsVisible);
+
+        // The push block's bell card, shown in place of the block's own children while push is off.
+        static View Bell(LoggedIn s) => Handset.MainThread.Invoke(() => ((StackLayout)StatusCard(s, 7)).Children.OfType<Xamarin.Forms.StateSquid.StateView>().SingleOrDefault()?.Content);
+
         static object ModalVm(LoggedIn s) => Handset.MainThread.Invoke(() =>
             s.App.MainPage.Navigation.ModalStack.LastOrDefault() is NavigationPage nav ? nav.CurrentPage.BindingContext : null);
 
@@ -91,13 +96,13 @@ namespace TelraNia.Tests
         }
 
         [Fact]
-        public void ThemeSheetSwitchesToDarkThroughThemeHelper()
+        public void ThemeLabelOpensTheSheetAndDarkIsApplied()
         {
             var s = LogIn();
             try
             {
                 UserDialogs.Answers.Enqueue(Handset.MainThread.Invoke(() => TranslationManager.Translate("DarkTheme")));
-                Session.Run(s.Home, nameof(HomeViewModel.ChooseTheme));
+                Tap(Handset.MainThread.Invoke(() => HomePage(s).FindByName<Label>("ThemeLabel")));
                 var dark = Color.FromHex("#6F8F8E");
                 Assert.True(Wait(() => ThemeHelper.CurrentTheme == "Dark" && s.Home.HomePageMenuItems[0].StartGradientColor == dark));
                 Assert.Equal("Dark", Preferences.Get("Theme", ""));
@@ -118,15 +123,33 @@ namespace TelraNia.Tests
             Assert.True(Wait(() => s.Home.HasActiveAlert && s.Home.LatestActiveAlert?.AlertId == first.AlertId));
 
             var second = SeedAlert(3);
-            PushData push;
-            lock (Store.Gate)
-                push = Store.Pushes.Single(p => p.AlertId == second.AlertId && p.DeviceId == s.User.DeviceId);
-            Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp",
-                new AlertDto { AlertId = push.AlertId, AlertType = push.AlertType, EventType = push.EventType, Title = push.Title, Message = push.Message, CustomerId = push.CustomerId }));
+            Push(s, second);
             Assert.True(Wait(() => s.Home.LatestActiveAlert?.AlertId == second.AlertId && s.Home.LatestActiveAlert.Title == second.Title));
 
             Tap(StatusCard(s, 1));
             Assert.True(Wait(() => Session.Top(s.App).BindingContext is AlertDetailsViewModel vm && vm.AlertInfo?.AlertId == second.AlertId));
+        }
+
+        // The alert's push as the app hands it on while it shows.
+        void Push(LoggedIn s, AlertRecord alert)
+        {
+            PushData push;
+            lock (Store.Gate)
+                push = Store.Pushes.Single(p => p.AlertId == alert.AlertId && p.DeviceId == s.User.DeviceId);
+            Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp",
+                new AlertDto { AlertId = push.AlertId, AlertType = push.AlertType, EventType = push.EventType, Title = push.Title, Message = push.Message, CustomerId = push.CustomerId }));
+        }
+
+        [Fact]
+        public void PushForANewAlertShowsTheCardWhenNoneWasActive()
+        {
+            lock (Store.Gate)
+                Store.Alerts.ForEach(a => a.Status = "completed");
+            var s = LogIn();
+            Assert.False(Visible(s, 1));
+            var alert = SeedAlert(3);
+            Push(s, alert);
+            Assert.True(Wait(() => Visible(s, 1) && s.Home.LatestActiveAlert?.AlertId == alert.AlertId));
         }
 
         // One mission / subscription opens its details, several open the list. The subscriptions start after Home
@@ -149,6 +172,7 @@ namespace TelraNia.Tests
                 var s = LogIn();
                 var home = s.Home;
                 Assert.True(Wait(() => home.ShowActiveMissions && home.ActiveMissions.Count == count && home.Scenarios != null));
+                Assert.False(Visible(s, 2)); // no subscription yet
                 lock (Store.Gate)
                     for (var i = 0; i < count; i++)
                     {
@@ -156,7 +180,7 @@ namespace TelraNia.Tests
                         Store.Trackings.Add(trackings[i]);
                     }
                 Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp", new AlertDto { AlertType = "trackingSubscriberNotification", EventType = "start", CustomerId = 1 }));
-                Assert.True(Wait(() => home.TrackingSubscriptions.Count == count));
+                Assert.True(Wait(() => home.TrackingSubscriptions.Count == count && Visible(s, 2)));
                 Handset.MainThread.Invoke(() =>
                 {
                     Assert.Equal(count == 1 ? "Patrol 0" : "2 " + TranslationManager.Translate("activeMissions"), home.ActiveMissionText);
@@ -250,18 +274,21 @@ namespace TelraNia.Tests
         }
 
         [Fact]
-        public void PushPrimerShowsWhenNotificationsOffAndAcceptRegisters()
+        public void PushPrimerShowsWhenNotificationsOffTheBellReopensItAndAcceptRegisters()
         {
             AndroidX.Core.App.NotificationManagerCompat.Enabled = false;
             try
             {
                 var s = LogIn();
                 Assert.True(Wait(() => ModalVm(s) is PushPrimerViewModel));
-                Assert.Equal(Xamarin.Forms.StateSquid.State.Error, s.Home.PushEnabledState);
+                Session.Run(ModalVm(s), nameof(PushPrimerViewModel.Cancel));
+                Assert.True(Wait(() => ModalVm(s) == null && Bell(s) != null));
+                Tap(Bell(s));
+                Assert.True(Wait(() => ModalVm(s) is PushPrimerViewModel));
                 var primer = (PushPrimerViewModel)ModalVm(s);
                 AndroidX.Core.App.NotificationManagerCompat.Enabled = true;
                 Session.Run(primer, nameof(PushPrimerViewModel.AcceptPushClick));
-                Assert.True(Wait(() => s.App.MainPage.Navigation.ModalStack.Count == 0 && s.Home.PushEnabledState == Xamarin.Forms.StateSquid.State.Success));
+                Assert.True(Wait(() => s.App.MainPage.Navigation.ModalStack.Count == 0 && Bell(s) == null));
             }
             finally
             {

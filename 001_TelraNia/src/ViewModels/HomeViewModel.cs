@@ -1088,7 +1088,7 @@ namespace TelraNia.ViewModels
                                     var alert = _serializer.Deserialize<AlertInfo>(jsonReader);
                                     // Alert and Alert.Message must be non-null, or the exception
                                     // is logged and LatestActiveAlert keeps its previous value.
-                                    // HasActiveAlert is not changed here.
+                                    // The loaded alert is active, so the card shows it.
                                     LatestActiveAlert = new AlertSummary
                                     {
                                         AlertId = alert.AlertId,
@@ -1098,6 +1098,7 @@ namespace TelraNia.ViewModels
                                         SimulationMode = alert.Alert.SimulationMode,
                                         Title = alert.Alert.Message.Title
                                     };
+                                    HasActiveAlert = true;
                                 }
                             }
                         }

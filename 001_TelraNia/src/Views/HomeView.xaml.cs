@@ -98,9 +98,9 @@ namespace TelraNia.Views
             panel.Children.Add(alertCard);
 
             // Passes no visibility property because visibility is bound separately on the next
-            // line.
+            // line: the card shows while there are subscriptions.
             var subscriberCard = CreateCard(null, nameof(HomeViewModel.OpenTrackingSubscriptions), null);
-            subscriberCard.SetBinding(IsVisibleProperty, nameof(HomeViewModel.TrackingSubscriberName));
+            subscriberCard.SetBinding(IsVisibleProperty, "TrackingSubscriptions.Count", converter: (IValueConverter)FindResource("InvertedEmptyStateConverter"));
             var subscriberContent = new StackLayout();
             var subscriberPhoto = new Image();
             subscriberPhoto.SetBinding(Image.SourceProperty, nameof(HomeViewModel.TrackingSubscriberPhoto));
@@ -166,6 +166,10 @@ namespace TelraNia.Views
             // The push block has its own state, driven by PushEnabledState and independent of the
             // profile state above.
             pushLayout.SetBinding(StateLayout.CurrentStateProperty, nameof(HomeViewModel.PushEnabledState));
+            // Where push is off, the block shows a bell that opens the push primer again.
+            var bellCard = CreateCard(null, nameof(HomeViewModel.ShowNotificationPopup), null);
+            bellCard.Content = new SvgCachedImage { HeightRequest = 30, Source = new EmbeddedResourceImageSource(new System.Uri("resource://TelraNia.Svg.push.svg")) };
+            StateLayout.GetStateViews(pushLayout).Add(new StateView { StateKey = State.Error, Content = bellCard });
             panel.Children.Add(pushLayout);
 
             return panel;
