@@ -25,6 +25,10 @@ namespace TelraNia.Tests
 
         static string[] Names(object teams) => ((IEnumerable)teams)?.Cast<Team>().Select(t => t.Name).OrderBy(n => n).ToArray();
 
+        // The teams that the tab's shown list (mine or all) shows.
+        static bool Lists(LoggedIn s, object teams) => Handset.MainThread.Invoke(() => Names(new[] { "TeamsLayout", "AllTeamsLayout" }
+            .Select(Top(s.App).FindByName<TelraNia.Controls.ExtendedFlexLayout>).Single(l => l.IsVisible).Children.Select(c => c.BindingContext)).SequenceEqual(Names(teams)));
+
         // Home's "companies" shows the Company tab; its view model (internal) loads when the tab appears.
         internal static object OpenCompanyTab(LoggedIn s)
         {
@@ -44,10 +48,10 @@ namespace TelraNia.Tests
             return vm;
         }
 
-        // A team of customer 1 that only the test makes (Jane and the given others), gone when disposed.
-        IDisposable TempTeam(string name, params long[] others)
+        // A team of customer 1 that only the test makes (the given members), gone when disposed.
+        IDisposable TempTeam(string name, params long[] members)
         {
-            var team = new TeamData { TeamId = 900 + others.Length, CustomerId = 1, Name = name, UserIds = new[] { 1L }.Concat(others).ToList() };
+            var team = new TeamData { TeamId = 899 + members.Length, CustomerId = 1, Name = name, UserIds = members.ToList() };
             lock (Store.Gate)
                 Store.Teams.Add(team);
             return new Undo(() => { lock (Store.Gate) Store.Teams.Remove(team); });
@@ -77,15 +81,22 @@ namespace TelraNia.Tests
         [Fact]
         public void SwitchingCompanyReloadsTheTabForTheNewCustomerAndHomeFollows()
         {
+            using var _ = TempTeam("Night", 3);
             var s = LogIn(_fixture);
             var vm = OpenCompanyTab(s);
             Assert.True((bool)Get(vm, "HasMultipleCompanies"));
+            // "Company", then "Only mine": the list follows the toggle, and the new company's teams after the switch.
+            Run(vm, "ToggleShowCustomerTeams", "true");
+            Assert.True(Until(() => Lists(s, Get(vm, "AllTeams"))));
+            Run(vm, "ToggleShowCustomerTeams", "false");
+            Assert.True(Until(() => Lists(s, Get(vm, "MyTeams"))));
             On(() => Set(vm, "SelectedCustomer", ((IEnumerable)Get(vm, "AvailableCustomers")).Cast<Customer>().Single(c => c.Id == 2)));
 
             // The later calls carry the new customer. (The cache is not read: earlier tests' apps, still subscribed in this
             // process, also answer the event and rewrite it.)
             Assert.True(Until(() => Names(Get(vm, "MyTeams"))?.SequenceEqual(new[] { "Coaches" }) == true && (int)Get(vm, "CustomerMemberCount") == 2));
             Assert.Equal("Nordby Sport", ((Customer)Get(vm, "CurrentCustomer")).Name);
+            Assert.True(Until(() => Lists(s, Get(vm, "MyTeams"))));
             Assert.True(Until(() => s.Home.CompanyName == "Nordby Sport"), s.Home.CompanyName);
             Assert.True(Until(() => !s.Home.HomePageMenuItems.Any(x => x.Image.Contains("teamCall"))));
         }
@@ -153,7 +164,7 @@ namespace TelraNia.Tests
                 Store.Users.AddRange(extra);
             try
             {
-                using var _ = TempTeam("Big", extra.Select(u => u.UserId).ToArray());
+                using var _ = TempTeam("Big", extra.Select(u => u.UserId).Prepend(1).ToArray());
                 var s = LogIn(_fixture);
                 lock (Store.Gate)
                     Store.Customer(1).Plan = plan;
