@@ -42,9 +42,9 @@ namespace TelraNia
         public static string PushToken;
 
         /// <summary>
-        /// The backgrounds of the theme the app shows, where one is set.
+        /// The theme the app shows: its page background (null before the app has resources).
         /// </summary>
-        public static ThemeBackgrounds Theme { get; set; }
+        public static ThemeBackgrounds Theme => Current?.Resources.TryGetValue("PageBackground", out var page) == true ? new ThemeBackgrounds { BackgroundColor = (Color)page } : null;
         /// <summary>
         /// When deserializing, Ignore leaves a property at its default if the JSON holds null for
         /// it.
