@@ -1,7 +1,8 @@
 // Stand-in for Plugin.Fingerprint's CrossFingerprint.Current. The phone has no biometric sensor
 // and no device lock set up: authentication is not available, and an authentication asked for
 // anyway is not granted, unless a test or the host sets a sensor up (SensorAvailable); then each
-// authentication takes the next finger from Fingers (true = recognised; none given = not granted).
+// authentication takes the next finger from Fingers (true = recognised; none given = not granted), answering after
+// the caller has gone on.
 using System.Collections.Concurrent;
 using System.Threading;
 using System.Threading.Tasks;
@@ -21,8 +22,12 @@ namespace Plugin.Fingerprint
         {
             public Task<bool> IsAvailableAsync(bool allowAlternativeAuthentication = false) => Task.FromResult(SensorAvailable);
 
-            public Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default)
-                => Task.FromResult(new FingerprintAuthenticationResult(SensorAvailable && Fingers.TryDequeue(out var finger) && finger));
+            // The prompt answers once the caller has gone on (on the caller's thread), as a prompt on the screen does.
+            public async Task<FingerprintAuthenticationResult> AuthenticateAsync(AuthenticationRequestConfiguration authRequestConfig, CancellationToken cancellationToken = default)
+            {
+                await Task.Yield();
+                return new FingerprintAuthenticationResult(SensorAvailable && Fingers.TryDequeue(out var finger) && finger);
+            }
         }
     }
 }

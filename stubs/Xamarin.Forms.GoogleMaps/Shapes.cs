@@ -1,5 +1,5 @@
 // Stand-in for Pin, Circle, Polyline and PinClickedEventArgs of Xamarin.Forms.GoogleMaps: what the map draws,
-// kept as bindable objects so they carry a BindingContext.
+// kept as bindable objects so they carry a BindingContext; pins with the same label and position are equal.
 using System;
 using System.Collections.Generic;
 
@@ -56,6 +56,11 @@ namespace Xamarin.Forms.GoogleMaps
             get => (int)GetValue(ZIndexProperty);
             set => SetValue(ZIndexProperty, value);
         }
+
+        /// <summary>Two pins with the same label and position are the same pin.</summary>
+        public override bool Equals(object obj) => obj is Pin other && other.Label == Label && other.Position.Equals(Position);
+
+        public override int GetHashCode() => HashCode.Combine(Label, Position);
     }
 
     public class Circle : BindableObject

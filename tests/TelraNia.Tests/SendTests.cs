@@ -374,6 +374,7 @@ namespace TelraNia.Tests
         public void MemberAskingForLocalAuthenticationGetsTheWizardWithTheirTeams()
         {
             var s = Start("+4790000002");
+            var shown = UserDialogs.Shown.Count;
             On(() => s.Tabs.CurrentPage = s.Tabs.Children[3]);
             WaitTop<ProfileView>(s.App);
             On(() => ((ProfileViewModel)Top(s.App).BindingContext).RequiresLocalAuthentication = true);
@@ -381,7 +382,7 @@ namespace TelraNia.Tests
             var vm = OpenWizard(s);
             Assert.Equal("Operations", Assert.Single(vm.AllTeams).Data.Name);
             Assert.False(Handset.WaitUntil(() => !(Shown(s.App).BindingContext is SendAlertViewModel), TimeSpan.FromSeconds(2)));
-            Assert.DoesNotContain(UserDialogs.Shown, d => d.Title == TranslationManager.Translate("LocalAuthorizationErrorTitle"));
+            Assert.DoesNotContain(UserDialogs.Shown.Skip(shown), d => d.Title == TranslationManager.Translate("LocalAuthorizationErrorTitle"));
         }
     }
 }

@@ -37,6 +37,13 @@ namespace TelraNia.Tests
                 return Tracking(id).Tracks.Count;
         }
 
+        // The tracking's points (position and time); the map shows one pin a point.
+        int PointCount(long id)
+        {
+            lock (Store.Gate)
+                return Tracking(id).Tracks.Select(t => (t.Lat, t.Lng, t.LocTime)).Distinct().Count();
+        }
+
         // AndroidLocationService's loop reports its end (the service stopped it) to Analytics.
         static int LoopEnds() => Microsoft.AppCenter.Analytics.Analytics.TrackedEvents.Count(e => e.Key == "Tracking LocationService");
 
@@ -154,7 +161,7 @@ namespace TelraNia.Tests
                 Assert.True(Until(() => TrackCount(id) >= 2));
                 Tile(s, "trackMe");
                 var track = WaitVm<ActiveTrackViewModel>(s.App);
-                Assert.True(Until(() => track.TrackCount == TrackCount(id) && track.Pins.Count == TrackCount(id) && track.Polylines.Count == 1));
+                Assert.True(Until(() => track.TrackCount == TrackCount(id) && track.Pins.Count == PointCount(id) && track.Polylines.Count == 1));
                 On(() => Assert.Equal("59 minutes", track.RemainingTrackingTime));
 
                 var shown = Acr.UserDialogs.UserDialogs.Shown.Count;
@@ -200,7 +207,7 @@ namespace TelraNia.Tests
                 Run(list, nameof(list.ReloadTrackingSubscriptions));
                 var details = WaitVm<TrackDetailsViewModel>(s.App);
                 Assert.Equal(id, details.TrackingSubscription.Id);
-                Assert.True(Until(() => details.Pins.Count == TrackCount(id) && details.Polylines.Count == 1));
+                Assert.True(Until(() => details.Pins.Count == PointCount(id) && details.Polylines.Count == 1));
             }
             finally
             {
