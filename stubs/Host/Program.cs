@@ -2,7 +2,8 @@
 // stubs/Android (it loads and starts the app's own App), shows the app's first page, then keeps the main thread
 // running and prints each page that the screen shows.
 // The app talks to the backend stand-in (stubs/Server), started here on 127.0.0.1 unless TELRANIA_API_URL already
-// names a server. Runs until Ctrl+C, or for the number of seconds given as the first argument.
+// names a server; its pushes for this phone reach the app (Fcm). Runs until Ctrl+C, or for the number of seconds
+// given as the first argument.
 using System;
 using System.Threading;
 using Phone;
@@ -18,6 +19,7 @@ namespace Host
             if (server != null)
             {
                 server.PointAppHere();
+                Fcm.Join(server);
                 Console.WriteLine("Server: " + server.Address);
             }
 

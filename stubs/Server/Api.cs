@@ -167,6 +167,7 @@ namespace Server
                         return Results.NotFound();
                     }
                     AddTimeline(s, alert, c.User, "comment", body.Message, body.Attachments);
+                    s.PushToRecipients(alert, c.User, "comment", body.Message);
                     return Results.Ok();
                 });
             });
@@ -243,6 +244,7 @@ namespace Server
                         return Results.StatusCode(403);
                     }
                     AddTimeline(s, alert, c.User, "update", body.Message, null);
+                    s.PushToRecipients(alert, c.User, "update", body.Message);
                     if (body.Complete)
                     {
                         alert.Status = "completed";
@@ -338,7 +340,7 @@ namespace Server
                     },
                     customers = c.User.CustomerIds.Select(id => CustomerJson(s.Customer(id))).ToList(),
                     customer = CustomerJson(c.Customer),
-                    devices = c.User.Devices.Select(d => new { id = d.Id, created = d.Created, name = d.Name, os = d.Os, pushToken = d.PushToken }).ToList(),
+                    devices = c.User.Devices.Select(d => new { id = d.Id, created = d.Created, updated = d.Updated, name = d.Name, os = d.Os, pushToken = d.PushToken, appVersion = d.AppVersion?.ToString(System.Globalization.CultureInfo.InvariantCulture) }).ToList(),
                     teams = s.Teams.Where(t => t.CustomerId == c.Customer.Id && t.UserIds.Contains(c.User.UserId)).Select(t => TeamJson(s, t, 0)).ToList(),
                     pendingInvites = new object[0]
                 }, Store.Json)));
@@ -363,6 +365,7 @@ namespace Server
                     }
                     device.PushToken = body.PushToken;
                     device.AppVersion = body.AppVersion;
+                    device.Updated = DateTime.UtcNow;
                     return Results.Ok();
                 });
             });
@@ -866,7 +869,8 @@ namespace Server
 
         private static void FireMissionAlarms(Store s, string callbackUrl)
         {
-            // A mission still active after its end raises one missionAlarm to the customer's administrators.
+            // A mission still active after its end raises one missionAlarm to the customer's administrators, and asks
+            // the owner's phones for their last position (answered to the alarm).
             foreach (var mission in s.Missions.Where(m => m.Status == "active" && !m.AlarmFired && m.End <= DateTimeOffset.UtcNow).ToList())
             {
                 var admins = s.Admins(mission.CustomerId, mission.UserId);
@@ -878,6 +882,13 @@ namespace Server
                 mission.AlarmFired = true;
                 mission.AlarmId = alarm.AlertId;
                 mission.AlarmStarted = DateTime.UtcNow;
+                var owner = s.User(mission.UserId);
+                foreach (var device in owner?.Devices.ToList() ?? new List<DeviceData>())
+                {
+                    var ask = Store.AlertPush(alarm, owner, owner, "start", mission.Description, s.NextId().ToString(), callbackUrl);
+                    ask.AlertType = "missionPosition";
+                    s.Push(device, ask);
+                }
             }
         }
 

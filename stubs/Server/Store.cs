@@ -1,5 +1,6 @@
 // Stand-in for the app's backend: the in-memory state behind the routes (customers, users, teams,
-// scenarios, sessions, issued login codes, alerts, missions, trackings and uploads), seeded from seed.json.
+// scenarios, sessions, issued login codes, alerts, missions, trackings, uploads and the pushes sent to devices'
+// registration tokens), seeded from seed.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -32,8 +33,10 @@ namespace Server
         public string Name { get; set; }
         public string Os { get; set; }
         public string PushToken { get; set; }
-        public double AppVersion { get; set; }
+        public double? AppVersion { get; set; }
         public DateTime Created { get; set; } = DateTime.UtcNow;
+        /// <summary>When the device last registered (its push token and app version).</summary>
+        public DateTime Updated { get; set; } = DateTime.UtcNow;
     }
 
     public class PositionData
@@ -257,10 +260,11 @@ namespace Server
         public byte[] Content { get; set; }
     }
 
-    /// <summary>A push the backend would hand to FCM for one device (the flat data keys the app reads).</summary>
+    /// <summary>A push the backend hands to FCM for one device's registration token (the flat data keys the app reads).</summary>
     public class PushData
     {
         public string DeviceId { get; set; }
+        public string Token { get; set; }
         public string MessageId { get; set; }
         public long AlertId { get; set; }
         public string AlertType { get; set; }
@@ -294,6 +298,8 @@ namespace Server
         public readonly List<TrackingData> Trackings = new List<TrackingData>();
         public readonly Dictionary<string, UploadSlot> Uploads = new Dictionary<string, UploadSlot>();
         public readonly List<PushData> Pushes = new List<PushData>();
+        /// <summary>Raised (under Gate) for each push queued, as it goes to FCM.</summary>
+        public event Action<PushData> Pushed;
         public readonly List<string> Calls = new List<string>();
         private long _nextId = 1000;
         private readonly Random _random = new Random();
@@ -402,27 +408,52 @@ namespace Server
                 {
                     var message = NewPushMessage(user, device, alert.SentTs);
                     alert.Messages.Add(message);
-                    Pushes.Add(new PushData
-                    {
-                        DeviceId = device.Id,
-                        MessageId = message.MessageId.ToString(),
-                        AlertId = alert.AlertId,
-                        AlertType = alert.AlertType,
-                        EventType = "start",
-                        Title = alert.Title,
-                        Message = alert.Message,
-                        CallbackUrl = callbackUrl,
-                        UserId = user.UserId,
-                        UserName = user.Name,
-                        AuthorId = alert.UserId,
-                        AuthorName = author?.Name,
-                        Silent = alert.Silent ? "true" : "false",
-                        CustomerId = alert.CustomerId
-                    });
+                    Push(device, AlertPush(alert, user, author, "start", alert.Message, message.MessageId.ToString(), callbackUrl));
                 }
             }
             Alerts.Add(alert);
             return alert;
+        }
+
+        /// <summary>A comment or update ("comment", "update") by its author, pushed to each device that the alert reached.</summary>
+        public void PushToRecipients(AlertRecord alert, UserData author, string eventType, string text)
+        {
+            foreach (var sent in alert.Messages.Where(m => m.Channel == "push").GroupBy(m => m.DeviceId).Select(g => g.First()).ToList())
+            {
+                var user = User(sent.UserId);
+                var device = user?.Devices.FirstOrDefault(d => d.Id == sent.DeviceId);
+                if (device != null)
+                {
+                    Push(device, AlertPush(alert, user, author, eventType, text, NextId().ToString(), null));
+                }
+            }
+        }
+
+        /// <summary>The push about an alert that one user's device gets (the callback URL is where receipts go).</summary>
+        public static PushData AlertPush(AlertRecord alert, UserData user, UserData author, string eventType, string text, string messageId, string callbackUrl) => new PushData
+        {
+            MessageId = messageId,
+            AlertId = alert.AlertId,
+            AlertType = alert.AlertType,
+            EventType = eventType,
+            Title = alert.Title,
+            Message = text,
+            CallbackUrl = callbackUrl,
+            UserId = user.UserId,
+            UserName = user.Name,
+            AuthorId = author?.UserId ?? alert.UserId,
+            AuthorName = author?.Name,
+            Silent = alert.Silent ? "true" : "false",
+            CustomerId = alert.CustomerId
+        };
+
+        /// <summary>Queues a push to the device's registration token and hands it to FCM (Pushed).</summary>
+        public void Push(DeviceData device, PushData push)
+        {
+            push.DeviceId = device.Id;
+            push.Token = device.PushToken;
+            Pushes.Add(push);
+            Pushed?.Invoke(push);
         }
     }
 }

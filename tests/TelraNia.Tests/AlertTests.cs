@@ -30,17 +30,21 @@ namespace TelraNia.Tests
         // An alert in customer 1 sent by senderId, stored as the send route stores it (one message per recipient device).
         AlertRecord Seed(long senderId, TargetData target, string status = "active", string type = "alert", params (DateTime When, string Text)[] comments)
         {
+            AlertRecord alert;
             lock (Store.Gate)
             {
-                var alert = Store.AddAlert(new AlertRecord
+                alert = Store.AddAlert(new AlertRecord
                 {
                     AlertType = type, CustomerId = 1, UserId = senderId, Title = "T" + Guid.NewGuid().ToString("N").Substring(0, 6),
                     Message = "Body", Target = target, Status = status
                 }, Store.ResolveTarget(1, target), _fixture.Server.Address);
                 foreach (var (when, text) in comments)
                     alert.Timeline.Add(new TimelineData { TimelineId = Store.NextId(), AlertId = alert.AlertId, Created = when, MessageType = "comment", UserId = senderId, UserName = "Kari Hansen", Message = text });
-                return alert;
             }
+            // As for an alert sent a while ago, its push to this phone has been handled (the receipt sent).
+            Assert.True(Handset.WaitUntil(() => { lock (Store.Gate) return Store.Pushes.Where(p => p.AlertId == alert.AlertId && p.Token == Firebase.Messaging.FirebaseMessaging.Token).All(p => alert.Messages.Single(m => m.DeviceId == p.DeviceId).Status == "delivered"); }, Session.Wait));
+            Session.WaitForQuiet();
+            return alert;
         }
 
         static TargetData Company => new TargetData { Company = true };
@@ -119,13 +123,8 @@ namespace TelraNia.Tests
             var first = Seed(3, Company);
             var list = OpenAlertsTab(s);
             Assert.True(Handset.WaitUntil(() => Listed(list, first.AlertId), Session.Wait));
+            // Its push reaches the phone, whose Android part hands it to the shared app.
             var later = Seed(3, Company);
-
-            PushData push;
-            lock (Store.Gate)
-                push = Store.Pushes.Last(p => p.AlertId == later.AlertId && p.UserId == 1);
-            // What the Android part's AlertHelper hands the shared app for a push received in the foreground.
-            Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp", new AlertDto { AlertId = push.AlertId, AlertType = push.AlertType, EventType = push.EventType }));
             Assert.True(Handset.WaitUntil(() => list.Alerts.FirstOrDefault()?.AlertId == later.AlertId, Session.Wait));
         }
 
@@ -330,9 +329,9 @@ namespace TelraNia.Tests
             var status = Session.Vm<DeliveryStatusViewModel>(s.App);
             Handset.MainThread.Invoke(() =>
             {
-                // An SMS counts as delivered, though its user's state stays undetermined.
-                Assert.Equal((4d, 2d, 2d, "50%"), (status.TotalUniqueUsers, status.TotalUsersDelivered, status.TotalUsersNotDelivered, status.DeliveredPercent));
-                Assert.Equal(new[] { 2f, 2f }, status.OverviewChart.Entries.Select(e => e.Value));
+                // An SMS counts as delivered, though its user's state stays undetermined; this phone has its push.
+                Assert.Equal((4d, 3d, 1d, "75%"), (status.TotalUniqueUsers, status.TotalUsersDelivered, status.TotalUsersNotDelivered, status.DeliveredPercent));
+                Assert.Equal(new[] { 1f, 3f }, status.OverviewChart.Entries.Select(e => e.Value));
                 Assert.Equal(TelraNia.Models.Enums.DeliveryState.Indeterminate, status.Users.Single(u => u.UserName == "Mum").DeliveryState);
             });
 

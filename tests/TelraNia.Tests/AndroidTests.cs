@@ -50,19 +50,6 @@ namespace TelraNia.Tests
         public HomeViewModel Home { get; }
         public string DeviceId => DependencyService.Get<IDeviceIdentifiers>().GetDeviceId();
 
-        // A push as Firebase hands it to the app, with the keys the server sent for this device.
-        public static RemoteMessage Message(PushData push, params (string Key, string Value)[] more)
-        {
-            var builder = new RemoteMessage.Builder("app").SetMessageId(push.MessageId)
-                .AddData("alertId", push.AlertId.ToString()).AddData("alertType", push.AlertType).AddData("eventType", push.EventType)
-                .AddData("title", push.Title).AddData("message", push.Message).AddData("callbackUrl", push.CallbackUrl)
-                .AddData("userId", push.UserId.ToString()).AddData("userName", push.UserName).AddData("authorId", push.AuthorId.ToString())
-                .AddData("authorName", push.AuthorName).AddData("silent", push.Silent).AddData("customerId", push.CustomerId.ToString());
-            foreach (var (key, value) in more)
-                builder.AddData(key, value);
-            return builder.Build();
-        }
-
         public void Dispose()
         {
             Handset.MainThread.Invoke(() =>
@@ -105,14 +92,13 @@ namespace TelraNia.Tests
 
         static Android.StandIn.PostedNotification Posted(string title) => NotificationManager.Posted.LastOrDefault(p => p.Notification.ContentTitle == title);
 
-        // L1, L2: a new alarm's push shows the full-screen alarm notification on the alarm channel, tells the running app,
-        // and the delivery receipt reaches the server.
+        // L1, L2: a new alarm's push (Firebase hands it to the phone) shows the full-screen alarm notification on the
+        // alarm channel, tells the running app, and the delivery receipt reaches the server.
         [Fact]
         public void AlarmPushShowsFullScreenNotificationAndSendsReceipt()
         {
             using var d = new Droid(_fixture);
-            var (alert, push) = Seed(d, "alarm");
-            FirebaseMessaging.Deliver(Droid.Message(push));
+            var (alert, _) = Seed(d, "alarm");
             Assert.True(Wait(() => Status(alert, d.DeviceId) == "delivered"), "no receipt");
             var posted = Posted(alert.Title);
             Assert.NotNull(posted.Notification.FullScreenIntent);
@@ -127,8 +113,7 @@ namespace TelraNia.Tests
         {
             using var d = new Droid(_fixture);
             var volume = AudioManager.Volume(Android.Media.Stream.Ring);
-            var (alert, push) = Seed(d, "sos");
-            FirebaseMessaging.Deliver(Droid.Message(push));
+            var (alert, _) = Seed(d, "sos");
             Assert.True(Wait(() => Posted(alert.Title) != null));
             Assert.Equal(AudioManager.MaxVolume, AudioManager.Volume(Android.Media.Stream.Ring));
             Assert.True(Wait(() => CameraManager.TorchSwitches.Contains(true)));
@@ -150,17 +135,18 @@ namespace TelraNia.Tests
         public void NotificationTapIsRoutedByMainActivity(bool info)
         {
             using var d = new Droid(_fixture);
-            var (alert, push) = Seed(d, "alert");
+            var title = "I" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            AlertRecord alert = null;
             if (info)
-                Handset.MainThread.Invoke(() => NotificationExtenderService.Receive(new OSNotificationReceivedResult { Payload = new OSNotificationPayload { Title = alert.Title, Body = "Read me" } }));
+                Handset.MainThread.Invoke(() => NotificationExtenderService.Receive(new OSNotificationReceivedResult { Payload = new OSNotificationPayload { Title = title, Body = "Read me" } }));
             else
-                FirebaseMessaging.Deliver(Droid.Message(push));
-            Assert.True(Wait(() => Posted(alert.Title) != null));
-            Assert.Null(Posted(alert.Title).Notification.FullScreenIntent);
+                title = (alert = Seed(d, "alert").Alert).Title;
+            Assert.True(Wait(() => Posted(title) != null));
+            Assert.Null(Posted(title).Notification.FullScreenIntent);
             Session.WaitForQuiet();
-            Handset.MainThread.Invoke(() => NotificationManager.Tap(Posted(alert.Title)));
+            Handset.MainThread.Invoke(() => NotificationManager.Tap(Posted(title)));
             if (info)
-                Assert.True(Wait(() => UserDialogs.Shown.Any(r => r.Kind == "Alert" && r.Title == alert.Title && r.Message == "Read me")));
+                Assert.True(Wait(() => UserDialogs.Shown.Any(r => r.Kind == "Alert" && r.Title == title && r.Message == "Read me")));
             else
                 Assert.True(Wait(() => Session.Top(d.App).BindingContext is AlertDetailsViewModel vm && vm.AlertInfo?.AlertId == alert.AlertId));
         }
@@ -340,6 +326,49 @@ namespace TelraNia.Tests
             Preferences.Remove("UserCacheKey");
         }
 
+        // Firebase joins the server to the phone: a team alert sent from the app shows its notification and its receipt
+        // reaches the server; a comment on it (from the notification's alert) posts a comment notification; a mission
+        // past its end asks the phone for its position, which answers to the mission alarm.
+        [Fact]
+        public void ServerPushesReachThePhone()
+        {
+            using var d = new Droid(_fixture);
+            var s = new LoggedIn { App = d.App, Home = d.Home };
+            Session.Tile(s, "alert_white");
+            var vm = Session.WaitVm<SendAlertViewModel>(d.App);
+            Assert.True(Wait(() => vm.AllTeams.Count == 2));
+            var title = "Fire " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            SendTests.Compose(vm, title, "Leave now", () => vm.Teams.Single(t => t.Data.TeamId == 11).Selected = true);
+            SendTests.Send(vm, nameof(vm.SendAlert));
+            AlertRecord alert = null;
+            Assert.True(Wait(() => { lock (Store.Gate) alert = Store.Alerts.LastOrDefault(a => a.Title == title); return alert != null && Posted(title) != null && Status(alert, d.DeviceId) == "delivered"; }));
+
+            Session.WaitForQuiet();
+            Handset.MainThread.Invoke(() => NotificationManager.Tap(Posted(title)));
+            Assert.True(Wait(() => Session.Shown(d.App).BindingContext is AlertDetailsViewModel x && x.AlertInfo?.AlertId == alert.AlertId));
+            Session.Run(Session.Shown(d.App).BindingContext, nameof(AlertDetailsViewModel.OpenCommentEditor));
+            AddCommentPopupViewModel editor = null;
+            Assert.True(Wait(() => (editor = Handset.MainThread.Invoke(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.LastOrDefault()?.BindingContext as AddCommentPopupViewModel)) != null));
+            Handset.MainThread.Invoke(() => editor.NewComment = "On my way");
+            Session.Run(editor, nameof(AddCommentPopupViewModel.SendComment));
+            Assert.True(Wait(() => NotificationManager.Posted.Any(p => p.Notification.ContentText == "On my way" && p.Channel.Id.StartsWith("comment_"))));
+
+            Geolocation.CurrentFix = new Xamarin.Essentials.Location(59.91, 10.75) { Accuracy = 9, Timestamp = DateTimeOffset.Now };
+            var mission = new MissionData { Id = Store.NextId(), UserId = 1, CustomerId = 1, Title = "Patrol", Start = DateTimeOffset.Now.AddHours(-1), End = DateTimeOffset.Now.AddMinutes(-1), Created = DateTime.UtcNow, StartedBy = 1 };
+            lock (Store.Gate)
+                Store.Missions.Add(mission);
+            try
+            {
+                Session.Relaunch();
+                Assert.True(Wait(() => { lock (Store.Gate) return Store.Alerts.SingleOrDefault(a => a.AlertId == mission.AlarmId)?.Messages.SingleOrDefault(m => m.DeviceId == d.DeviceId)?.Position?.Lat == 59.91; }));
+            }
+            finally
+            {
+                lock (Store.Gate)
+                    mission.Status = "finished";
+            }
+        }
+
         // I3, L2: a positioning push is answered with the fix, or with no position without a fix or in hidden mode; an
         // alert whose target the phone is outside of gets the not-in-target answer and no notification.
         [Theory]
@@ -361,8 +390,13 @@ namespace TelraNia.Tests
                     session.User.NoPosStopTimeStamp = DateTime.Now.AddHours(1);
                     session.InsertUserIntoCache();
                 });
+            // The server draws no target area: the alert's push with one is handed over by hand, not by Firebase.
+            if (type == "alert")
+                lock (Store.Gate)
+                    Store.User(1).Devices.Single(x => x.Id == d.DeviceId).PushToken = null;
             var (alert, push) = Seed(d, type);
-            FirebaseMessaging.Deliver(Droid.Message(push, type == "alert" ? new[] { ("polygon", "[{\"lat\":0,\"lng\":0},{\"lat\":0,\"lng\":1},{\"lat\":1,\"lng\":0}]") } : new (string, string)[0]));
+            if (type == "alert")
+                FirebaseMessaging.Deliver(Host.Fcm.Message(push, ("polygon", "[{\"lat\":0,\"lng\":0},{\"lat\":0,\"lng\":1},{\"lat\":1,\"lng\":0}]")));
             Assert.True(Wait(() => Status(alert, d.DeviceId) == status));
             Assert.Equal(type != "alert", Posted(alert.Title) != null);
         }

@@ -117,12 +117,8 @@ namespace TelraNia.Tests
             var s = LogIn();
             Assert.True(Wait(() => s.Home.HasActiveAlert && s.Home.LatestActiveAlert?.AlertId == first.AlertId));
 
+            // The second alert's push reaches the phone.
             var second = SeedAlert(3);
-            PushData push;
-            lock (Store.Gate)
-                push = Store.Pushes.Single(p => p.AlertId == second.AlertId && p.DeviceId == s.User.DeviceId);
-            Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp",
-                new AlertDto { AlertId = push.AlertId, AlertType = push.AlertType, EventType = push.EventType, Title = push.Title, Message = push.Message, CustomerId = push.CustomerId }));
             Assert.True(Wait(() => s.Home.LatestActiveAlert?.AlertId == second.AlertId && s.Home.LatestActiveAlert.Title == second.Title));
 
             Tap(StatusCard(s, 1));

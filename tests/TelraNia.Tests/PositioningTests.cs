@@ -180,23 +180,25 @@ namespace TelraNia.Tests
             });
             Permissions.SetStatus<Permissions.LocationAlways>(PermissionStatus.Granted);
             Geolocation.CurrentFix = new Location(59.9139, 10.7522) { Accuracy = 20 };
-            App.PushToken = "token-diagnosis";
             try
             {
                 var vm = OpenDiagnosis(s);
-                Assert.True(Until(() => vm.SendAlertState == State.Success && vm.AlertId > 0), vm.SendAlertState.ToString());
-                Assert.Equal(new[] { State.Success, State.Success, State.Success, State.Success, State.Success, State.Success, State.Error, State.Error, State.Error },
+                // The test alert's push reaches this phone: its notification and its receipt pass, and the page deletes it.
+                Assert.True(Until(() => vm.HasReceivedReceipt && (vm.NotificationReceivedState, vm.ReceiptState) == (State.Success, State.Success)), $"{vm.SendAlertState} {vm.NotificationReceivedState} {vm.ReceiptState}");
+                Assert.Equal(new[] { State.Success, State.Success, State.Success, State.Success, State.Success, State.Success, State.Success, State.Error, State.Error, State.Error },
                     new[] { vm.InternetConnectionPanelState, vm.ApiConnectionPanelState, vm.LocationEnabledState, vm.CurrentLocationState, vm.PushEnabledState, vm.TokenState,
-                        vm.SilentAppState, vm.LocationHiddenState, vm.DoNotDistubState });
-                Assert.Equal("token-diagnosis", vm.DeviceToken);
+                        vm.SendAlertState, vm.SilentAppState, vm.LocationHiddenState, vm.DoNotDistubState });
+                Assert.Equal(Firebase.Messaging.FirebaseMessaging.Token, vm.DeviceToken);
                 Assert.EndsWith("59.914, 10.752", vm.CurrentAddress);
-                // The push and its receipt come only through the Android part: both stay waiting.
-                Assert.Equal((State.Loading, State.Loading), (vm.NotificationReceivedState, vm.ReceiptState));
                 lock (Store.Gate)
                 {
-                    var alert = Store.Alerts.Single(a => a.AlertId == vm.AlertId);
-                    Assert.Equal(("Diagnosis test", s.User.DeviceId), (alert.Title, alert.Target.Devices.Single()));
+                    var push = Store.Pushes.Single(p => p.AlertId == vm.AlertId);
+                    Assert.Equal(("Diagnosis test", s.User.DeviceId), (push.Title, push.DeviceId));
+                    Assert.DoesNotContain(Store.Alerts, a => a.AlertId == vm.AlertId);
                 }
+                // So do the test alarm's.
+                Run(vm, nameof(vm.SendTestAlarm));
+                Assert.True(Until(() => vm.HasReceivedReceipt && (vm.NotificationReceivedState, vm.ReceiptState) == (State.Success, State.Success)), $"{vm.SendAlertState} {vm.NotificationReceivedState} {vm.ReceiptState}");
 
                 Run(vm, nameof(vm.DisableSilentMode));
                 Run(vm, nameof(vm.DisableHiddenMode));

@@ -47,7 +47,7 @@ namespace TelraNia.Tests
         static long[] Users(AlertRecord alert) => alert.Messages.Select(m => m.UserId).Distinct().OrderBy(x => x).ToArray();
 
         // Fills the wizard's message, taps the recipients step (recipients chosen there), then Next to the summary.
-        static void Compose(SendAlertViewModel vm, string title, string message, Action recipients = null)
+        internal static void Compose(SendAlertViewModel vm, string title, string message, Action recipients = null)
         {
             On(() =>
             {
@@ -62,7 +62,7 @@ namespace TelraNia.Tests
             Run(vm, nameof(vm.SetWizardStep), "3");
         }
 
-        static void Send(object vm, string command)
+        internal static void Send(object vm, string command)
         {
             UserDialogs.Answers.Enqueue(true);
             Run(vm, command);
