@@ -122,22 +122,12 @@ namespace TelraNia.Tests
             var s = LogIn();
             Assert.True(Wait(() => s.Home.HasActiveAlert && s.Home.LatestActiveAlert?.AlertId == first.AlertId));
 
+            // The second alert's push reaches the phone.
             var second = SeedAlert(3);
-            Push(s, second);
             Assert.True(Wait(() => s.Home.LatestActiveAlert?.AlertId == second.AlertId && s.Home.LatestActiveAlert.Title == second.Title));
 
             Tap(StatusCard(s, 1));
             Assert.True(Wait(() => Session.Top(s.App).BindingContext is AlertDetailsViewModel vm && vm.AlertInfo?.AlertId == second.AlertId));
-        }
-
-        // The alert's push as the app hands it on while it shows.
-        void Push(LoggedIn s, AlertRecord alert)
-        {
-            PushData push;
-            lock (Store.Gate)
-                push = Store.Pushes.Single(p => p.AlertId == alert.AlertId && p.DeviceId == s.User.DeviceId);
-            Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp",
-                new AlertDto { AlertId = push.AlertId, AlertType = push.AlertType, EventType = push.EventType, Title = push.Title, Message = push.Message, CustomerId = push.CustomerId }));
         }
 
         [Fact]
@@ -147,8 +137,8 @@ namespace TelraNia.Tests
                 Store.Alerts.ForEach(a => a.Status = "completed");
             var s = LogIn();
             Assert.False(Visible(s, 1));
+            // Its push reaches the phone.
             var alert = SeedAlert(3);
-            Push(s, alert);
             Assert.True(Wait(() => Visible(s, 1) && s.Home.LatestActiveAlert?.AlertId == alert.AlertId));
         }
 

@@ -47,7 +47,7 @@ namespace TelraNia.Tests
         static long[] Users(AlertRecord alert) => alert.Messages.Select(m => m.UserId).Distinct().OrderBy(x => x).ToArray();
 
         // Fills the wizard's message, taps the recipients step (recipients chosen there), then Next to the summary.
-        static void Compose(SendAlertViewModel vm, string title, string message, Action recipients = null)
+        internal static void Compose(SendAlertViewModel vm, string title, string message, Action recipients = null)
         {
             On(() =>
             {
@@ -62,7 +62,7 @@ namespace TelraNia.Tests
             Run(vm, nameof(vm.SetWizardStep), "3");
         }
 
-        static void Send(object vm, string command)
+        internal static void Send(object vm, string command)
         {
             UserDialogs.Answers.Enqueue(true);
             Run(vm, command);
@@ -374,6 +374,7 @@ namespace TelraNia.Tests
         public void MemberAskingForLocalAuthenticationGetsTheWizardWithTheirTeams()
         {
             var s = Start("+4790000002");
+            var shown = UserDialogs.Shown.Count;
             On(() => s.Tabs.CurrentPage = s.Tabs.Children[3]);
             WaitTop<ProfileView>(s.App);
             On(() => ((ProfileViewModel)Top(s.App).BindingContext).RequiresLocalAuthentication = true);
@@ -381,7 +382,7 @@ namespace TelraNia.Tests
             var vm = OpenWizard(s);
             Assert.Equal("Operations", Assert.Single(vm.AllTeams).Data.Name);
             Assert.False(Handset.WaitUntil(() => !(Shown(s.App).BindingContext is SendAlertViewModel), TimeSpan.FromSeconds(2)));
-            Assert.DoesNotContain(UserDialogs.Shown, d => d.Title == TranslationManager.Translate("LocalAuthorizationErrorTitle"));
+            Assert.DoesNotContain(UserDialogs.Shown.Skip(shown), d => d.Title == TranslationManager.Translate("LocalAuthorizationErrorTitle"));
         }
     }
 }
