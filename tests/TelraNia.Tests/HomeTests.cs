@@ -107,6 +107,12 @@ namespace TelraNia.Tests
                 Assert.True(Wait(() => ThemeHelper.CurrentTheme == "Dark" && s.Home.HomePageMenuItems[0].StartGradientColor == dark));
                 Assert.Equal("Dark", Preferences.Get("Theme", ""));
                 Assert.True(Wait(() => Plugin.CurrentActivity.CrossCurrentActivity.Current.Activity.Window.StatusBarColor == Android.Graphics.Color.ParseColor("#262828").ToArgb()));
+
+                // The Profile tab, shown afterwards, checks the stored theme's radio.
+                ProfileTests.OpenProfile(s);
+                IEnumerable<RadioButton> Radios(Element e) => e is RadioButton r ? new[] { r } : ((IElementController)e).LogicalChildren.SelectMany(Radios);
+                var radios = Handset.MainThread.Invoke(() => Radios(Session.Top(s.App)).Where(r => RadioButtonGroup.GetGroupName(r.Parent) == "Theme").ToList());
+                Assert.True(Wait(() => Handset.MainThread.Invoke(() => radios[2].IsChecked && !radios[0].IsChecked)));
             }
             finally
             {

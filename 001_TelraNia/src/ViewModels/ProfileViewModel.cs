@@ -366,6 +366,10 @@ namespace TelraNia.ViewModels
         {
             base.ViewIsAppearing(sender, e);
             SubscribeToMessagingCenter();
+            // A theme chosen elsewhere while this page was hidden is shown on the radios.
+            RaisePropertyChanged(nameof(IsAutoTheme));
+            RaisePropertyChanged(nameof(IsLightTheme));
+            RaisePropertyChanged(nameof(IsDarkTheme));
             await LoadFlicButtons();
         }
 
