@@ -367,9 +367,7 @@ namespace TelraNia.ViewModels
             base.ViewIsAppearing(sender, e);
             SubscribeToMessagingCenter();
             // A theme chosen elsewhere while this page was hidden is shown on the radios.
-            RaisePropertyChanged(nameof(IsAutoTheme));
-            RaisePropertyChanged(nameof(IsLightTheme));
-            RaisePropertyChanged(nameof(IsDarkTheme));
+            RaiseThemeChanged();
             await LoadFlicButtons();
         }
 
@@ -415,9 +413,7 @@ namespace TelraNia.ViewModels
 
             MessagingCenter.Subscribe<ThemeMessage>(this, ThemeMessage.ThemeChanged, tm =>
             {
-                RaisePropertyChanged(nameof(IsAutoTheme));
-                RaisePropertyChanged(nameof(IsLightTheme));
-                RaisePropertyChanged(nameof(IsDarkTheme));
+                RaiseThemeChanged();
                 SetFlicButtonPanelTheme?.Invoke();
             });
         }
@@ -501,6 +497,13 @@ namespace TelraNia.ViewModels
             return string.Equals(Preferences.Get("Theme", "Auto"), theme, StringComparison.OrdinalIgnoreCase);
         }
 
+        private void RaiseThemeChanged()
+        {
+            RaisePropertyChanged(nameof(IsAutoTheme));
+            RaisePropertyChanged(nameof(IsLightTheme));
+            RaisePropertyChanged(nameof(IsDarkTheme));
+        }
+
         private void SetTheme(string theme, bool isChecked)
         {
             if (!isChecked || IsStoredTheme(theme))
@@ -510,9 +513,7 @@ namespace TelraNia.ViewModels
 
             // ChangeTheme stores the name in the "Theme" preference before it applies it.
             ThemeHelper.ChangeTheme(theme);
-            RaisePropertyChanged(nameof(IsAutoTheme));
-            RaisePropertyChanged(nameof(IsLightTheme));
-            RaisePropertyChanged(nameof(IsDarkTheme));
+            RaiseThemeChanged();
         }
 
         public ICommand EditPhoto => new Command(() =>
