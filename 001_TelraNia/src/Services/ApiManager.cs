@@ -77,7 +77,7 @@ namespace TelraNia.Services
 
                         try
                         {
-                            SecureStorage.SetAsync("Accesstoken", newToken);
+                            SecureStorage.SetAsync("Accesstoken", newToken).Wait();
                         }
                         catch (Exception)
                         {
@@ -95,6 +95,11 @@ namespace TelraNia.Services
             catch
             {
                 newToken = Preferences.Get("Accesstoken", "");
+                if (string.IsNullOrEmpty(newToken) && !string.IsNullOrEmpty(_userSession.User.AccessToken))
+                {
+                    newToken = _userSession.User.AccessToken;
+                    Preferences.Set("Accesstoken", newToken);
+                }
                 _userSession.User.AccessToken = "";
             }
 
