@@ -13,6 +13,7 @@ namespace TelraNia.Services
     public class ApiService<T> : IApiService<T>
     {
         Func<HttpMessageHandler, T> createClient;
+        Lazy<T> background, userInitiated, speculative;
 
         public ApiService(string apiBaseAddress)
         {
@@ -29,25 +30,25 @@ namespace TelraNia.Services
         }
 
         T Background =>
-            new Lazy<T>(()
+            (background ?? (background = new Lazy<T>(()
                 => createClient(new
                      RateLimitedHttpMessageHandler(
                         new HttpClientHandler(),
-                            Priority.Background))).Value;
+                            Priority.Background))))).Value;
 
         T UserInitiated =>
-            new Lazy<T>(()
+            (userInitiated ?? (userInitiated = new Lazy<T>(()
                 => createClient(new
                     RateLimitedHttpMessageHandler(
                         new HttpClientHandler(),
-                            Priority.UserInitiated))).Value;
+                            Priority.UserInitiated))))).Value;
 
         T Speculative =>
-            new Lazy<T>(()
+            (speculative ?? (speculative = new Lazy<T>(()
                 => createClient(new
                     RateLimitedHttpMessageHandler(
                         new HttpClientHandler(),
-                            Priority.Speculative))).Value;
+                            Priority.Speculative))))).Value;
 
         public T GetApi(Priority priority)
         {
