@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using SQLite;
 using TelraNia.Models.LocalDbModels;
@@ -11,6 +12,7 @@ namespace TelraNia.Services
     public static class LocalDbService
     {
         static SQLiteAsyncConnection db;
+        static readonly SemaphoreSlim initLock = new SemaphoreSlim(1, 1);
 
         /// <summary>
         /// Opens the database and creates both tables on the first call only. Every public method
@@ -21,10 +23,22 @@ namespace TelraNia.Services
             if (db != null)
                 return;
 
-            // The true flag stores DateTime values as ticks.
-            db = new SQLiteAsyncConnection(Path.Combine(FileSystem.AppDataDirectory, "JalreNixData.db"), true);
-            await db.CreateTableAsync<FlicButtonAction>();
-            await db.CreateTableAsync<FlicButtonSticker>();
+            await initLock.WaitAsync();
+            try
+            {
+                if (db != null)
+                    return;
+
+                // The true flag stores DateTime values as ticks.
+                var conn = new SQLiteAsyncConnection(Path.Combine(FileSystem.AppDataDirectory, "JalreNixData.db"), true);
+                await conn.CreateTableAsync<FlicButtonAction>();
+                await conn.CreateTableAsync<FlicButtonSticker>();
+                db = conn;
+            }
+            finally
+            {
+                initLock.Release();
+            }
             
         }
 
