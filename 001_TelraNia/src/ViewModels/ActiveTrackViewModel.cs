@@ -120,10 +120,10 @@ namespace TelraNia.ViewModels
         private void ResetPinIcons()
         {
             var assembly = typeof(ActiveTrackView).GetTypeInfo().Assembly;
-            Stream stream = assembly.GetManifestResourceStream("TelraNia.pastLocation.png") ??
-                            assembly.GetManifestResourceStream("TelraNia.local.pastLocation.png");
             foreach (var pin in Pins)
             {
+                Stream stream = assembly.GetManifestResourceStream("TelraNia.pastLocation.png") ??
+                                assembly.GetManifestResourceStream("TelraNia.local.pastLocation.png");
                 pin.Icon = BitmapDescriptorFactory.FromStream(stream, "pastLocation.png");
             }
         }
@@ -359,6 +359,7 @@ namespace TelraNia.ViewModels
         protected override async void ViewIsAppearing(object sender, EventArgs e)
         {
             base.ViewIsAppearing(sender, e);
+            SubscribeToMessagingcenter();
             if (CurrentPage.Parent is NavigationPage navigationPage)
             {
                 navigationPage.BarBackgroundColor = (Color) Application.Current.Resources["PageBackground"];
@@ -411,8 +412,7 @@ namespace TelraNia.ViewModels
         protected override void ViewIsDisappearing(object sender, EventArgs e)
         {
             base.ViewIsDisappearing(sender, e);
-            // Subscriptions are made only in Init, so after this the messages are ignored by this
-            // instance until Init runs again.
+            // After this the messages are ignored by this instance until the view appears again.
             UnsubscribeFromMessagingCenter();
         }
 
