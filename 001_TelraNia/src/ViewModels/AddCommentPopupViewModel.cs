@@ -107,6 +107,7 @@ namespace TelraNia.ViewModels
                     {
                         // An attachment whose upload link or upload fails is skipped, and the
                         // comment is still posted with whatever did upload.
+                        _uploadedAttachments.Clear();
                         if (Attachments.Count > 0)
                         {
                            await UploadAttachments();
