@@ -203,6 +203,11 @@ namespace TelraNia.ViewModels
                         Msisdn = CountryCode + AddSosContactMsisdn
                     };
 
+                    if (MyProfile == null)
+                    {
+                        UserDialogs.Toast(TranslationManager.Translate("GenericErrorMessage"));
+                        return;
+                    }
                     // Contacts can be null on a fresh profile, so an empty list is created before
                     // adding.
                     if (MyProfile.Sos.Contacts == null)
@@ -235,6 +240,7 @@ namespace TelraNia.ViewModels
                             }
                             else
                             {
+                                MyProfile.Sos.Contacts.Remove(newContact);
                                 var toastConfig = new ToastConfig($"{TranslationManager.Translate("GenericErrorMessage")} {response.StatusCode}");
                                 
                                 toastConfig.SetDuration(3000);
@@ -246,6 +252,7 @@ namespace TelraNia.ViewModels
                     }
                     catch (Exception e)
                     {
+                        MyProfile.Sos.Contacts.Remove(newContact);
                         Crashes.TrackError(e);
                     }
                 });
