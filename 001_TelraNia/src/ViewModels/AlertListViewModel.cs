@@ -215,6 +215,7 @@ namespace TelraNia.ViewModels
                     IsLoadingAlerts = false;
                     return;
                 }
+                BindingBase.EnableCollectionSynchronization(Alerts, null, ObservableCollectionCallback);
             }
             catch (Exception e)
             {
@@ -284,6 +285,8 @@ namespace TelraNia.ViewModels
 
         private async Task GetAlert(long alertId)
         {
+            try
+            {
             using (var response = await ApiManager.GetAlert(alertId))
             {
                 if (response.IsSuccessStatusCode)
@@ -321,6 +324,11 @@ namespace TelraNia.ViewModels
                         Crashes.TrackError(e);
                     }
                 }
+            }
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex);
             }
         }
 
