@@ -349,9 +349,12 @@ namespace TelraNia.ViewModels
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    // The payload must be a decimal long. The timeline is loaded for that id,
-                    // which comes from the message and not from AlertId.
-                    await GetTimeline(long.Parse(alertId));
+                    // The payload must be a decimal long. Updates for other alerts are ignored.
+                    var updatedAlertId = long.Parse(alertId);
+                    if (updatedAlertId == AlertId)
+                    {
+                        await GetTimeline(updatedAlertId);
+                    }
                 });
                 
             });
@@ -642,9 +645,19 @@ namespace TelraNia.ViewModels
                 return new Command(async () =>
                 {
                     IsBusy = true;
-                    await GetAlertDetails(AlertId);
-                    await GetTimeline(AlertId);
-                    IsBusy = false;
+                    try
+                    {
+                        await GetAlertDetails(AlertId);
+                        await GetTimeline(AlertId);
+                    }
+                    catch (Exception e)
+                    {
+                        Crashes.TrackError(e);
+                    }
+                    finally
+                    {
+                        IsBusy = false;
+                    }
                 });
             }
         }
