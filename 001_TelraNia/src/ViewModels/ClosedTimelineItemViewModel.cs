@@ -59,7 +59,7 @@ namespace TelraNia.ViewModels
         public string UserName => TimelineItem.UserName;
         public List<AttachmentDto> Attachments => TimelineItem.Attachments;
         public bool IsComment => TimelineItem.MessageType.ToLower().Equals("comment");
-        public bool HasAttachments => TimelineItem.Attachments.Count > 0;
+        public bool HasAttachments => TimelineItem.Attachments?.Count > 0;
         public string SenderImageUrl => TimelineItem.UserProfilePhoto;
 
         public ObservableCollection<AttachmentViewModel> ProcessedAttachments { get; set; }
