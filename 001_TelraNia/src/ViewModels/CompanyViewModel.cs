@@ -132,7 +132,7 @@ namespace TelraNia.ViewModels
                 RaisePropertyChanged();
                 // Compared by Id rather than by reference, so picking the company that is already
                 // current only updates the selection and starts no switch.
-                if (!_selectedCustomer?.Id.Equals(CurrentCustomer.Id) == true)
+                if (!_selectedCustomer?.Id.Equals(CurrentCustomer?.Id) == true)
                 {
                     ChangeCustomer(_selectedCustomer);
                 }
