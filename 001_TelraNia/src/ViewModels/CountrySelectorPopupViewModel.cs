@@ -64,9 +64,10 @@ namespace TelraNia.ViewModels
 
         public System.Windows.Input.ICommand CountrySelected => new Command(async() => 
         {
-            // The choice is broadcast with the country as sender, which can be null if nothing was
+            // The choice is broadcast with the country as sender, only when a country was
             // selected. Then every open popup is closed, not only this one.
-            MessagingCenter.Send(SelectedCountry, "SelectedCountryChanged");
+            if (SelectedCountry != null)
+                MessagingCenter.Send(SelectedCountry, "SelectedCountryChanged");
             await Navigation.PopAllPopupAsync();    
         });
         #endregion
