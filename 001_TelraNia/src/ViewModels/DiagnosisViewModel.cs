@@ -583,7 +583,7 @@ namespace TelraNia.ViewModels
                     catch(Exception ex)
                     {
                         Console.WriteLine(ex);
-                        throw;
+                        Crashes.TrackError(ex);
                     }
                 }
             });
