@@ -135,6 +135,7 @@ namespace TelraNia.ViewModels
                         // The contact leaves the local list before the request is sent, so the
                         // list sent to the server already lacks it. Remove returns false for a
                         // null or non-SosContact parameter, and then nothing is sent.
+                        var index = SosContacts.IndexOf(selectedContact);
                         if (SosContacts.Remove(selectedContact))
                         {
                             try
@@ -156,6 +157,7 @@ namespace TelraNia.ViewModels
                                     }
                                     else
                                     {
+                                        SosContacts.Insert(Math.Min(index, SosContacts.Count), selectedContact);
                                         // The toast includes the HTTP status code. For example, a
                                         // 500 response shows the generic message followed by
                                         // InternalServerError for 3000 ms.
@@ -170,6 +172,8 @@ namespace TelraNia.ViewModels
                             catch (Exception e)
                             {
                                 Crashes.TrackError(e);
+                                SosContacts.Insert(Math.Min(index, SosContacts.Count), selectedContact);
+                                _userDialogs.Toast(TranslationManager.Translate("GenericErrorMessage"));
                             }
                         }
                     }
