@@ -729,7 +729,6 @@ namespace TelraNia.ViewModels
         {
             base.ViewIsDisappearing(sender, e);
 
-            PrivacyCountdownIsRunning = false;
             // Only the first mission's flag is set. That is the mission the countdown reads when
             // exactly one is active, and it ends at the timer's next tick.
             if (ActiveMissions?.Count > 0)
@@ -1032,7 +1031,7 @@ namespace TelraNia.ViewModels
                 if (_userSession.User != null && customerId > 0)
                 {
                     var currentCustomerView = _userSession.User.Customers.FirstOrDefault(x => x.Id == _userSession.User.SelectedCustomerId);
-                    if (customerId != currentCustomerView.Id)
+                    if (currentCustomerView != null && customerId != currentCustomerView.Id)
                     {
                         _userSession.User.SelectedCustomerId = customerId;
                         _userSession.InsertUserIntoCache();
@@ -1381,7 +1380,7 @@ namespace TelraNia.ViewModels
 
                                     // The plan comes from the selected customer. The setter also
                                     // raises change notifications for the plan-gated commands.
-                                    PricePlan = selectedCustomer?.Plan;
+                                    PricePlan = selectedCustomer?.Plan ?? "free";
 
                                     _userSession.InsertUserIntoCache();
                                     // With no customers, selectedCustomer is null, so this throws
