@@ -116,8 +116,8 @@ namespace TelraNia.ViewModels
                         using (var json = new JsonTextReader(reader))
                         {
                             ActiveMissionsResponse result = _serializer.Deserialize<ActiveMissionsResponse>(json);
-                            // An empty or failed response leaves both lists as they were.
-                            if (result?.Missions?.Count > 0)
+                            // A failed response leaves both lists as they were.
+                            if (result?.Missions != null)
                             {
                                 // Missions becomes a new collection and AllMissions is refilled in
                                 // place. Any active search filter is dropped.
