@@ -67,6 +67,7 @@ namespace TelraNia.ViewModels
         private bool _locationEnabled;
         private bool _hasAskedForPermission;
         private bool _showsDeviceDetails;
+        private Task _refreshTask;
         #endregion
         
         
@@ -409,7 +410,7 @@ namespace TelraNia.ViewModels
                         // The radius is the fix accuracy plus 1 km. For example, an accuracy of 25
                         // m gives a span radius of 1025 m.
                         Region = MapSpan.FromCenterAndRadius(new Position(location.Latitude, location.Longitude),
-                            Distance.FromMeters(location.Accuracy.Value + 1000));
+                            Distance.FromMeters((location.Accuracy ?? 0) + 1000));
                     }
                 }
                 StartRefresh();
@@ -435,11 +436,14 @@ namespace TelraNia.ViewModels
         private void StartRefresh()
         {
             // Returning false from the callback stops the timer. The first tick comes 5 s after
-            // start. UpdateStatus is not awaited, so a slow poll can still be running when the
-            // next tick fires.
+            // start. UpdateStatus is not awaited, and a tick that fires while a slow poll is
+            // still running does not start another one.
             Device.StartTimer(TimeSpan.FromSeconds(5), () =>
             {
-                _ = UpdateStatus();
+                if (_refreshTask == null || _refreshTask.IsCompleted)
+                {
+                    _refreshTask = UpdateStatus();
+                }
                 Counter++;
                 if (ShouldStopRefresh())
                 {
