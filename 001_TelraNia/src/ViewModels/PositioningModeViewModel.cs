@@ -21,6 +21,7 @@ namespace TelraNia.ViewModels
     {
         private readonly IUserSession _userSession;
         private readonly CultureInfo _culture;
+        private int _countdownGeneration;
 
         private bool _noPosModeEnabled;
         public bool NoPosModeEnabled
@@ -167,11 +168,23 @@ namespace TelraNia.ViewModels
             }
         }
 
+        protected override void ViewIsAppearing(object sender, EventArgs e)
+        {
+            base.ViewIsAppearing(sender, e);
+
+            if (NoPosModeEnabled && !PrivacyModeCountdownIsRunning)
+            {
+                StartPrivacyModeCountdown();
+            }
+        }
+
         protected override void ViewIsDisappearing(object sender, EventArgs e)
         {
             base.ViewIsDisappearing(sender, e);
 
-            // Clears the flag so the next Init or selection starts a countdown again.
+            // Ends the running countdown and clears the flag so the next appearance, Init or
+            // selection starts a countdown again.
+            _countdownGeneration++;
             PrivacyModeCountdownIsRunning = false;
         }
 
@@ -264,9 +277,15 @@ namespace TelraNia.ViewModels
             TimeSpan remainingNoPosTime = _userSession.User.NoPosStopTimeStamp - DateTime.Now;
 
             PrivacyModeCountdownIsRunning = true;
+            int generation = ++_countdownGeneration;
 
             Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
+                if (generation != _countdownGeneration)
+                {
+                    return false;
+                }
+
                 // The timer stops only on the tick after the remaining time was found to be zero
                 // or less.
                 if (remainingNoPosTime.TotalMilliseconds <= 0)
