@@ -169,7 +169,7 @@ namespace TelraNia.ViewModels
         }
 
         /// <summary>
-        /// Recipients are valid when at least one team in Teams is selected or the whole company is
+        /// Recipients are valid when at least one team in AllTeams is selected or the whole company is
         /// targeted. A missing button and exceptions are handled the same way as in
         /// ValidateMessageStep.
         /// </summary>
@@ -179,7 +179,7 @@ namespace TelraNia.ViewModels
             {
                 var validRecipients = false;
 
-                if (Teams.Where(t => t.Selected).Select(x => x.Data.TeamId).ToList().Count > 0)
+                if (AllTeams.Where(t => t.Selected).Select(x => x.Data.TeamId).ToList().Count > 0)
                     validRecipients = true;
                 else if (SendToEntireCompany)
                     validRecipients = true;
@@ -435,7 +435,7 @@ namespace TelraNia.ViewModels
                     if (!SendToEntireCompany)
                     {
                         //Check if any recipients have been selected
-                        if (Teams.Where(t => t.Selected).Select(x => x.Data.TeamId).ToList().Count == 0)
+                        if (AllTeams.Where(t => t.Selected).Select(x => x.Data.TeamId).ToList().Count == 0)
                         {
                             ShowNoRecipientsAlert();
                             return;
@@ -550,7 +550,7 @@ namespace TelraNia.ViewModels
                 return target;
             }
 
-            var selectedTeams = Teams.Where(t => t.Selected).Select(x => x.Data.TeamId).ToList();
+            var selectedTeams = AllTeams.Where(t => t.Selected).Select(x => x.Data.TeamId).ToList();
             if (selectedTeams.Count > 0)
                 target.Teams = new List<long>(selectedTeams);
             return target;
@@ -894,7 +894,7 @@ namespace TelraNia.ViewModels
                 else
                 {
                     //Make a call to the uniqueCount api
-                    var selectedTeams = Teams.Where(t => t.Selected).Select(x => x.Data.TeamId).ToList();
+                    var selectedTeams = AllTeams.Where(t => t.Selected).Select(x => x.Data.TeamId).ToList();
 
                     // With no team selected, no request is made and TeamCountMessage stays
                     // unchanged.
