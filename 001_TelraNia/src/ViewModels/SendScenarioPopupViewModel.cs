@@ -540,9 +540,9 @@ namespace TelraNia.ViewModels
                             // status and on exceptions alike, before any error alert shows.
                             using (UserDialogs.Loading(loadingMessage))
                             {
-                                // Tries once more just before sending. Whatever AuthorLocation
-                                // holds goes into the request, and null sends the alert without a
-                                // position.
+                                // Tries once more just before sending. Unless a location error is
+                                // shown, whatever AuthorLocation holds goes into the request, and
+                                // null sends the alert without a position.
                                 if (Scenario.IncludePosition && AuthorLocation == null)
                                 {
                                     AuthorLocation = await GetLastLocation();
@@ -550,7 +550,7 @@ namespace TelraNia.ViewModels
 
                                 var sendRequest = new SendScenarioRequest()
                                 {
-                                    Position = AuthorLocation,
+                                    Position = ShowLocationDisabledError ? null : AuthorLocation,
                                     AlertTitle = Scenario.AlertData.Title,
                                     AlertBody = Scenario.AlertData.Body
                                 };
