@@ -332,7 +332,8 @@ namespace TelraNia.ViewModels
                             //Send sos
                             Task.Factory.StartNew(async () =>
                             {
-
+                                try
+                                {
                                 var alertId = await SendSos();
                                 // SendSos returns -1 on an unsuccessful HTTP status, so no
                                 // navigation happens then.
@@ -347,6 +348,16 @@ namespace TelraNia.ViewModels
                                         // above the home page.
                                         CoreMethods.PopToRoot(false);
                                         CoreMethods.PushPageModel<AlertDetailsViewModel>(alertId, false, true);
+                                    });
+                                }
+                                }
+                                catch (Exception e)
+                                {
+                                    Crashes.TrackError(e);
+                                    Device.BeginInvokeOnMainThread(() =>
+                                    {
+                                        ButtonText = TranslationManager.Translate("SendSOS");
+                                        _userDialogs.Alert(TranslationManager.Translate("ErrorSendingSOS"), TranslationManager.Translate("GenericErrorTitle"), TranslationManager.Translate("OKButton"));
                                     });
                                 }
                             });
@@ -365,7 +376,7 @@ namespace TelraNia.ViewModels
 
         /// <summary>
         /// Sends the alert and returns the server's alert id, or -1 when the status code is
-        /// unsuccessful. CurrentPosition must be set, since it is dereferenced without a check.
+        /// unsuccessful. Without a fix, the alert is sent without a position.
         /// </summary>
         private async Task<long> SendSos()
         {
@@ -373,7 +384,7 @@ namespace TelraNia.ViewModels
             var sosRequest = new SosRequest
             {
                 Message = SosText,
-                Position = new Models.Position
+                Position = CurrentPosition == null ? null : new Models.Position
                 {
                     Lat = CurrentPosition.Latitude,
                     Lng = CurrentPosition.Longitude
@@ -381,7 +392,7 @@ namespace TelraNia.ViewModels
                 Place = CurrentAddress,
                 Silent = SendSilent
             };
-            if (CurrentPosition.Accuracy != null)
+            if (CurrentPosition?.Accuracy != null)
                 sosRequest.Position.Radius = (long)CurrentPosition.Accuracy.Value;
             var response = await ApiManager.SendSos(sosRequest);
             if (response.IsSuccessStatusCode)
@@ -493,7 +504,7 @@ namespace TelraNia.ViewModels
                 return new Command
                 (async () =>
                 {
-                    await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
+                    await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
                     var permissionStatus = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
                     if (permissionStatus == PermissionStatus.Granted)
                     {
