@@ -402,9 +402,10 @@ namespace TelraNia.ViewModels
                         }
                         catch (Exception ex)
                         {
-                            // Failures during the request are only reported to App Center; the
-                            // user gets no alert for them.
+                            // Failures during the request are reported to App Center and the
+                            // user is shown an error alert.
                             Crashes.TrackError(ex);
+                            UserDialogs.Alert(TranslationManager.Translate("ErrorAddingMission"), TranslationManager.Translate("GenericErrorTitle"), TranslationManager.Translate("OKButton"));
                         }
 
                     }
