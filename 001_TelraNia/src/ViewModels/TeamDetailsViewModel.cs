@@ -301,6 +301,11 @@ namespace TelraNia.ViewModels
         public ICommand StartConference => new Command(async () =>
         {
             SetSelectedAction("Conference");
+            if (Customer?.Plan == null)
+            {
+                UserDialogs.Alert(TranslationManager.Translate("CallConferenceErrorMessage"), TranslationManager.Translate("CallConferenceErrorTitle"), TranslationManager.Translate("OKButton"));
+                return;
+            }
             if (Customer.Plan.Equals("Free", StringComparison.OrdinalIgnoreCase))
             {
                 UserDialogs.Alert("This feature is not available in the free version.", "Locked feature", "OK");
