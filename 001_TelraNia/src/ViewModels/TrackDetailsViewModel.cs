@@ -191,6 +191,8 @@ namespace TelraNia.ViewModels
             }
         }
 
+        private int _refreshGeneration;
+
         private bool _autoRefreshIsRunning;
 
         private bool AutoRefreshIsRunning
@@ -336,6 +338,7 @@ namespace TelraNia.ViewModels
             // With the flag cleared, the pending tick returns without loading, which ends the
             // refresh chain.
             AutoRefreshIsRunning = false;
+            _refreshGeneration++;
 
             UnsubscribeMessagingcenter();
 
@@ -401,6 +404,8 @@ namespace TelraNia.ViewModels
         /// </summary>
         private async Task GetUserTracks(long trackingId)
         {
+            var generation = _refreshGeneration;
+
             using (var response = await ApiManager.GetTracking(trackingId))
             {
                 if (response.IsSuccessStatusCode)
@@ -442,6 +447,8 @@ namespace TelraNia.ViewModels
             }
 
             // Each load schedules the next, so the 40 s are counted from when a load finishes.
+            if (generation != _refreshGeneration) return;
+
             StartTimerForNextRefresh();
         }
         
@@ -449,9 +456,11 @@ namespace TelraNia.ViewModels
         {
             // Returning false makes the timer fire once. Repetition comes only from GetUserTracks
             // scheduling again.
+            var generation = _refreshGeneration;
+
             Device.StartTimer(TimeSpan.FromSeconds(40), () =>
             {
-                if (AutoRefreshIsRunning == false)
+                if (AutoRefreshIsRunning == false || generation != _refreshGeneration)
                 {
                     return false;
                 }
@@ -526,16 +535,15 @@ namespace TelraNia.ViewModels
         }
 
         /// <summary>
-        /// One stream is opened and handed to every pin's icon.
+        /// Each pin's icon gets its own resource stream.
         /// </summary>
         private void ResetPinIcons()
         {
             var assembly = typeof(ActiveTrackView).GetTypeInfo().Assembly;
 
-            var stream = assembly.GetManifestResourceStream("TelraNia.pastLocation.png") ?? assembly.GetManifestResourceStream("TelraNia.local.pastLocation.png");
-            
             foreach (var p in Pins)
             {
+                var stream = assembly.GetManifestResourceStream("TelraNia.pastLocation.png") ?? assembly.GetManifestResourceStream("TelraNia.local.pastLocation.png");
                 p.Icon = BitmapDescriptorFactory.FromStream(stream, "pastLocation.png");
             }
         }
