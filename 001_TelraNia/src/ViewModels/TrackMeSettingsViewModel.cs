@@ -353,6 +353,12 @@ namespace TelraNia.ViewModels
                 TrackingEndTime = TrackingEndTimeOptions.FirstOrDefault(x => x.Value == 60);
             }
             
+            if (SelectedUsers == null)
+            {
+                _userDialogs.Alert(TranslationManager.Translate("ErrorStartingTrackMe"), TranslationManager.Translate("GenericErrorTitle"), TranslationManager.Translate("OKButton"));
+                return;
+            }
+
             try
             {
                 using (_userDialogs.Loading(TranslationManager.Translate("StartingTrackMe")))
