@@ -21,6 +21,8 @@ namespace TelraNia.ViewModels
     {
         private readonly JsonSerializer _serializer = new JsonSerializer();
 
+        private bool _singleSubscriptionOpened;
+
         private ObservableRangeCollection<TrackingSubscription> _trackingSubscriptions = new ObservableRangeCollection<TrackingSubscription>();
 
         public ObservableRangeCollection<TrackingSubscription> TrackingSubscriptions
@@ -110,10 +112,11 @@ namespace TelraNia.ViewModels
                                 // the Pins-style binding of the list.
                                 TrackingSubscriptions = new ObservableRangeCollection<TrackingSubscription>(result.Subscriptions);
 
-                                // With exactly one subscription, details open directly. This runs
-                                // on every appearance, so returning here pushes details again.
-                                if (TrackingSubscriptions.Count == 1)
+                                // With exactly one subscription, details open directly, but only
+                                // once, so returning here keeps the list shown.
+                                if (TrackingSubscriptions.Count == 1 && !_singleSubscriptionOpened)
                                 {
+                                    _singleSubscriptionOpened = true;
                                     await CoreMethods.PushPageModel<TrackDetailsViewModel>(TrackingSubscriptions[0], false, true);
                                 }
                             }
