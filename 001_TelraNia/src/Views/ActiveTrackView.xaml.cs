@@ -19,6 +19,14 @@ namespace TelraNia.Views
             SubscribeToMessagingcenter();
 		}
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            MapHelper.SetMapStyle(TrackMap);
+            SubscribeToMessagingcenter();
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
