@@ -7,7 +7,6 @@ using Xamarin.Forms.Xaml;
 
 namespace TelraNia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AlertListView : ContentPage
     {
         public AlertListView()
