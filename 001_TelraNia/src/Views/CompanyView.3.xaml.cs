@@ -40,6 +40,7 @@ namespace TelraNia.Views
                     Members = vm.Teams[0].Teammates;
                     // Members now holds a new collection, so the list must be pointed at it again.
                     MemberCollectionView.ItemsSource = Members;
+                    JoinedProfilePhotos.ItemsSource = Members;
                     
                     // The modal closes only after the reloaded members are in place.
                     await navigationPage.PopModalAsync();
@@ -52,6 +53,7 @@ namespace TelraNia.Views
                     await vm.FetchAndDisplayTeammates();
                     Members = vm.Teams[0].Teammates;
                     MemberCollectionView.ItemsSource = Members;
+                    JoinedProfilePhotos.ItemsSource = Members;
                     OpenNewTeamMemberPage(Teams[0].NewTeammates);
                 });
         }
