@@ -160,10 +160,8 @@ namespace TelraNia.Views
 
                             if (item.IsDelivered != null && item.IsDelivered.Value == true)
                             {
-                                // With cloud data present the list is reset to null on every
-                                // delivered row, so a fresh list is made each time and only the
-                                // last delivered local user remains for the merge below.
-                                localDeliveredReportList = cloudData == null ? localDeliveredReportList : null;
+                                // The list is made once, on the first delivered row, and gathers
+                                // every delivered local user for the merge below.
                                 if (localDeliveredReportList == null)
                                     localDeliveredReportList = new List<DeliveryReportUser>();
 
@@ -345,7 +343,7 @@ namespace TelraNia.Views
                     LocationType = profileInList.LocationType,
                     LocationDisplayText = profileInList.LocationDisplayText,
                     DisplayStatusText = GetUserStatus(profileInList.UserReportStatus, profileInList).GetDisplayText(),
-                    DisplayDateTime = profileInList.LastSeenOn == null ? FrameworkConstants.CommonConstants.EMPTY : string.Format(FrameworkConstants.CommonCultureConstants.PRESENTATION_CULTURE, FrameworkConstants.FormattingConstants.DATE_TIME_FORMAT, profileInList.LastSeenOn),
+                    DisplayDateTime = profileInList.LastSeenOn == null ? FrameworkConstants.CommonConstants.EMPTY : string.Format(FrameworkConstants.CommonCultureConstants.PRESENTATION_CULTURE, FrameworkConstants.FormattingConstants.DATE_TIME_FORMAT, profileInList.LastSeenOn.Value.ToDeviceTime()),
                     IsClickable = false
                 };
             }
