@@ -21,9 +21,9 @@ namespace TelraNia.Views
         {
             InitializeComponent();
 
-            ChartFrame.WidthRequest = DeviceDisplay.MainDisplayInfo.Width - 40;
-            // The chart gets a display-height share, e.g. 1920 / 2.7 ≈ 711.
-            ChartFrame.HeightRequest = (DeviceDisplay.MainDisplayInfo.Height) / 2.7;
+            ChartFrame.WidthRequest = DeviceDisplay.MainDisplayInfo.Width / DeviceDisplay.MainDisplayInfo.Density - 40;
+            // The chart gets a share of the display height in layout units, divided by 2.7.
+            ChartFrame.HeightRequest = (DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density) / 2.7;
             // The chart and status view take opposite grey colours so they contrast; a null theme
             // counts as non-grey.
             ChartFrame.BackgroundColor = App.Theme != null && App.Theme.BackgroundColor == ValueGreyTheme.Color().BackgroundColor ? ValueGreyTheme.Color().ViewBackgroundColor : ValueGreyTheme.Color().BackgroundColor;
