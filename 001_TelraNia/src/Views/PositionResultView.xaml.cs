@@ -59,11 +59,19 @@ namespace TelraNia.Views
             MessagingCenter.Unsubscribe<Themes.ThemeMessage>(this, "ThemeChanged");
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            MapHelper.SetMapStyle(map);
+            SubscribeToMessagingcenter();
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
 
-            // Subscriptions are made only in the constructor.
+            // Subscriptions are made again when the page appears.
             UnsubscribeFromMessagingCenter();
         }
 
