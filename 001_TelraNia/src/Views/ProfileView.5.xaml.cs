@@ -42,12 +42,13 @@ namespace TelraNia.Views
         {
             FlicButtonHolder holder = App.FlicEngine.AllFobottons.FirstOrDefault(t => t.Key.Uuid == "flc110b#" || t.Key.Uuid == "flc110a#");
             
-            // Built once from the holder found on the first click and reused afterwards, so later
-            // clicks never pick up a different holder.
-            if(button == null)
-                button = new FlicButtonViewModel(holder, cs.Button1);
+            // Built once from the holder found on the first click that finds one and reused afterwards,
+            // so later clicks never pick up a different holder.
+            var current = button ?? new FlicButtonViewModel(holder, cs.Button1);
+            if (holder != null)
+                button = current;
 
-            button.SingleClickStarted();
+            current.SingleClickStarted();
         }
 
         private void Button_Clicked(object sender, EventArgs e)
