@@ -20,6 +20,15 @@ namespace TelraNia.Views
         }
 
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            // Renew the subscriptions dropped while off screen and catch up on any change missed meanwhile.
+            UnsubscribeFromMessagingCenter();
+            SubscribeToMessagingcenter();
+            Helpers.MapHelper.SetMapStyle(TrackingMap);
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
