@@ -44,9 +44,8 @@ namespace TelraNia.Droid.Controls
             }
             else if (e.Action == MotionEventActions.Up)
             {
-                // XPrecision is the device's coordinate precision, not the slide distance, so this
-                // test is usually the same for every release on a given device.
-                if (e.XPrecision > 70)
+                // Release fires the listener only once the thumb has been slid far enough.
+                if (Progress > 70)
                 {
                     HandleSlide();
                 }
