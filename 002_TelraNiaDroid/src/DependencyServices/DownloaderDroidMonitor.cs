@@ -60,10 +60,16 @@ namespace TelraNia.Droid.DependencyServices
 			var downloadManager = Android.App.DownloadManager.FromContext(Android.App.Application.Context);
 			var cursor = downloadManager?.InvokeQuery(filter);
 
-			// A missing row counts as pending, so a removed download is polled without end.
-			if (cursor == null || !cursor.MoveToFirst())
+			if (cursor == null)
 			{
 				return DownloadStatus.Pending;
+			}
+
+			// A missing row means the download was cancelled or removed, so it counts as failed.
+			if (!cursor.MoveToFirst())
+			{
+				cursor.Close();
+				return DownloadStatus.Failed;
 			}
 
 			long bytesSoFar;
