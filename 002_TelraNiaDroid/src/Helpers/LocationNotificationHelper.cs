@@ -25,7 +25,7 @@ namespace TelraNia.Droid.Helpers
 
             // Request code 0 with UpdateCurrent reuses one PendingIntent and replaces its extras
             // each time.
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Context, 0, notificationIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Context, 0, notificationIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var builder = new NotificationCompat.Builder(Context, ForegroundChannelId)
                                 .SetContentTitle(TranslationManager.Translate("TrackingIsActive"))
