@@ -19,7 +19,7 @@ namespace TelraNia.Droid
         {
             var androidLocale = Java.Util.Locale.Default;
 
-            var netLanguage = androidLocale.ToString().Replace("_", "-");
+            var netLanguage = AndroidToDotnetLanguage(androidLocale.ToString().Replace("_", "-"));
 
             try
             {
