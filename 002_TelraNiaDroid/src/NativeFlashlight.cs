@@ -27,8 +27,8 @@ namespace TelraNia.Droid
 			if (isBlinking)
 			{
 				Stop();
-				timer?.Dispose();
 			}
+			timer?.Dispose();
 
 			isBlinking = true;
 			if(sw.IsRunning){
@@ -39,7 +39,8 @@ namespace TelraNia.Droid
 			bool on = false;
 			// The first tick runs at once and turns the torch on; e.g. a 500 ms interval with a 10
 			// s timeout gives about 20 toggles.
-			timer = new Timer((stateInfo) =>
+			Timer current = null;
+			current = new Timer((stateInfo) =>
 			{
 				// The stopwatch is shared, so a later StartBlink resets the timeout for this
 				// callback too.
@@ -61,7 +62,7 @@ namespace TelraNia.Droid
 					{
 						// A torch failure ends the blinking for good rather than retrying each
 						// tick.
-						timer.Dispose();
+						current.Dispose();
 					}
 				}
 				else
@@ -70,7 +71,7 @@ namespace TelraNia.Droid
 					// torch off.
 					sw.Stop();
 					sw.Reset();
-					timer.Dispose();
+					current.Dispose();
 					try
 					{
 						TurnOff();
@@ -80,7 +81,9 @@ namespace TelraNia.Droid
 					}
 				}
                 
-            }, null, 0, (int)interval.TotalMilliseconds);
+            }, null, Timeout.Infinite, Timeout.Infinite);
+			timer = current;
+			current.Change(0, (int)interval.TotalMilliseconds);
 		}
 
 		public static void Stop()
