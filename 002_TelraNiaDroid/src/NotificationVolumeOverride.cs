@@ -29,19 +29,23 @@ namespace TelraNia.Droid
         static InterruptionFilter oldInterruptionFilter = InterruptionFilter.All; 
 		
 		/// <summary>
-		/// A second call before Reset overwrites the saved values with the already raised ones, so
-		/// Reset would then keep the alarm volume.
+		/// A second call before Reset keeps the values saved by the first call, so Reset puts back
+		/// the user's own settings.
 		/// </summary>
 		public static void TurnItUpTo11(Context context)
 		{
 			try
 			{
+				bool alreadySaved = oldRingerMode != null;
 				var audio = (AudioManager)context.GetSystemService(Context.AudioService);
 				if (audio != null)
 				{
-					oldRingerMode = audio.RingerMode;
-					oldVolume = audio.GetStreamVolume(StreamType);
-					oldNotificationVolume = audio.GetStreamVolume(NotificationStreamType);
+					if (!alreadySaved)
+					{
+						oldRingerMode = audio.RingerMode;
+						oldVolume = audio.GetStreamVolume(StreamType);
+						oldNotificationVolume = audio.GetStreamVolume(NotificationStreamType);
+					}
 					audio.RingerMode = RingerMode.Normal;
 					audio.SetStreamVolume(StreamType, audio.GetStreamMaxVolume(StreamType), VolumeNotificationFlags.PlaySound);
 					audio.SetStreamVolume(NotificationStreamType, audio.GetStreamMaxVolume(NotificationStreamType), VolumeNotificationFlags.PlaySound);
@@ -55,7 +59,8 @@ namespace TelraNia.Droid
 
 				// Saved only when a NotificationManager exists; otherwise Reset restores the
 				// default All filter.
-				oldInterruptionFilter = notificationManager.CurrentInterruptionFilter;
+				if (!alreadySaved)
+					oldInterruptionFilter = notificationManager.CurrentInterruptionFilter;
 				SetNotificationPolicy(notificationManager, InterruptionFilter.All);
                 
 			}
@@ -80,6 +85,7 @@ namespace TelraNia.Droid
 					audio.SetStreamVolume(StreamType, oldVolume, VolumeNotificationFlags.PlaySound);
 					audio.SetStreamVolume(NotificationStreamType, oldNotificationVolume, VolumeNotificationFlags.PlaySound);
 				}
+				oldRingerMode = null;
 
 				var notificationManager = (NotificationManager)context.GetSystemService(Context.NotificationService);
 				
