@@ -24,6 +24,7 @@ namespace TelraNia.Droid.Services
 
         Location _locShared;
         CancellationTokenSource _cts;
+        Task _loop;
 
         const int ServiceRunningNotificationId = 10000;
         public override Android.OS.IBinder OnBind(Android.Content.Intent intent)
@@ -39,10 +40,22 @@ namespace TelraNia.Droid.Services
                 Forms.Init(this.ApplicationContext, null);
             }
 
-            // Every start command replaces the token source and wake lock, so a second start
-            // leaves the earlier lock and loop without a reference.
+            // A start command while the loop runs keeps that loop and its wake lock: the loop reads
+            // the tracking's end time and id afresh every round, so it serves a new tracking too.
+            // Cancelling it would tell the server that the current tracking stopped.
+            if (_loop != null && !_loop.IsCompleted)
+            {
+                StartForeground(ServiceRunningNotificationId, DependencyService.Get<ILocationNotification>().ReturnNotification());
+                return StartCommandResult.Sticky;
+            }
+
             _cts = new CancellationTokenSource();
             PowerManager pm = (PowerManager)GetSystemService(PowerService);
+            // A loop that ended on its own leaves its wake lock held, so that lock is released first.
+            if (_wakeLock != null && _wakeLock.IsHeld)
+            {
+                _wakeLock.Release();
+            }
             _wakeLock = pm.NewWakeLock(WakeLockFlags.Partial, nameof(AndroidLocationService));
             _wakeLock.Acquire();
 
@@ -50,7 +63,7 @@ namespace TelraNia.Droid.Services
 
             // Must be called soon after a foreground start, or the system stops the service.
             StartForeground(ServiceRunningNotificationId, notification);
-            Task.Run(() =>
+            _loop = Task.Run(() =>
             {
                 try
                 {
