@@ -36,7 +36,7 @@ namespace TelraNia.Droid.DependencyServices
                 // newly paired button are handled only then.
                 if (Preferences.Get("flicServiceIsRunning", false))
                 {
-                    button.AddListener(new TAFlicButtonListener());
+                    Services.FlicService.AddListener(button);
                 }
 
                 button.Connect();

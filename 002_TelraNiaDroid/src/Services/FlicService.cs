@@ -26,6 +26,7 @@ namespace TelraNia.Droid.Services
         static readonly Context Context = Android.App.Application.Context;
         const string ForegroundChannelId = "9002";
         const int FlicServiceNotificationId = 10001;
+        static readonly List<KeyValuePair<Flic2Button, Flic2ButtonListener>> addedListeners = new List<KeyValuePair<Flic2Button, Flic2ButtonListener>>();
 
         public override IBinder OnBind(Intent intent)
         {
@@ -59,7 +60,7 @@ namespace TelraNia.Droid.Services
                     {
                         // Each button gets its own listener, then connects; the listener is added
                         // first so no early event is missed.
-                        button.AddListener(new TAFlicButtonListener());
+                        AddListener(button);
                         button.Connect();
                     }
                 }
@@ -69,6 +70,28 @@ namespace TelraNia.Droid.Services
             {
                 throw;
             }
+        }
+
+        public override void OnDestroy()
+        {
+            foreach (var pair in addedListeners)
+            {
+                pair.Key.RemoveListener(pair.Value);
+            }
+            addedListeners.Clear();
+            Preferences.Set("flicServiceIsRunning", false);
+            base.OnDestroy();
+        }
+
+        /// <summary>
+        /// Gives the button a listener that OnDestroy removes again; the scan uses it too for a
+        /// button paired while the service runs.
+        /// </summary>
+        internal static void AddListener(Flic2Button button)
+        {
+            var listener = new TAFlicButtonListener();
+            button.AddListener(listener);
+            addedListeners.Add(new KeyValuePair<Flic2Button, Flic2ButtonListener>(button, listener));
         }
 
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
@@ -83,7 +106,7 @@ namespace TelraNia.Droid.Services
 
             notificationIntent.PutExtra("JalreNix Flic", "Flic receiver service");
 
-            PendingIntent pendingIntent = PendingIntent.GetActivity(Context, 0, notificationIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(Context, 0, notificationIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             var builder = new NotificationCompat.Builder(Context, ForegroundChannelId)
                                 .SetContentTitle(TranslationManager.Translate("FlicServiceTitle"))
