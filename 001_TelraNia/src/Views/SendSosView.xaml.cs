@@ -19,10 +19,18 @@ namespace TelraNia.Views
             SubscribeToMessagingcenter();
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+
+            MapHelper.SetMapStyle(Map);
+            SubscribeToMessagingcenter();
+        }
+
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            // Stop restyling the map once the page is left.
+            // Stop restyling the map while the page is off screen; it subscribes again when it appears.
             UnsubscribeFromMessagingCenter();
         }
 
