@@ -366,11 +366,11 @@ namespace TelraNia.ViewModels
 
 			MessagingCenter.Subscribe<string>(this, "AlertUpdated", alertId =>
 			{
-				if (alertId == null)
+				// The id comes from the message as text; updates for other alerts are ignored.
+				if (alertId == null || long.Parse(alertId) != AlertId)
 					return;
 
 				// The timeline is bound to the UI, so the reload is marshalled to the main thread.
-				// The id comes from the message as text.
 				Device.BeginInvokeOnMainThread(async () =>
 				{
 					await GetTimeline(long.Parse(alertId));
@@ -738,13 +738,22 @@ namespace TelraNia.ViewModels
 		public Command ReloadTimeline => new Command(async () =>
 		{
 			IsBusy = true;
-			if (AlertId > 0)
+			try
 			{
-				await GetAlertDetails(AlertId);
-				await GetTimeline(AlertId);
+				if (AlertId > 0)
+				{
+					await GetAlertDetails(AlertId);
+					await GetTimeline(AlertId);
+				}
 			}
-
-			IsBusy = false;
+			catch (Exception e)
+			{
+				Crashes.TrackError(e);
+			}
+			finally
+			{
+				IsBusy = false;
+			}
 		});
 
 
