@@ -165,10 +165,11 @@ namespace TelraNia
                         var request = new SendScenarioRequest();
 
                         var scenario = await GetScenario(apiManager, action.EventId, action.CustomerId);
-                        // A position is attached only when the scenario asks for one and location
-                        // permission is already granted. Otherwise the scenario is still sent
-                        // without one, including when it couldn't be fetched.
-                        if (scenario != null && scenario.IncludePosition && await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>() == PermissionStatus.Granted)
+                        // A position is attached only when the scenario asks for one, location
+                        // permission is already granted and location is not hidden in the app.
+                        // Otherwise the scenario is still sent without one, including when it
+                        // couldn't be fetched.
+                        if (scenario != null && scenario.IncludePosition && _userSession.User.NoPosStopTimeStamp <= DateTime.Now && await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>() == PermissionStatus.Granted)
                         {
                             // Uses the cached last-known fix, so no new location request is made
                             // here.
