@@ -113,7 +113,7 @@ namespace TelraNia.Droid.DependencyServices
                 intent.PutExtra("AlertType", "info");
                 intent.PutExtra("Title", title);
                 intent.PutExtra("Message", message);
-                PendingIntent activity = PendingIntent.GetActivity(context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot);
+                PendingIntent activity = PendingIntent.GetActivity(context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
                 using (var builder = new NotificationCompat.Builder(context, _notificationHelper.GetVersionedChannelId("update")))
                 {
@@ -197,7 +197,7 @@ namespace TelraNia.Droid.DependencyServices
                 intent.PutExtra("Title", title);
                 intent.PutExtra("Message", message);
                 intent.PutExtra("ButtonAddress", buttonAddress);
-                PendingIntent activity = PendingIntent.GetActivity(context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot);
+                PendingIntent activity = PendingIntent.GetActivity(context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
                 using (var builder = new NotificationCompat.Builder(context, _notificationHelper.GetVersionedChannelId("update")))
                 {
@@ -344,7 +344,7 @@ namespace TelraNia.Droid.DependencyServices
                 intent.PutExtra("CustomerId", alert.CustomerId);
                 intent.PutExtra("EventType", alert.EventType);
 
-                PendingIntent pendingIntent = PendingIntent.GetActivity(_context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot);
+                PendingIntent pendingIntent = PendingIntent.GetActivity(_context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
                 using (var builder = new NotificationCompat.Builder(_context, GetChannelId(alert, playSound)))
                 {
@@ -525,7 +525,7 @@ namespace TelraNia.Droid.DependencyServices
                 // Request code 22 is fixed, so every full-screen intent maps to the same
                 // PendingIntent and UpdateCurrent replaces its extras; only the most recently
                 // shown alarm's id and serialized alert reach the activity.
-                return PendingIntent.GetActivity(context, 22, fullScreenIntent, PendingIntentFlags.UpdateCurrent);
+                return PendingIntent.GetActivity(context, 22, fullScreenIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             }
             catch (Exception e)
             {
@@ -547,7 +547,7 @@ namespace TelraNia.Droid.DependencyServices
             // earlier timeline intent's extras; two calls within the same millisecond still share
             // one code.
             var requestCode = (int)(Java.Lang.JavaSystem.CurrentTimeMillis() & 0xfffffff); // To make each intent unique
-            PendingIntent timelinePendingIntent = PendingIntent.GetActivity(context, requestCode, timelineIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent timelinePendingIntent = PendingIntent.GetActivity(context, requestCode, timelineIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             return timelinePendingIntent;
         }
 
@@ -556,7 +556,7 @@ namespace TelraNia.Droid.DependencyServices
             var timelineIntent = new Intent(context, typeof(MainActivity));
             timelineIntent.PutExtra("ShowTimeline", false);
             var requestCode = (int)(Java.Lang.JavaSystem.CurrentTimeMillis() & 0xfffffff); // To make each intent unique
-            PendingIntent noActionPendingIntent = PendingIntent.GetActivity(context, requestCode, timelineIntent, PendingIntentFlags.UpdateCurrent);
+            PendingIntent noActionPendingIntent = PendingIntent.GetActivity(context, requestCode, timelineIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
             return noActionPendingIntent;
         }
 
@@ -654,7 +654,7 @@ namespace TelraNia.Droid.DependencyServices
                 // mission replaces the earlier alarm instead of adding a second one. int.Parse
                 // throws OverflowException for ids outside the int range, which the catch turns
                 // into a false return.
-                var pendingIntent = PendingIntent.GetBroadcast(context, int.Parse(missionId.ToString()), intent, PendingIntentFlags.UpdateCurrent);
+                var pendingIntent = PendingIntent.GetBroadcast(context, int.Parse(missionId.ToString()), intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
                 var alarmManager = (AlarmManager)context.GetSystemService(Context.AlarmService);
                 // DateTimeOffset built from a DateTime uses its Kind; an Unspecified or Local
@@ -687,7 +687,7 @@ namespace TelraNia.Droid.DependencyServices
             intent.PutExtra("MissionId", reminderIntent.GetLongExtra("MissionId", 0));
             intent.PutExtra("CustomerId", reminderIntent.GetLongExtra("CustomerId", 0));
             intent.PutExtra("IsMissionReminder", true);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(context, MyRandom.Next(1000000000), intent, PendingIntentFlags.OneShot | PendingIntentFlags.Immutable);
 
             var builder = new NotificationCompat.Builder(context, _notificationHelper.GetVersionedChannelId("missionReminder"))
             .SetSmallIcon(Resource.Drawable.ic_notification_logo)
@@ -728,7 +728,7 @@ namespace TelraNia.Droid.DependencyServices
                 // The intent must match the scheduled one by action and request code for Cancel to
                 // find the alarm; extras are not compared, so a bare intent with the same action
                 // and mission id is enough.
-                var pendingIntent = PendingIntent.GetBroadcast(context, int.Parse(missionId.ToString()), intent, PendingIntentFlags.UpdateCurrent);
+                var pendingIntent = PendingIntent.GetBroadcast(context, int.Parse(missionId.ToString()), intent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
                 alarmManager.Cancel(pendingIntent);
             }
             catch (Exception e)
