@@ -182,9 +182,9 @@ namespace TelraNia.Tests
         public void TrackingRunsTheLocationServiceAndSendsPositions()
         {
             using var d = new Droid(_fixture);
-            TrackingData tracking;
+            TrackingData tracking, first;
             lock (Store.Gate)
-                Store.Trackings.Add(tracking = new TrackingData { TrackingId = Store.NextId(), UserId = 1, CustomerId = 1, DeviceId = d.DeviceId, Created = DateTime.UtcNow });
+                Store.Trackings.Add(first = tracking = new TrackingData { TrackingId = Store.NextId(), UserId = 1, CustomerId = 1, DeviceId = d.DeviceId, Created = DateTime.UtcNow });
             Geolocation.CurrentFix = new Xamarin.Essentials.Location(59.91, 10.75) { Accuracy = 9, Timestamp = DateTimeOffset.Now };
             Preferences.Set("TrackingEndTimeStamp", DateTime.Now.AddHours(1));
             try
@@ -198,6 +198,16 @@ namespace TelraNia.Tests
                 Assert.NotNull(service?.ForegroundNotification);
                 Assert.Contains(PowerManager.Held, l => l.Tag == nameof(AndroidLocationService));
                 Assert.True(Wait(() => { lock (Store.Gate) return tracking.Tracks.Any(t => t.Lat == 59.91 && t.Radius == 9); }));
+                // A new tracking started while the service runs keeps it running under one wake lock.
+                lock (Store.Gate)
+                    Store.Trackings.Add(tracking = new TrackingData { TrackingId = Store.NextId(), UserId = 1, CustomerId = 1, DeviceId = d.DeviceId, Created = DateTime.UtcNow });
+                Handset.MainThread.Invoke(() =>
+                {
+                    FreshMvvm.FreshIOC.Container.Resolve<IUserSession>().User.ActiveTrackingId = tracking.TrackingId;
+                    MessagingCenter.Send(new StartServiceMessage { TrackingId = tracking.TrackingId }, "ServiceStarted");
+                });
+                Assert.Single(PowerManager.Held, l => l.Tag == nameof(AndroidLocationService));
+                Assert.False(Handset.WaitUntil(() => { lock (Store.Gate) return !tracking.Active; }, TimeSpan.FromSeconds(3)));
                 Handset.MainThread.Invoke(() => MessagingCenter.Send(new StopServiceMessage { TrackingId = tracking.TrackingId }, "ServiceStopped"));
                 Assert.Null(AndroidSystem.GetService<AndroidLocationService>());
                 Assert.DoesNotContain(PowerManager.Held, l => l.Tag == nameof(AndroidLocationService));
@@ -206,7 +216,7 @@ namespace TelraNia.Tests
             {
                 Preferences.Remove("TrackingEndTimeStamp");
                 lock (Store.Gate)
-                    tracking.Active = false;
+                    first.Active = tracking.Active = false;
             }
         }
 
@@ -232,6 +242,11 @@ namespace TelraNia.Tests
                 Handset.MainThread.Invoke(() => AndroidSystem.Application.StopService(new Intent(AndroidSystem.Application, typeof(FlicService))));
                 AndroidSystem.Boot();
                 Assert.True(Wait(() => AndroidSystem.GetService<FlicService>() != null));
+                // After the restart a double click sends the scenario once.
+                Assert.True(Wait(() => button.ConnectionState == Flic2Button.ConnectionStateConnectedReady));
+                Handset.MainThread.Invoke(() => button.Press(false, true, false));
+                Assert.True(Wait(() => Sent() == before + 2));
+                Assert.False(Handset.WaitUntil(() => Sent() > before + 2, TimeSpan.FromSeconds(2)));
             }
             finally
             {

@@ -56,15 +56,18 @@ namespace TelraNia.Tests
         }
 
         [Theory]
-        [InlineData("+4790000001", "Jane Moss", "BelroLor", false)]
-        [InlineData("+4790000004", "Per Berg", "Nordby Sport", true)]
-        public void HomeShowsProfileAndTilesGreyOnFreePlan(string phone, string name, string company, bool free)
+        [InlineData("+4790000001", "Jane Moss", "BelroLor", false, "free")]
+        [InlineData("+4790000004", "Per Berg", "Nordby Sport", true, "free")]
+        // A company with no plan counts as free.
+        [InlineData("+4790000004", "Per Berg", "Nordby Sport", true, null)]
+        public void HomeShowsProfileAndTilesGreyOnFreePlan(string phone, string name, string company, bool free, string plan)
         {
             List<Feature> menu;
             lock (Store.Gate)
             {
                 menu = Store.Customer(2).AppMenu;
                 Store.Customer(2).AppMenu = Store.Customer(1).AppMenu;
+                Store.Customer(2).Plan = plan;
             }
             try
             {
@@ -91,7 +94,10 @@ namespace TelraNia.Tests
             finally
             {
                 lock (Store.Gate)
+                {
                     Store.Customer(2).AppMenu = menu;
+                    Store.Customer(2).Plan = "free";
+                }
             }
         }
 
@@ -298,8 +304,9 @@ namespace TelraNia.Tests
         public void LocationPrimerShowsUnlessAlwaysGranted(PermissionStatus status)
         {
             Permissions.SetStatus<Permissions.LocationAlways>(status);
-            // An alarm has raised the ring volume; Home's Init puts it back.
+            // Two alarms in a row have raised the ring volume; Home's Init puts it back.
             Android.Media.AudioManager.SetVolume(Android.Media.Stream.Ring, 3);
+            Handset.MainThread.Invoke(() => TelraNia.Droid.NotificationVolumeOverride.TurnItUpTo11(Android.StandIn.AndroidSystem.Application));
             Handset.MainThread.Invoke(() => TelraNia.Droid.NotificationVolumeOverride.TurnItUpTo11(Android.StandIn.AndroidSystem.Application));
             try
             {

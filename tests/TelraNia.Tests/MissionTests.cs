@@ -145,6 +145,11 @@ namespace TelraNia.Tests
                 Assert.True(Until(() => vm.Missions.Count == 3 && vm.AllMissions.Count == 3 && !vm.IsBusy));
                 On(() => vm.SelectedMission = vm.Missions.First(m => m.Id == alpha.Id));
                 Assert.True(Until(() => Top(s.App).BindingContext is MissionDetailsViewModel d && d.Mission?.Id == alpha.Id));
+
+                // With no active mission left on the server, a reload empties both lists.
+                FinishAll();
+                Run(vm, nameof(vm.ReloadMissions));
+                Assert.True(Until(() => vm.Missions.Count == 0 && vm.AllMissions.Count == 0 && !vm.IsBusy));
             }
             finally
             {

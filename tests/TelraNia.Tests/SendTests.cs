@@ -82,6 +82,9 @@ namespace TelraNia.Tests
                 Assert.Equal("Operations", Assert.Single(vm.Teams).Data.Name);
                 vm.Teams[0].Selected = true;
                 vm.IsTypeAlert = false;
+                // A later search that hides the chosen team leaves it among the recipients.
+                vm.SearchTeams.Execute("zzz");
+                Assert.Empty(vm.Teams);
             });
             Assert.True(Until(() => vm.TeamCountMessage?.Contains("3") == true), vm.TeamCountMessage);
             Send(vm, nameof(vm.SendAlert));
@@ -182,6 +185,26 @@ namespace TelraNia.Tests
         }
 
         [Fact]
+        public void SosWithoutAFixIsSentWithoutAPosition()
+        {
+            var s = Start();
+            try
+            {
+                var vm = OpenSos(s, null);
+                var before = DateTime.UtcNow;
+                Run(vm, nameof(vm.StartCountDown));
+                var details = WaitVm<AlertDetailsViewModel>(s.App);
+                var sos = Stored(a => a.AlertType == "sos" && a.UserId == 1 && a.SentTs >= before);
+                Assert.Null(sos.Position);
+                Assert.True(Until(() => details.AlertInfo?.AlertId == sos.AlertId));
+            }
+            finally
+            {
+                Permissions.SetStatus<Permissions.LocationWhenInUse>(PermissionStatus.Denied);
+            }
+        }
+
+        [Fact]
         public void SosTappedAgainDuringTheCountdownSendsNothing()
         {
             var s = Start();
@@ -265,6 +288,29 @@ namespace TelraNia.Tests
             {
                 Geolocation.CurrentFix = null;
                 Permissions.SetStatus<Permissions.LocationWhenInUse>(PermissionStatus.Denied);
+            }
+        }
+
+        [Fact]
+        public void ScenarioSentWhileLocationIsHiddenCarriesNoPosition()
+        {
+            var s = Start();
+            Geolocation.CurrentFix = new Location(60.39, 5.32) { Accuracy = 7 };
+            Permissions.SetStatus<Permissions.LocationWhenInUse>(PermissionStatus.Granted);
+            On(() => s.User.NoPosStopTimeStamp = DateTime.Now.AddHours(1));
+            try
+            {
+                var vm = OpenScenario(s, 101);
+                Assert.True(Until(() => vm.ShowLocationDisabledError && vm.AuthorLocation != null));
+                var before = DateTime.UtcNow;
+                Run(vm, nameof(vm.SendScenarioAlert));
+                Assert.Null(Stored(a => a.Title == "Intruder" && a.SentTs >= before).Position);
+            }
+            finally
+            {
+                Geolocation.CurrentFix = null;
+                Permissions.SetStatus<Permissions.LocationWhenInUse>(PermissionStatus.Denied);
+                On(() => s.User.NoPosStopTimeStamp = DateTime.MinValue);
             }
         }
 

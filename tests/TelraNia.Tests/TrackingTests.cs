@@ -163,6 +163,12 @@ namespace TelraNia.Tests
                 var track = WaitVm<ActiveTrackViewModel>(s.App);
                 Assert.True(Until(() => track.TrackCount == TrackCount(id) && track.Pins.Count == PointCount(id) && track.Polylines.Count == 1));
                 On(() => Assert.Equal("59 minutes", track.RemainingTrackingTime));
+                // Stopping still works after another page was shown over this one.
+                var other = new ContentPage();
+                On(() => track.CurrentPage.Navigation.PushAsync(other));
+                Assert.True(Until(() => Top(s.App) == other));
+                On(() => other.Navigation.PopAsync());
+                Assert.True(Until(() => Top(s.App) is ActiveTrackView));
 
                 var shown = Acr.UserDialogs.UserDialogs.Shown.Count;
                 var ends = LoopEnds();
@@ -208,6 +214,10 @@ namespace TelraNia.Tests
                 var details = WaitVm<TrackDetailsViewModel>(s.App);
                 Assert.Equal(id, details.TrackingSubscription.Id);
                 Assert.True(Until(() => details.Pins.Count == PointCount(id) && details.Polylines.Count == 1));
+                // Back from the only subscription's details, the list stays shown.
+                On(() => s.Tabs.CurrentPage.Navigation.PopAsync(false));
+                WaitForQuiet();
+                Assert.Same(list, Vm<TrackingSubscriptionsListViewModel>(s.App));
             }
             finally
             {
