@@ -1,4 +1,4 @@
-// Stand-in for the app's backend: the routes of Interfaces/IWelviTroerverApi.2.cs (REST routes, headers
+// Stand-in for the app's backend: the routes of Interfaces/IWelviTroerverApi.RestRoutes.cs (REST routes, headers
 // deviceId/accessToken/customerId) and Interfaces/IGoogleCloudFunctionsApi.cs, the push callback routes
 // (/event/...), the raw /api/tracking/stop, the upload links it hands out, and a test-only SMS outbox.
 using System;
