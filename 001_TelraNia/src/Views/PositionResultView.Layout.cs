@@ -334,7 +334,7 @@ namespace TelraNia.Views
 			DeviceList.Header = listHeader;
 
 			var deviceTemplate = new DataTemplate();
-			var deviceTemplateLoader = new cq
+			var deviceTemplateLoader = new DeviceTemplate
 			{
 				parentValues = new object[] { deviceTemplate, DeviceList, layout, background, this },
 				root = this

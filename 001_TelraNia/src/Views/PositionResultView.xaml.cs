@@ -26,7 +26,7 @@ namespace TelraNia.Views
         /// The list's item loader that InitializeComponent sets up; each cell is the result card
         /// of CreatePositionResultTemplate.
         /// </summary>
-        private sealed class cq
+        private sealed class DeviceTemplate
         {
             internal object[] parentValues;
             internal PositionResultView root;

@@ -34,11 +34,11 @@ namespace TelraNia.Views
 
         // InitializeComponent's templates: an attachment tile, and the recipient list that the
         // expander shows.
-        private object LoadDocumentTemplate() => new dd().LoadDataTemplate();
+        private object LoadDocumentTemplate() => new DocumentTemplate().LoadDataTemplate();
 
         private object LoadRecipientsTemplate() => CreateRecipientsView();
 
-        private sealed partial class dd
+        private sealed partial class DocumentTemplate
         {
             /// <summary>
             /// Builds one attachment tile in code: a column holding the preview area, the file-type

@@ -12,7 +12,7 @@ namespace TelraNia.Views {
 
         public StartMissionView() {
             InitializeComponent();
-            BindableLayout.SetItemTemplate(SubscribersLayout, new DataTemplate(new di { root = this }.LoadDataTemplate));
+            BindableLayout.SetItemTemplate(SubscribersLayout, new DataTemplate(new SubscriberTemplate { root = this }.LoadDataTemplate));
         }
 
         private async void Info_Tapped(object sender, EventArgs e) {
@@ -28,12 +28,12 @@ namespace TelraNia.Views {
             }
         }
 
-        private sealed class di
+        private sealed class SubscriberTemplate
         {
             internal object[] parentValues;
             internal StartMissionView root;
 
-            public di()
+            public SubscriberTemplate()
             {
             }
 
