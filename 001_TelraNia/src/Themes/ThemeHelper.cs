@@ -77,7 +77,7 @@ namespace TelraNia.Themes
             try
             {
                 FreshTabbedNavigationContainer tabCont = FreshIOC.Container.Resolve<FreshTabbedNavigationContainer>(
-                    Helpers.NavigationKeys.MainNavigationContainer) as FreshTabbedNavigationContainer;
+                    Helpers.NavigationKeys.MainNavigationContainer);
                 if (tabCont == null)
                 {
                     // do nothing as we are on a different container

@@ -222,7 +222,7 @@ namespace TelraNia.ViewModels
 
         protected override async void ViewIsAppearing(object sender, EventArgs e)
         {
-            if (((Element) CurrentPage).Parent is NavigationPage parent)
+            if (CurrentPage.Parent is NavigationPage parent)
             {
                 parent.BarBackgroundColor = (Color)Application.Current.Resources["RedPrimary"];
                 parent.BarTextColor = (Color)Application.Current.Resources["White"];
@@ -243,7 +243,7 @@ namespace TelraNia.ViewModels
             // The camera can only be centred once a fix exists. It is moved again here after the
             // settings round trip, at zoom 15.
             if (CurrentPosition == null) return;
-            var map = ((Element)CurrentPage).FindByName<Map>("Map");
+            var map = CurrentPage.FindByName<Map>("Map");
             map?.MoveCamera(CameraUpdateFactory.NewCameraPosition(new CameraPosition(new Position(CurrentPosition.Latitude, CurrentPosition.Longitude), 15d)));
         }
 
@@ -463,7 +463,7 @@ namespace TelraNia.ViewModels
                 // Background refreshes only store the position. They never move the map or look up
                 // an address.
                 if (priority == Priority.Background) return;
-                var map = ((Element) CurrentPage).FindByName<Map>("Map");
+                var map = CurrentPage.FindByName<Map>("Map");
                 if (map != null)
                     await map.MoveCamera(CameraUpdateFactory.NewCameraPosition(new CameraPosition(new Position(pos.Latitude, pos.Longitude), 15d)));
 

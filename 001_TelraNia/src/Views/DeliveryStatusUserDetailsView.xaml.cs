@@ -212,7 +212,7 @@ namespace TelraNia.Views
                     HorizontalOptions = LayoutOptions.EndAndExpand,
                     HorizontalTextAlignment = TextAlignment.End,
                     Style = (Style)FindResource(styleKey),
-                    Text = (string)((IMarkupExtension)new TranslateExtension { Text = textKey }).ProvideValue(null)
+                    Text = (string)new TranslateExtension { Text = textKey }.ProvideValue(null)
                 };
                 label.SetBinding(VisualElement.IsVisibleProperty, visibilityPath);
                 return label;

@@ -314,7 +314,7 @@ namespace TelraNia.Views
         /// </summary>
         private static string Translate(string key)
         {
-            return (string)((IMarkupExtension)new TranslateExtension { Text = key }).ProvideValue(null);
+            return (string)new TranslateExtension { Text = key }.ProvideValue(null);
         }
 
         /// <summary>

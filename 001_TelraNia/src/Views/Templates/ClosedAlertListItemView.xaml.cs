@@ -19,7 +19,7 @@ namespace TelraNia.Views.Templates
                 var alertSummary = item as AlertSummary;
                 // The cell is bound to the alert itself, so the list view model comes from the
                 // parent.
-                await ((((BindableObject)this.Parent).BindingContext) as AlertListViewModel).DeleteAlert(alertSummary);
+                await (this.Parent.BindingContext as AlertListViewModel).DeleteAlert(alertSummary);
             });
 
         public void Handle_BindingContextChanged(object sender, EventArgs e)
