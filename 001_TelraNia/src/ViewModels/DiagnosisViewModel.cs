@@ -472,13 +472,11 @@ namespace TelraNia.ViewModels
                     return;
                 }
 
-                var CurrentPosition = currentPosition;
-
                 var address = await GeoLocationHelper.GetAddress(currentPosition.Latitude, currentPosition.Longitude);
                 // Without an address, coordinates are shown rounded to 3 decimals, away from zero
                 // on a midpoint. For example, 59.91372 becomes 59.914.
                 if (string.IsNullOrEmpty(address))
-                    CurrentAddress = TranslationManager.Translate("Coordinates") + ":  " + Math.Round(CurrentPosition.Latitude, 3, MidpointRounding.AwayFromZero) + ", " + Math.Round(CurrentPosition.Longitude, 3, MidpointRounding.AwayFromZero);
+                    CurrentAddress = TranslationManager.Translate("Coordinates") + ":  " + Math.Round(currentPosition.Latitude, 3, MidpointRounding.AwayFromZero) + ", " + Math.Round(currentPosition.Longitude, 3, MidpointRounding.AwayFromZero);
                 else
                     CurrentAddress = address;
                 

@@ -119,11 +119,9 @@ namespace TelraNia.ViewModels
                     {
                         Console.WriteLine(Tag + " add user" + user.Name);
                         AllCompanyUsers.Remove(user);
-                        // This is the same instance as SelectedRecipients. The sorted copy must be
-                        // taken before Clear empties it.
-                        var addSelectedTemp = SelectedRecipients;
-                        addSelectedTemp.Add(user);
-                        var sorterSelected = addSelectedTemp.OrderBy(x => x.Name).ToList();
+                        // The sorted copy must be taken before Clear empties SelectedRecipients.
+                        SelectedRecipients.Add(user);
+                        var sorterSelected = SelectedRecipients.OrderBy(x => x.Name).ToList();
                         SelectedRecipients.Clear();
                         SelectedRecipients.AddRange(sorterSelected);
 

@@ -349,11 +349,10 @@ namespace TelraNia.ViewModels
                 // shown at once, and ZoomToDevice shows it again when it finishes.
                 if (value != null)
                 {
-                    var tempDevice = value;
                     selectedDevice = value;
                     RaisePropertyChanged(nameof(SelectedDevice));
                     ShowsList = false;
-                    _ = ZoomToDevice(tempDevice);
+                    _ = ZoomToDevice(value);
                     ShowsDeviceDetails = true;
                 }
             }
