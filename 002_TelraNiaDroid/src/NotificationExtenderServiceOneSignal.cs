@@ -31,15 +31,15 @@ namespace TelraNia.Droid
        
         // Returning true tells OneSignal the notification was handled here, so it does not display
         // its own; this holds for every payload.
-        protected override bool OnNotificationProcessing(OSNotificationReceivedResult p0)
+        protected override bool OnNotificationProcessing(OSNotificationReceivedResult notification)
         {
-            var additionalData = p0.Payload.AdditionalData;
+            var additionalData = notification.Payload.AdditionalData;
             // Payloads without additional data are treated as plain info messages; payloads with
             // data are dropped here and handled through the Firebase path.
             if(additionalData == null)
             {
-                string title = p0.Payload.Title;
-                string message = p0.Payload.Body;
+                string title = notification.Payload.Title;
+                string message = notification.Payload.Body;
 
                 // This service can run without any activity having started, so Forms must be
                 // initialized before AlertHelper uses DependencyService or MessagingCenter.
