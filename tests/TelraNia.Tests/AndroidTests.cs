@@ -92,7 +92,7 @@ namespace TelraNia.Tests
 
         static Android.StandIn.PostedNotification Posted(string title) => NotificationManager.Posted.LastOrDefault(p => p.Notification.ContentTitle == title);
 
-        // L1, L2: a new alarm's push (Firebase hands it to the phone) shows the full-screen alarm notification on the
+        // A new alarm's push (Firebase hands it to the phone) shows the full-screen alarm notification on the
         // alarm channel, tells the running app, and the delivery receipt reaches the server.
         [Fact]
         public void AlarmPushShowsFullScreenNotificationAndSendsReceipt()
@@ -106,7 +106,7 @@ namespace TelraNia.Tests
             Assert.True(Wait(() => d.Home.LatestActiveAlert?.AlertId == alert.AlertId));
         }
 
-        // L3, L6: the alarm raises the ring volume and blinks the torch; Android shows the full-screen intent on the lock
+        // The alarm raises the ring volume and blinks the torch; Android shows the full-screen intent on the lock
         // screen, a half slide springs back, a full slide restores torch and volume and MainActivity opens the alert.
         [Fact]
         public void AlarmScreenSlideAcknowledgesAndOpensTheAlert()
@@ -128,7 +128,7 @@ namespace TelraNia.Tests
             Assert.False(CameraManager.TorchOn);
         }
 
-        // L4: a tap on an alert notification opens its details; an info message (OneSignal, no data) shows a dialog.
+        // A tap on an alert notification opens its details; an info message (OneSignal, no data) shows a dialog.
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -151,7 +151,7 @@ namespace TelraNia.Tests
                 Assert.True(Wait(() => Session.Top(d.App).BindingContext is AlertDetailsViewModel vm && vm.AlertInfo?.AlertId == alert.AlertId));
         }
 
-        // G4: the mission reminder's alarm fires, the reminder shows on its channel, and its tap opens the mission.
+        // The mission reminder's alarm fires, the reminder shows on its channel, and its tap opens the mission.
         [Fact]
         public void MissionReminderFiresAndItsTapOpensTheMission()
         {
@@ -176,7 +176,7 @@ namespace TelraNia.Tests
             }
         }
 
-        // H6: tracking starts AndroidLocationService (foreground, wake lock); its fixes reach the tracking callback; the
+        // Tracking starts AndroidLocationService (foreground, wake lock); its fixes reach the tracking callback; the
         // stop ends the service.
         [Fact]
         public void TrackingRunsTheLocationServiceAndSendsPositions()
@@ -220,7 +220,7 @@ namespace TelraNia.Tests
             }
         }
 
-        // L7: a button near the phone is paired by the app's scan, listing it starts FlicService, a double click runs the
+        // A button near the phone is paired by the app's scan, listing it starts FlicService, a double click runs the
         // scenario stored for it, and after a boot AutoStart starts the service again.
         [Fact]
         public void FlicButtonPairsAndItsDoubleClickSendsTheScenario()
@@ -254,7 +254,7 @@ namespace TelraNia.Tests
             }
         }
 
-        // L5: a new version's first start copies the sounds and recreates the versioned channels; the alarm channels
+        // A new version's first start copies the sounds and recreates the versioned channels; the alarm channels
         // bypass Do Not Disturb. Later starts keep them.
         [Fact]
         public void ChannelsAreRecreatedOncePerVersion()
@@ -270,7 +270,7 @@ namespace TelraNia.Tests
             Assert.Equal(channels, NotificationManager.Channels);
         }
 
-        // L8: the device id is the Firebase installation id, kept in secure storage; GPS off is seen and its settings
+        // The device id is the Firebase installation id, kept in secure storage; GPS off is seen and its settings
         // open; the status bar follows the theme; toasts show; a download lands in the app's storage and opens in a viewer.
         [Fact]
         public void PlatformHelpersAnswerTheSharedApp()
@@ -312,7 +312,7 @@ namespace TelraNia.Tests
             }
         }
 
-        // L1 rules: silent mode, muted comments and the alert's silent flag turn the sound off (silent channel); otherwise
+        // The sound rules: silent mode, muted comments and the alert's silent flag turn the sound off (silent channel); otherwise
         // the channel and sound follow the type and event, and a known sound file replaces the sound.
         [Theory]
         [InlineData("alert", "start", "", "alert", "bell")]
@@ -384,7 +384,7 @@ namespace TelraNia.Tests
             }
         }
 
-        // I3, L2: a positioning push is answered with the fix, or with no position without a fix or in hidden mode; an
+        // A positioning push is answered with the fix, or with no position without a fix or in hidden mode; an
         // alert whose target the phone is outside of gets the not-in-target answer and no notification.
         [Theory]
         [InlineData("position", true, false, "delivered")]

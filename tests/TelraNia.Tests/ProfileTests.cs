@@ -190,19 +190,19 @@ namespace TelraNia.Tests
         public void MyDevicesFlagsThisPhoneAndDeletesAnotherAfterConfirming()
         {
             lock (_fixture.Server.Store.Gate)
-                Stored(2).Devices.Add(new DeviceData { Id = "dev-F5", Name = "Old phone", Os = "ios" });
+                Stored(2).Devices.Add(new DeviceData { Id = "dev-old", Name = "Old phone", Os = "ios" });
             var s = LogIn(_fixture, "+4790000002");
             var profile = OpenProfile(s);
-            Assert.True(Until(() => profile.Devices.Any(d => d.Id == "dev-F5")));
+            Assert.True(Until(() => profile.Devices.Any(d => d.Id == "dev-old")));
             Run(profile, nameof(profile.OpenMyDevices));
             var vm = WaitVm<MyDevicesViewModel>(s.App);
             var deviceId = s.User.DeviceId;
             On(() => Assert.Equal(new[] { deviceId }, vm.Devices.Where(d => d.IsCurrentDevice).Select(d => d.Id)));
             UserDialogs.Answers.Enqueue(true);
-            Run(vm, nameof(vm.DeleteDevice), Handset.MainThread.Invoke(() => vm.Devices.First(d => d.Id == "dev-F5")));
-            Assert.True(Until(() => vm.Devices.All(d => d.Id != "dev-F5")));
+            Run(vm, nameof(vm.DeleteDevice), Handset.MainThread.Invoke(() => vm.Devices.First(d => d.Id == "dev-old")));
+            Assert.True(Until(() => vm.Devices.All(d => d.Id != "dev-old")));
             lock (_fixture.Server.Store.Gate)
-                Assert.DoesNotContain(Stored(2).Devices, d => d.Id == "dev-F5");
+                Assert.DoesNotContain(Stored(2).Devices, d => d.Id == "dev-old");
         }
 
         [Fact]
