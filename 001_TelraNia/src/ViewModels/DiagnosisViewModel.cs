@@ -333,7 +333,7 @@ namespace TelraNia.ViewModels
         {
             base.Init(initData);
             // Added once per Init and removed in ViewIsDisappearing.
-            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChangedAsync;
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
             var networkAccess = Connectivity.NetworkAccess;
             // ConstrainedInternet passes the internet panel, but the API is only pinged on full
@@ -377,15 +377,14 @@ namespace TelraNia.ViewModels
         protected override void ViewIsDisappearing(object sender, EventArgs e)
         {
             base.ViewIsDisappearing(sender, e);
-            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChangedAsync;
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
             UnsubscribeMessagingCenter();
         }
 
         /// <summary>
-        /// Despite the name, this handler is synchronous. The API ping runs unawaited and sets its
-        /// panel whenever it completes.
+        /// The API ping runs unawaited and sets its panel whenever it completes.
         /// </summary>
-        private void Connectivity_ConnectivityChangedAsync(object sender, ConnectivityChangedEventArgs e)
+        private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
             var networkAccess = Connectivity.NetworkAccess;
             InternetConnectionPanelState = (networkAccess == NetworkAccess.Internet || networkAccess == NetworkAccess.ConstrainedInternet) ? State.Success : State.Error;
