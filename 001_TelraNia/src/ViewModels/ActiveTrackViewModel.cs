@@ -562,7 +562,7 @@ namespace TelraNia.ViewModels
                         {TrackingId = ActiveTrackingId});
                     // A 404 counts as stopped, so the local session is still cleared when the
                     // server no longer knows this tracking id.
-                    if (!request.IsSuccessStatusCode && (int) request.StatusCode != 404)
+                    if (!request.IsSuccessStatusCode && request.StatusCode != System.Net.HttpStatusCode.NotFound)
                     {
                         var error = TranslationManager.Translate("ErrorStartingTrackMe");
                         _userDialogs.Alert(error, TranslationManager.Translate("GenericErrorTitle"),

@@ -566,7 +566,7 @@ namespace TelraNia.ViewModels
 
                         // Only an exact 200 counts as a delivered receipt. Here any other status
                         // leaves ReceiptState as it was, while the handler below sets Error.
-                        if ((long)response.StatusCode == 200)
+                        if (response.StatusCode == System.Net.HttpStatusCode.OK)
                         {
                             ReceiptState = State.Success;
 
@@ -587,7 +587,7 @@ namespace TelraNia.ViewModels
 
             MessagingCenter.Subscribe<string, HttpResponseMessage>(this, "DiagnosisPushResponseSent", async (sender, response) =>
             {
-                if((long)response.StatusCode == 200)
+                if(response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
                     ReceiptState = State.Success;
 
