@@ -177,15 +177,15 @@ namespace TelraNia.Services
                 // entry for CancelRunningTasks to remove.
                 if (!IsConnected)
                 {
-                    const string result2 = "There is no network connection";
+                    const string noConnectionMessage = "There is no network connection";
                     // The offline result uses 400 with this message as the body, so callers see it
                     // like a rejected request and not as a timeout.
                     result.StatusCode = System.Net.HttpStatusCode.BadRequest;
-                    result.Content = new StringContent(result2);
+                    result.Content = new StringContent(noConnectionMessage);
                     // The toast shows only while the app is in the foreground and a dialog service
                     // was injected. The returned result is the same either way.
                     if (App.IsInForeground && _userDialogs!=null)
-                        _userDialogs.Toast(result2, TimeSpan.FromSeconds(2));
+                        _userDialogs.Toast(noConnectionMessage, TimeSpan.FromSeconds(2));
                     return result;
                 }
 
