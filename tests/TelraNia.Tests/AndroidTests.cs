@@ -196,6 +196,7 @@ namespace TelraNia.Tests
                 });
                 var service = AndroidSystem.GetService<AndroidLocationService>();
                 Assert.NotNull(service?.ForegroundNotification);
+                Assert.NotNull(AndroidSystem.Application.Resources.GetDrawable(service.ForegroundNotification.SmallIcon));
                 Assert.Contains(PowerManager.Held, l => l.Tag == nameof(AndroidLocationService));
                 Assert.True(Wait(() => { lock (Store.Gate) return tracking.Tracks.Any(t => t.Lat == 59.91 && t.Radius == 9); }));
                 // A new tracking started while the service runs keeps it running under one wake lock.
@@ -233,6 +234,7 @@ namespace TelraNia.Tests
                 Handset.MainThread.Invoke(() => flic.ScanForButtons());
                 Assert.Contains(Handset.MainThread.Invoke(() => flic.GetButtons().ToList()), b => b.Address == button.BdAddr);
                 Assert.True(Wait(() => AndroidSystem.GetService<FlicService>() != null && button.ConnectionState == Flic2Button.ConnectionStateConnectedReady));
+                Assert.NotNull(AndroidSystem.Application.Resources.GetDrawable(AndroidSystem.GetService<FlicService>().ForegroundNotification.SmallIcon));
                 LocalDbService.AddFlicAction(new FlicButtonAction { UserId = 1, ButtonId = button.Uuid, ClickType = "DoubleClick", CustomerId = 1, EventId = 100, EventType = "Scenario" }).Wait();
                 int Sent() { lock (Store.Gate) return Store.Alerts.Count(a => a.UserId == 1 && a.Title == "Fire drill"); }
                 var before = Sent();
@@ -313,9 +315,11 @@ namespace TelraNia.Tests
         }
 
         // The sound rules: silent mode, muted comments and the alert's silent flag turn the sound off (silent channel); otherwise
-        // the channel and sound follow the type and event, and a known sound file replaces the sound.
+        // the channel and sound follow the type and event, and a known sound file replaces the sound. An alert without a
+        // title is shown too.
         [Theory]
         [InlineData("alert", "start", "", "alert", "bell")]
+        [InlineData("alert", "start", "untitled", "alert", "bell")]
         [InlineData("alert", "start", "file:SINUS", "alert", "sinus")]
         [InlineData("alert", "comment", "", "comment", "droplet")]
         [InlineData("alert", "comment", "mute", "silent", "silence")]
@@ -331,9 +335,9 @@ namespace TelraNia.Tests
             NotificationManager.Clear();
             var service = new NotificationServiceDroid();
             Assert.True(Wait(() => NotificationManager.Channels.Count == 10));
-            var title = "R" + Guid.NewGuid().ToString("N").Substring(0, 6);
+            var title = setting == "untitled" ? null : "R" + Guid.NewGuid().ToString("N").Substring(0, 6);
             service.ShowLocalNotification(new AlertDto { AlertId = 5, AlertType = type, EventType = eventType, Title = title, Message = "m", Silent = setting == "silentAlert", SoundFile = setting.StartsWith("file:") ? setting.Substring(5) : null }, null);
-            var posted = Posted(title);
+            var posted = Posted(title ?? "Uknown Title");
             Assert.Equal(channel + "_" + VersionTracking.CurrentVersion, posted.Channel.Id);
             var uri = posted.Notification.Sound.ToString();
             Assert.Contains(sound, (MediaStore.Sounds.FirstOrDefault(m => uri.EndsWith("/" + m.Id)).Title ?? uri).ToLower());

@@ -181,7 +181,14 @@ namespace TelraNia.Tests
                         trackings.Add(new TrackingData { TrackingId = Store.NextId(), UserId = 3 - i, CustomerId = 1, SubscriberIds = { 1 }, Created = DateTime.UtcNow, DeviceId = i == 0 ? "dev-kari" : "dev-ola" });
                         Store.Trackings.Add(trackings[i]);
                     }
-                Handset.MainThread.Invoke(() => MessagingCenter.Send("", "PushReceivedInApp", new AlertDto { AlertType = "trackingSubscriberNotification", EventType = "start", CustomerId = 1 }));
+                // A second push while the first one's refresh loads leaves that refresh busy and its loading shown.
+                Handset.MainThread.Invoke(() =>
+                {
+                    var push = new AlertDto { AlertType = "trackingSubscriberNotification", EventType = "start", CustomerId = 1 };
+                    MessagingCenter.Send("", "PushReceivedInApp", push);
+                    MessagingCenter.Send("", "PushReceivedInApp", push);
+                    Assert.True(home.IsBusy && UserDialogs.Shown.Last(d => d.Kind == "Loading").IsOpen);
+                });
                 Assert.True(Wait(() => home.TrackingSubscriptions.Count == count && Visible(s, 2)));
                 Handset.MainThread.Invoke(() =>
                 {
@@ -279,15 +286,20 @@ namespace TelraNia.Tests
         public void PushPrimerShowsWhenNotificationsOffTheBellReopensItAndAcceptRegisters()
         {
             AndroidX.Core.App.NotificationManagerCompat.Enabled = false;
+            Firebase.Messaging.FirebaseMessaging.Available = false;
             try
             {
                 var s = LogIn();
                 Assert.True(Wait(() => ModalVm(s) is PushPrimerViewModel));
+                // Without a push token the primer shows its unregistered layout; with one, its registered layout.
+                Assert.False(Handset.WaitUntil(() => ((PushPrimerViewModel)ModalVm(s)).HasRegisteredForNotifications, TimeSpan.FromSeconds(2)));
+                Firebase.Messaging.FirebaseMessaging.Available = true;
                 Session.Run(ModalVm(s), nameof(PushPrimerViewModel.Cancel));
                 Assert.True(Wait(() => ModalVm(s) == null && Bell(s) != null));
                 Tap(Bell(s));
                 Assert.True(Wait(() => ModalVm(s) is PushPrimerViewModel));
                 var primer = (PushPrimerViewModel)ModalVm(s);
+                Assert.True(Wait(() => primer.HasRegisteredForNotifications));
                 AndroidX.Core.App.NotificationManagerCompat.Enabled = true;
                 Session.Run(primer, nameof(PushPrimerViewModel.AcceptPushClick));
                 Assert.True(Wait(() => s.App.MainPage.Navigation.ModalStack.Count == 0 && Bell(s) == null));
@@ -295,6 +307,7 @@ namespace TelraNia.Tests
             finally
             {
                 AndroidX.Core.App.NotificationManagerCompat.Enabled = true;
+                Firebase.Messaging.FirebaseMessaging.Available = true;
             }
         }
 

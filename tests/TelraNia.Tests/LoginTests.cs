@@ -92,14 +92,31 @@ namespace TelraNia.Tests
         }
 
         // The dial code comes from the phone's language (Norwegian) at first, then from the IP lookup (Sweden) if it
-        // answers; offline the call is not made, an unreachable server ends as 408 (tracked).
+        // answers; offline the call is not made, an unreachable server ends as 408 (tracked), a dropped call is retried.
         [Theory]
         [InlineData("online", "+46")]
         [InlineData("offline", "+47")]
         [InlineData("unreachable", "+47")]
+        [InlineData("dropped", "+47")]
         public void LoginDialCodeFromIpLookupElseLocale(string network, string dial)
         {
             int errors = Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.Count;
+            // A server that closes each connection unanswered: the lookup is sent once more, two seconds after it failed.
+            var dropping = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            DateTime first = default, last = default;
+            if (network == "dropped")
+            {
+                dropping.Start();
+                System.Threading.Tasks.Task.Run(async () =>
+                {
+                    while (true)
+                        using (await dropping.AcceptTcpClientAsync())
+                            if (first == default)
+                                first = last = DateTime.UtcNow;
+                            else
+                                last = DateTime.UtcNow;
+                });
+            }
             lock (_fixture.Server.Store.Gate)
                 _fixture.Server.Store.Geolocation.Country = "SE";
             try
@@ -111,13 +128,18 @@ namespace TelraNia.Tests
                         Connectivity.SetNetworkAccess(NetworkAccess.None);
                     if (network == "unreachable")
                         Environment.SetEnvironmentVariable("TELRANIA_FUNCTIONS_URL", "http://127.0.0.1:9");
+                    if (network == "dropped")
+                        Environment.SetEnvironmentVariable("TELRANIA_FUNCTIONS_URL", "http://" + dropping.LocalEndpoint);
                 });
                 Assert.Equal(dial, Handset.MainThread.Invoke(() => Session.Get(login, "CountryCode")));
                 Assert.Equal(CountryHelper.GetFlagByDialCode(dial), Handset.MainThread.Invoke(() => Session.Get(login, "CountryFlagUrl")));
                 Assert.Equal(network == "unreachable", Microsoft.AppCenter.Crashes.Crashes.TrackedErrors.Skip(errors).Any(e => e.Message.Contains("127.0.0.1:9")));
+                if (network == "dropped")
+                    Assert.True(Handset.WaitUntil(() => last - first >= TimeSpan.FromSeconds(1.5), Session.Wait));
             }
             finally
             {
+                dropping.Stop();
                 Environment.SetEnvironmentVariable("TELRANIA_FUNCTIONS_URL", _fixture.Server.Address);
                 lock (_fixture.Server.Store.Gate)
                     _fixture.Server.Store.Geolocation.Country = "NO";

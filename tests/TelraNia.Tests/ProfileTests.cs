@@ -263,7 +263,7 @@ namespace TelraNia.Tests
         }
 
         // With local authentication on (the Profile switch), the alert page asks for a finger; a wrong one
-        // shows the "not authorized" alert and goes back home.
+        // shows the "not authorized" alert and goes back home, and a team's Find sends nothing.
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
@@ -286,7 +286,15 @@ namespace TelraNia.Tests
                 if (recognised)
                     Assert.True(Until(() => Shown(s.App) is SendAlertView) && !refused());
                 else
+                {
                     Assert.True(Until(() => refused() && Shown(s.App) is HomeView));
+                    // A team's Find asks for a finger too: refused, it asks for no reason.
+                    var team = CompanyTests.OpenTeam(s, CompanyTests.OpenCompanyTab(s), "Operations");
+                    shown = UserDialogs.Shown.Count;
+                    On(() => team.ActionMenuItems.First(a => a.ActionName == "Position").Action.Execute(null));
+                    Assert.True(Until(refused));
+                    Assert.DoesNotContain(UserDialogs.Shown.Skip(shown), d => d.Kind == "Prompt");
+                }
             }
             finally
             {

@@ -75,9 +75,10 @@ namespace TelraNia.Droid.DependencyServices
 
         public async Task<bool> HasRegisteredForNotifications()
         {
-            // This converts the Task returned by GetToken to a string, not the token itself, so
-            // the result does not reflect the token's value.
-            return !string.IsNullOrEmpty(FirebaseMessaging.Instance.GetToken().ToString());
+            var registered = new TaskCompletionSource<bool>();
+            FirebaseMessaging.Instance.GetToken().AddOnCompleteListener(new OnCompleteListener(task =>
+                registered.SetResult(task.IsSuccessful && !string.IsNullOrEmpty(task.Result?.ToString()))));
+            return await registered.Task;
         }
 
         public async Task<bool> RegisterNotifications()
@@ -335,7 +336,7 @@ namespace TelraNia.Droid.DependencyServices
 
                 // The built-in diagnosis test notification is identified by its exact title and
                 // text; tapping it opens the app without jumping to the timeline.
-                if (alert.Title.Equals("Diagnosis test") && alert.Message.Equals("👍 This is a test notification from JalreNix."))
+                if (alert.Title == "Diagnosis test" && alert.Message == "👍 This is a test notification from JalreNix.")
                 {
                     intent.PutExtra("ShowTimeline", false);
                     intent.PutExtra("AlertType", "diagnosis");

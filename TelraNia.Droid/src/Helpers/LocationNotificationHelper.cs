@@ -30,7 +30,7 @@ namespace TelraNia.Droid.Helpers
             var builder = new NotificationCompat.Builder(Context, ForegroundChannelId)
                                 .SetContentTitle(TranslationManager.Translate("TrackingIsActive"))
                                 .SetContentText(TranslationManager.Translate("TrackingIsActiveNotification"))
-                                .SetSmallIcon(2131231120)
+                                .SetSmallIcon(Resource.Drawable.ic_notification_logo)
                                 .SetOngoing(true)
                                 .SetContentIntent(pendingIntent);
 

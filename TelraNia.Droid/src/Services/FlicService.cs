@@ -111,7 +111,7 @@ namespace TelraNia.Droid.Services
             var builder = new NotificationCompat.Builder(Context, ForegroundChannelId)
                                 .SetContentTitle(TranslationManager.Translate("FlicServiceTitle"))
                                 .SetContentText(TranslationManager.Translate("FlicServiceDescription"))
-                                .SetSmallIcon(2131230843)
+                                .SetSmallIcon(Resource.Drawable.ic_notification_logo)
                                 .SetOngoing(true)
                                 .SetContentIntent(pendingIntent);
 

@@ -160,12 +160,13 @@ namespace TelraNia.Services
         /// <summary>
         /// Wraps one alert-server call and never throws. Offline gives 400 with a text body, any
         /// exception that survives the retry gives 408 with an empty body, and a 440 response logs
-        /// the user out but is still returned to the caller. The task is created by the caller
-        /// before this method runs.
+        /// the user out but is still returned to the caller. The caller hands in how to make the
+        /// request; the first one is made before the offline check runs.
         /// </summary>
-        private async Task<TData> RemoteRequestAsync<TData>(Task<TData> task) where TData : HttpResponseMessage, new()
+        private async Task<TData> RemoteRequestAsync<TData>(Func<Task<TData>> request) where TData : HttpResponseMessage, new()
         {
             TData result = new TData();
+            var task = request();
             try
             {
                 var cancelableTask = new CancellationTokenSource();
@@ -189,13 +190,15 @@ namespace TelraNia.Services
                     return result;
                 }
 
-                // One retry for web, HTTP, Refit and cancellation exceptions. The delay is
-                // 2^retryAttempt seconds, so the single retry waits 2^1 = 2 seconds. Any other
-                // exception type goes straight to the catch below.
+                // One retry for web, HTTP, Refit and cancellation exceptions (Refit hands HTTP and
+                // cancellation failures on wrapped in ApiRequestException), which sends the request
+                // again. The delay is 2^retryAttempt seconds, so the single retry waits 2^1 = 2
+                // seconds. Any other exception type goes straight to the catch below.
                 result = await Policy
                     .Handle<System.Net.WebException>()
                     .Or<HttpRequestException>()
                     .Or<ApiException>()
+                    .Or<ApiRequestException>()
                     .Or<TaskCanceledException>()
                     .WaitAndRetryAsync(
                         1,
@@ -203,7 +206,7 @@ namespace TelraNia.Services
                     .ExecuteAsync(async () =>
                     {
 
-                        var t = await task;
+                        var t = await (task.IsFaulted || task.IsCanceled ? request() : task);
                         // 440 is the backend's code for an expired session. The order matters: log
                         // the request, cancel the other tracked requests, wait for the user to
                         // dismiss the alert, then disconnect the session, and only then switch to
@@ -249,7 +252,7 @@ namespace TelraNia.Services
         /// </summary>
         public async Task<HttpResponseMessage> Ping()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).Ping());
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).Ping());
             return response;
         }
 
@@ -259,171 +262,171 @@ namespace TelraNia.Services
         /// </summary>
         public async Task<HttpResponseMessage> GetMyTeams(TeamsRequest request)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetMyTeams(request,_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetMyTeams(request,_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetAllCompanyTeams(TeamsRequest request)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetAllCompanyTeams(request,_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetAllCompanyTeams(request,_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetTeam(long id)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetTeam(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetTeam(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetMe()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetMe(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetMe(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> UpdateDeviceToken(UpdateDeviceTokenRequest request)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).UpdateDeviceToken(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).UpdateDeviceToken(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> DeleteDevice(string id)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).DeleteDevice(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).DeleteDevice(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> UpdateSosList(UpdateSosListRequest request)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).UpdateSosContactsList(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).UpdateSosContactsList(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetCustomerMemberCount()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetCustomerMemberCount(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetCustomerMemberCount(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetUniqueMemberCount(TeamListRequest request)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetUniqueMemberCount(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetUniqueMemberCount(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetCustomerAppFeatures()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetCustomerAppFeatures(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetCustomerAppFeatures(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetCustomerWebFeatures()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetCustomerWebFeatures(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetCustomerWebFeatures(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetCustomerSettings()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetCustomerSettings(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetCustomerSettings(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetUsersById(GetUsersRequest request)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetUsersById(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetUsersById(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetCompanyUsers(PagedRequest paging)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetCompanyUsers(paging, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetCompanyUsers(paging, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetProfilePhotoUploadLink()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetProfilePhotoUploadLink(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetProfilePhotoUploadLink(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetMyAlerts(GetAlertsRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetMyAlerts(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetMyAlerts(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetAllAlerts(GetAlertsRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetAllAlerts(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetAllAlerts(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetComments(long alertId, PagedRequest paging)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetComments(alertId, paging, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetComments(alertId, paging, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetAlertMessages(GetTimelineRequest request)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetAlertMessages(request,_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetAlertMessages(request,_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
 
         public async Task<HttpResponseMessage> GetAlert(long id)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetAlert(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetAlert(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> AddComment(long alertId, CommentRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).AddComment(alertId, req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).AddComment(alertId, req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> SendSos(SosRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).SendSos(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).SendSos(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> SendAlertUpdate(long alertId, AlertUpdateRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).SendAlertUpdate(alertId,req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).SendAlertUpdate(alertId,req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> DeleteAlert(long id)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).DeleteAlert(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).DeleteAlert(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> SendAlert(SendAlertRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).SendAlert(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).SendAlert(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> SendAlarm(SendAlertRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).SendAlarm(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).SendAlarm(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
 
         }
 
         public async Task<HttpResponseMessage> GetAlertAttachmentUploadlink(long alertId, string extension)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetAlertAttachmentUploadlink(alertId, extension, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetAlertAttachmentUploadlink(alertId, extension, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetSubscribersByTarget(GetSubscribersByTargetRequest request)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetSubscribersByTarget(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetSubscribersByTarget(request, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
@@ -432,115 +435,115 @@ namespace TelraNia.Services
         /// </summary>
         public async Task<HttpResponseMessage> RequestCode(RequestCodeRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).RequestCode(req));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).RequestCode(req));
             return response;
         }
 
         public async Task<HttpResponseMessage> VerifyCode(VerifyPinCodeBody req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).VerifyCode(req));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).VerifyCode(req));
             return response;
         }
 
         public async Task<HttpResponseMessage> MakeTeamCall(CallConferenceRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).MakeTeamCall(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).MakeTeamCall(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> SendPositioning(SendPositioningRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).SendPositioning(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).SendPositioning(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetUserPositioningStats(long positioningId)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetUserPositioningStats(positioningId, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetUserPositioningStats(positioningId, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetDevicePositioningStats(long positioningId)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetDevicePositioningStats(positioningId, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetDevicePositioningStats(positioningId, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetPositioningDevices(long positioningId,GetPositioningDeviceRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetPositioningDevices(positioningId,req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetPositioningDevices(positioningId,req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetUserPositionings(PagedRequest paging)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetUserPositionings(paging, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetUserPositionings(paging, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetMyActiveMissions()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetMyActiveMissions(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetMyActiveMissions(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> AddMission(AddMissionRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).AddMission(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).AddMission(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> FinishMission(long id)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).FinishMission(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).FinishMission(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> UpdateMission(long id, AddMissionRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).UpdateMission(id, req,_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).UpdateMission(id, req,_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetMissionAlarmSubscribers()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetMissionAlarmSubscribers(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetMissionAlarmSubscribers(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> StartTrackingMe(TrackMeRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).StartTrackingMe(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).StartTrackingMe(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> StopTrackingMe(TraceRequest req)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).StopTrackingMe(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).StopTrackingMe(req, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetTracking(long id)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetTracking(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetTracking(id, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetMyTrackingSubscriptions()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetMyTrackingSubscriptions(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetMyTrackingSubscriptions(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetScenariosForCustomer()
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetScenariosForCustomer(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetScenariosForCustomer(_userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
         public async Task<HttpResponseMessage> GetScenariosTopSorted(int count)
         {
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetScenariosTopSorted(count, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetScenariosTopSorted(count, _userSession.User.DeviceId, AccessToken, _userSession.User.SelectedCustomerId));
             return response;
         }
 
@@ -549,7 +552,7 @@ namespace TelraNia.Services
             // A customerId of zero or less means the currently selected customer. For example,
             // GetScenario(7, 0) uses SelectedCustomerId.
             if (customerId <= 0) customerId = _userSession.User.SelectedCustomerId;
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).GetScenario(id,_userSession.User.DeviceId, AccessToken, customerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).GetScenario(id,_userSession.User.DeviceId, AccessToken, customerId));
             return response;
         }
 
@@ -558,7 +561,7 @@ namespace TelraNia.Services
             // Uses the same fallback as GetScenario: zero or a negative id is replaced by the
             // selected customer.
             if (customerId <= 0) customerId = _userSession.User.SelectedCustomerId;
-            var response = await RemoteRequestAsync(_jalreNixApi.GetApi(Priority.UserInitiated).SendScenario(id,request, _userSession.User.DeviceId, AccessToken, customerId));
+            var response = await RemoteRequestAsync(() => _jalreNixApi.GetApi(Priority.UserInitiated).SendScenario(id,request, _userSession.User.DeviceId, AccessToken, customerId));
             return response;
         }
 
@@ -568,7 +571,7 @@ namespace TelraNia.Services
         /// </summary>
         public async Task<HttpResponseMessage> GetGeolocationFromIP()
         {
-            var response = await RemoteRequestAsync(_googleCloudFunctionsApi.GetApi(Priority.UserInitiated).GetGeolocationFromIP("YOUR_GEOLOCATION_API_KEY"));
+            var response = await RemoteRequestAsync(() => _googleCloudFunctionsApi.GetApi(Priority.UserInitiated).GetGeolocationFromIP("YOUR_GEOLOCATION_API_KEY"));
             return response;
         }
     }

@@ -101,13 +101,13 @@ namespace TelraNia.ViewModels
 
         public async Task RunSafe(Task task, bool showLoading = true, string loadinMessage = null)
         {
+            if (IsBusy)
+            {
+                return;
+            }
+
             try
             {
-                if (IsBusy)
-                {
-                    return;
-                }
-
                 IsBusy = true;
 
                 if (App.IsInForeground & showLoading)

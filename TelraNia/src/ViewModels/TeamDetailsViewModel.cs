@@ -341,13 +341,8 @@ namespace TelraNia.ViewModels
         {
             try
             {
-                if (_userSession.User.RequiresLocalAuthentication)
-                {
-                    Device.BeginInvokeOnMainThread(async () =>
-                    {
-                        await DoLocalAuthentication();
-                    });
-                }
+                if (_userSession.User.RequiresLocalAuthentication && !await DoLocalAuthentication())
+                    return;
                 SetSelectedAction("Position");
                 var positionConfig = new PromptConfig
                 {
